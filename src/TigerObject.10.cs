@@ -22,27 +22,20 @@ using System.Linq;
 
 using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Connectivity.CDS;
-using DRAVEVIO.PCM.PCMInterfaces.Connectivity.ISCLD;
 using DRAVEVIO.PCM.PCMInterfaces.CMTInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Communication;
 using DRAVEVIO.PCM.Data;
 using DRAVEVIO.PCM.Data.EnumTypes;
-using DRAVEVIO.PCM.Data.Structures;
-using DRAVEVIO.PCM.Data.Exceptions;
 using DRAVEVIO.PCM.Tools;
-using DRAVEVIO.PCM.Tools.PST;
-using DRAVEVIO.PCM.Tools.IW;
-using DRAVEVIO.PCM.Tools.TDF;
 using DRAVEVIO.PCM.Tools.ACTInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Connectivity.MemoryHandling;
 using DRAVEVIO.PCM.PCMConfigurationWizard;
-using DRAVEVIO.PCM.Utility.SendMethods.IPC;
-using DRAVEVIO.PCM.Utility.Repository;
 using DRAVEVIO.PCM.Utility.Exceptions;
 
 using System.Reflection.Emit;
 using System.Security.Authentication.ExtendedProtection;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
+using ConPackUtilities = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
 using System.Runtime;
 using DRAVEVIO.PCM.Utility.Logging;
 

@@ -9,10 +9,6 @@ using DRAVEVIO.PCM.Utility;
 using DRAVEVIO.PCM.Utility.Exceptions;
 using DRAVEVIO.PCM.Utility.Logging;
 
-using DRAVEVIO.PCM.Communication;
-using DRAVEVIO.PCM.Communication.Objects;
-using DRAVEVIO.PCM.Communication.Parameters;
-using DRAVEVIO.PCM.Configuration;
 using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.ObjectTypes;
 
@@ -20,10 +16,8 @@ using DRAVEVIO.PCM.ObjectTypes.FI.Tiger;
 
 using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Communication;
-using DRAVEVIO.PCM.PCMInterfaces.Communication.CommunicationModes;
 using DRAVEVIO.PCM.PCMInterfaces.Connectivity.CDS;
 using DRAVEVIO.PCM.PCMInterfaces.Connectivity.MemoryHandling;
-using DRAVEVIO.PCM.PCMInterfaces.Connectivity.SCL;
 using DRAVEVIO.PCM.PCMInterfaces.CMTInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.CRW;
@@ -37,19 +31,9 @@ using DRAVEVIO.PCM.Tools.ACTInterfaces;
 using DRAVEVIO.PCM.Tools.ICMInterfaces;
 using DRAVEVIO.PCM.Tools.LCT;
 
-using DRAVEVIO.FI.CDSDispatcher.Tiger;
-using DRAVEVIO.FI.ParameterDispatcher.Tiger;
 using DRAVEVIO.FI.EventDispatcher.Tiger;
-using DRAVEVIO.FI.SMT.SMTCapability.Common;
-using DRAVEVIO.FI.SMT.SMTCapability.ParameterDispatch;
-using DRAVEVIO.FI.SMT.SMTCapability.FaultRecordDispatch;
-using DRAVEVIO.FI.SMT.SMTCapability.LoadProfileDispatch;
-using DRAVEVIO.FI.SMT.SMTCapability.EventDispatch;
-using DRAVEVIO.FI.SMT.SMTCapability.DisturbanceRecordDispatch;
 using DRAVEVIO.PCM.PCMInterfaces.Connectivity;
-using DRAVEVIO.FI.SignalMonitoringDispatcher.Common;
 
-using XMLHelper = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.XMLHelper;
 using ConPack = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
 
 namespace DRAVEVIO.PCM.ObjectTypes.FI

@@ -4,9 +4,7 @@ using System.IO;
 using System.Resources;
 
 using DRAVEVIO.PCM.PCMInterfaces;
-using DRAVEVIO.PCM.PCMInterfaces.Data.CDSInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
-using DRAVEVIO.PCM.PCMInterfaces.Data.SCLDSInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.PST;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.MonitoringInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.DRInterfaces;
@@ -19,17 +17,13 @@ using DRAVEVIO.PCM.PCMInterfaces.Tools.CRW;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.GDEInterfaces.GDECapability;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.IEDUM;
 using DRAVEVIO.PCM.Tools.ICMInterfaces;
-using DRAVEVIO.PCM.ObjectTypes.ObjectTypeCommonInterfaces_2_0;
 using DRAVEVIO.PCM.Utility.Exceptions;
 
 using System.Xml;
 using System.Text;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
 
-using DRAVEVIO.FI.ObjectTypeCommon;
-using DRAVEVIO.FI.PropertyDefinitionsTiger;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger;
-using DotNetMagic.Controls;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.SMTInterfaces.SMTCapability;
 using DRAVEVIO.PCM.PCMInterfaces.Connectivity.MemoryHandling;
 using DRAVEVIO.PCM.Utility.Logging;

@@ -29,17 +29,13 @@ using System.Xml.XPath;
 using System.Xml.Serialization;
 using System.Net.NetworkInformation;
 
-using DRAVEVIO.FI.ObjectTypeCommon;
 
 using PCM = DRAVEVIO.PCM;
 using PI = DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces;
-using DRAVEVIO.PCM.PCMInterfaces.Data.CDSInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
 using DRAVEVIO.PCM.PCMInterfaces.CMTInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Connectivity;
-using LANG = DRAVEVIO.PCM.PCMInterfaces.Localization;
-using RL = DRAVEVIO.PCM.Utility.ReferenceList;
 using PCMToolMessage = DRAVEVIO.PCM.Utility.Exceptions.PCMToolMessage;
 using Category = DRAVEVIO.PCM.Utility.Logging.Category;
 
@@ -49,17 +45,13 @@ using SMT = DRAVEVIO.PCM.PCMInterfaces.Tools.SMTInterfaces;
 using TransactionDispatcterTigerInterfaces = DRAVEVIO.PCM.PCMInterfaces.Tools.CRW;
 using ICM = DRAVEVIO.PCM.Tools.ICMInterfaces;
 using IEDUM = DRAVEVIO.PCM.PCMInterfaces.Tools.IEDUM;
-using LCT = DRAVEVIO.PCM.Tools.LCTInterfaces;
 using MON = DRAVEVIO.PCM.PCMInterfaces.Tools.MonitoringInterfaces;
 using DR = DRAVEVIO.PCM.PCMInterfaces.Tools.DRInterfaces;
 using GDE = DRAVEVIO.PCM.PCMInterfaces.Tools.GDEInterfaces;
 
 using DRAVEVIO.PCM.PCMConfigurationWizard;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
-using TigerOTInterfaces = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.TigerOTInterfaces.IPCMParameterTypeDataInterfaceVersionBroker;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.Internals;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger;
-using DataStructNodeGenerator=DRAVEVIO.PCM.Utility.DataStructureHelper.DataStructureNodeGenerator;
 
 
 namespace DRAVEVIO.PCM.ObjectTypes.FI

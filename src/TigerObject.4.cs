@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Resources;
 using System.Windows.Forms;
 using System.Globalization;
-using Crownwood.DotNetMagic.Controls;
 using DRAVEVIO.PCM.Data;
 using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.Utility.Logging;
@@ -29,8 +28,6 @@ using DRAVEVIO.PCM.PCMInterfaces.CMTInterfaces;
 using DRAVEVIO.PCM.Tools.ACTInterfaces;
 using DRAVEVIO.PCM.Tools.LCT;
 using DRAVEVIO.PCM.Tools.ICMInterfaces;
-using DRAVEVIO.FI.ObjectTypeCommon;
-using DRAVEVIO.FI.PropertyDefinitionsTiger;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.IEDUM;
 

@@ -5,10 +5,8 @@ using System.IO;
 using System.Xml;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using DRAVEVIO.FI.ObjectTypeCommon_2_0;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
-using DRAVEVIO.PCM.Utility.Localization;
 using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.CMTInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Communication;
@@ -30,6 +28,8 @@ using DRAVEVIO.PCM.Tools.ICMInterfaces;
 using DRAVEVIO.PCM.Tools.LCT;
 using DRAVEVIO.PCM.Utility.Exceptions;
 using DRAVEVIO.PCM.Utility.Logging;
+using SMTCapability = DRAVEVIO.PCM.PCMInterfaces.Tools.SMTInterfaces.SMTCapability;
+using GDECapability = DRAVEVIO.PCM.PCMInterfaces.Tools.GDEInterfaces.GDECapability;
 
 namespace DRAVEVIO.PCM.ObjectTypes.FI
 {

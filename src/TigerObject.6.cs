@@ -7,46 +7,18 @@ using System.Xml;
 using DRAVEVIO.FI.Tiger.UpdateTool;
 using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.AccessRightManagement_v1;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ActiveConfigurationTool_v1;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConfigurationWizard_v1;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.EvaluationMethods;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.Documentation_v1;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.FaultRecord;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.HWConfigurationTool_v1;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.Localization;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.LocalWebPages;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.LoadProfile;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.LogFileAnalyzer_v1;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.LogicView;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ParameterandEventGenerator;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ParameterExport;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ParameterReader_v2;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.PST;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.SCADA;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.SCL_v1;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.SCL_v1.SCLNameTranslator;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.SignalMonitoring_v1;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.TransactionDispatcher_v1;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.UnitConfiguration;
 using DRAVEVIO.PCM.PCMConfigurationWizard;
 using DRAVEVIO.PCM.PCMInterfaces;
-using DRAVEVIO.PCM.PCMInterfaces.Data.CDSInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
-using DRAVEVIO.PCM.PCMInterfaces.Data.SCLDSInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.DRInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.MonitoringInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.PST;
 using DRAVEVIO.PCM.Tools.ACTInterfaces;
 using DRAVEVIO.PCM.Tools.ICMInterfaces;
-using DRAVEVIO.PCM.Tools.LCTInterfaces;
 using DRAVEVIO.PCM.Utility.Exceptions;
 using DRAVEVIO.PCM.Utility.Logging;
-using AccessRightManagement;
-using LocalWebPages;
 using ConPackUtilities = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
-using StructureCompare = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ActiveConfigurationTool_v1.StructureCompare;
 
 #pragma warning disable 108,114
 
@@ -116,7 +88,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 			Guid deviceGuid = iedNso.GuidValue;
 			if (ConPackUtilities.ConPackUtilities.GetParentNso(iedNso, DataStructureObjectType.IED).Dso.HasProperty("guidPairs"))
 			{
-				return GetParametersUsingGuid(nso);
+				return oldGetParameters(nso);
 			}
 
 			switch (nso.PCMObjectType.Type)

@@ -16,15 +16,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
     using System.IO;
     using System.Xml;
 
-    using DRAVEVIO.PCM.Utility.ProductIdentifications;
     using DRAVEVIO.PCM.Utility.Exceptions;
     using DRAVEVIO.PCM.Utility.Logging;
-    using DRAVEVIO.PCM.Utility.Configuration;
     using DRAVEVIO.PCM.Data.EnumTypes;
     using DRAVEVIO.PCM.PCMInterfaces;
-    using DRAVEVIO.PCM.ProjectDataServer;
     using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
-    using DRAVEVIO.PCM.PCMInterfaces.Data.CDSInterfaces;
     using DRAVEVIO.PCM.PCMInterfaces.Tools.PST;
     using DRAVEVIO.PCM.PCMInterfaces.Tools.MonitoringInterfaces;
     using DRAVEVIO.PCM.PCMInterfaces.Tools.DRInterfaces;
@@ -44,13 +40,6 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
     using DRAVEVIO.PCM.PCMInterfaces.Tools.SMTInterfaces.SMTCapability;
     using DRAVEVIO.PCM.PCMInterfaces.Connectivity.MemoryHandling;
     using DRAVEVIO.PCM.PCMInterfaces.Tools.GDEInterfaces.GDECapability;
-    using DRAVEVIO.FI.ObjectTypeCommon.DispatcherBrokers;
-    using DRAVEVIO.FI.ObjectTypeCommon.Utilities;
-    using DRAVEVIO.FI.ObjectTypes.FaultRecordTool;
-    using DRAVEVIO.FI.Tiger.UpdateTool.Common;
-    using DRAVEVIO.FI.Tiger.UpdateTool.IEC61850Representation;
-    using DRAVEVIO.FI.ObjectTypes.LoadProfileTool;
-    using DRAVEVIO.FI.ObjectTypeCommon.Brokers;
     #endregion
 
     /// <summary>

@@ -26,13 +26,10 @@ using DRAVEVIO.PCM.PCMInterfaces.Tools.MonitoringInterfaces;
 using DRAVEVIO.PCM.Utility;
 using DRAVEVIO.PCM.Utility.Exceptions;
 using DRAVEVIO.PCM.MetaData;
-using DRAVEVIO.PCM.PCMInterfaces.Data.SCLDSInterfaces;
 using DRAVEVIO.PCM.PCMConfigurationWizard;
 using DRAVEVIO.PCM.Data.Events;
 using DRAVEVIO.FI.DRCommDispatcherTiger;
-using DRAVEVIO.FI.ParameterDispatcherTiger;
 using DRAVEVIO.FI.Tiger.UpdateTool;
-using DRAVEVIO.PCM.DispatcherExtensions;
 using DRAVEVIO.PCM.PCMInterfaces.Tools.GDEInterfaces.GDECapability;
 
 
@@ -300,7 +297,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             if (nso.Kernel.DebugModeEnabled)
             {
                 PCMVerb vDebugger = new PCMVerb("Populate CDS");
-                vDebugger.Click += delegate(System.Object o, PCMVerbEventArgs e) { debugger_Click(o, e); };
+                vDebugger.Click += delegate(System.Object o, PCMVerbEventArgs e) { addHWModules_Click(o, e); };
                 verbs.Add(vDebugger);
             }
 

@@ -1,0 +1,11 @@
+using DRAVEVIO.PCM.Tools.ACTInterfaces;
+
+namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.CDS
+{
+    /// <summary>
+    /// Configuration (CDS) dispatcher of this object type.
+    /// </summary>
+    public class CDSDispatcher : IPCMConfigurationDispatcher
+    {
+    }
+}

@@ -1,0 +1,338 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Xml;
+using DRAVEVIO.PCM.Data;
+using DRAVEVIO.PCM.Data.EnumTypes;
+using DRAVEVIO.PCM.PCMInterfaces;
+using DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.InstanceData;
+
+namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
+{
+    /// <summary>
+    /// Connectivity package helpers: order-code versions, node properties, navigation, languages and files.
+    /// </summary>
+    public class ConPackUtilities
+    {
+        // Node properties. Only "OrderCode" is named by the callers; the others are this class's
+        // own choice, read from the node or its nearest ancestor that has them.
+        private const string OrderCodeProperty = "OrderCode";
+        private const string ADFileProperty = "ADFilePath";
+        private const string DeviceFileProperty = "DeviceFilePath";
+        private const string LanguageProperty = "Language";
+        private const string StandardProperty = "Standard";
+        private const string CRWOngoingProperty = "CRWOngoing";
+
+        /// <summary>
+        /// File under "Application Designs" that maps an order-code version letter to its versions:
+        /// &lt;OrderCodeVersions&gt;&lt;OrderCodeVersion Letter="B" ConPackVersion="4.0" IEDVersion="1.0"/&gt;...
+        /// </summary>
+        public const string OrderCodeVersionsFile = "OrderCodeVersions.xml";
+
+        /// <summary>
+        /// The entries of the order-code versions file by letter; read again when set to null.
+        /// </summary>
+        public static Dictionary<string, OrderCodeVersionInfo> OrderCodeVersions { get; set; }
+
+        /// <summary>
+        /// The result of the last order-code version lookup.
+        /// </summary>
+        public static OrderCodeVersionInfo OrderCodeVersion { get; set; }
+
+        #region Order code
+
+        /// <summary>
+        /// The order-code version letter: character 18 (index 17) of the OrderCode property, as
+        /// GetVerbs reads it; empty when there is no order code.
+        /// </summary>
+        public static string GetOrderCodeVersion(IPCMNavigatorStructureObject nso)
+        {
+            string orderCode = GetNodeProperty(nso, OrderCodeProperty) as string;
+            if (string.IsNullOrEmpty(orderCode))
+                return "";
+            return orderCode.Substring(17, 1);
+        }
+
+        /// <summary>
+        /// The versions of the node's order-code version letter, or null when the file has no entry for it.
+        /// </summary>
+        public static OrderCodeVersionInfo GetOrderCodeVersionInfo(IPCMNavigatorStructureObject nso)
+        {
+            return GetOrderCodeVersionInfo(nso, GetOrderCodeVersion(nso));
+        }
+
+        /// <summary>
+        /// The versions of the given order-code version letter, or null when the file has no entry for it.
+        /// </summary>
+        public static OrderCodeVersionInfo GetOrderCodeVersionInfo(IPCMNavigatorStructureObject nso, string orderCodeLetter)
+        {
+            if (OrderCodeVersions == null)
+                OrderCodeVersions = ReadOrderCodeVersions();
+            OrderCodeVersionInfo info;
+            OrderCodeVersions.TryGetValue(orderCodeLetter, out info);
+            OrderCodeVersion = info;
+            return info;
+        }
+
+        private static Dictionary<string, OrderCodeVersionInfo> ReadOrderCodeVersions()
+        {
+            Dictionary<string, OrderCodeVersionInfo> versions = new Dictionary<string, OrderCodeVersionInfo>();
+            string file = Path.Combine(GetApplicationDesignsDirectory(), OrderCodeVersionsFile);
+            if (!File.Exists(file))
+                return versions;
+            XmlDocument document = new XmlDocument();
+            document.Load(file);
+            foreach (XmlElement entry in document.SelectNodes("/OrderCodeVersions/OrderCodeVersion"))
+            {
+                versions[entry.GetAttribute("Letter")] = new OrderCodeVersionInfo(entry.GetAttribute("ConPackVersion"), entry.GetAttribute("IEDVersion"));
+            }
+            return versions;
+        }
+
+        /// <summary>
+        /// &lt;root&gt;/Application Designs for the plug-in at &lt;root&gt;/PCMFrame/Bin/Tiger.dll.
+        /// </summary>
+        internal static string GetApplicationDesignsDirectory()
+        {
+            string root = Directory.GetParent(typeof(ConPackUtilities).Assembly.Location).Parent.Parent.FullName;
+            return Path.Combine(root, TigerObject.APPLICATION_DESIGNS_PATH);
+        }
+
+        #endregion
+
+        #region Node properties
+
+        /// <summary>
+        /// The node's application design file. A relative value is taken relative to "Application Designs".
+        /// Throws when neither the node nor an ancestor has one (callers then fall back to their default file).
+        /// </summary>
+        public static string GetADFilePath(IPCMNavigatorStructureObject nso)
+        {
+            return GetFilePath(nso, ADFileProperty);
+        }
+
+        public static void SetADFilePath(IPCMNavigatorStructureObject nso, string path)
+        {
+            SetNodeProperty(nso, ADFileProperty, typeof(string), path);
+        }
+
+        /// <summary>
+        /// The node's device file, with the same rules as GetADFilePath.
+        /// </summary>
+        public static string GetDeviceFilePath(IPCMNavigatorStructureObject nso)
+        {
+            return GetFilePath(nso, DeviceFileProperty);
+        }
+
+        public static void SetDeviceFilePath(IPCMNavigatorStructureObject nso, string path)
+        {
+            SetNodeProperty(nso, DeviceFileProperty, typeof(string), path);
+        }
+
+        /// <summary>
+        /// The internal language name ("Language Support" folder, e.g. "EN"); "EN" when the node has none.
+        /// </summary>
+        public static string GetLanguage(IPCMNavigatorStructureObject nso)
+        {
+            object language = GetNodeProperty(nso, LanguageProperty);
+            return language == null ? "EN" : language.ToString();
+        }
+
+        /// <summary>
+        /// The standard folder name ("IEC", "ANSI" or "IEC61850"); "IEC" when the node has none.
+        /// </summary>
+        public static string GetStandard(IPCMNavigatorStructureObject nso)
+        {
+            object standard = GetNodeProperty(nso, StandardProperty);
+            return standard == null ? "IEC" : standard.ToString();
+        }
+
+        /// <summary>
+        /// Sets the flag that a common read/write is running on the node.
+        /// </summary>
+        public static void SetCRWOngoing(IPCMNavigatorStructureObject nso, bool ongoing)
+        {
+            SetNodeProperty(nso, CRWOngoingProperty, typeof(bool), ongoing);
+        }
+
+        private static string GetFilePath(IPCMNavigatorStructureObject nso, string property)
+        {
+            IPCMNavigatorStructureObject owner = FindNodeWithProperty(nso, property);
+            if (owner == null)
+                throw new InvalidOperationException(nso.Caption + " has no " + property + ".");
+            return Path.Combine(GetApplicationDesignsDirectory(), (string)owner.Dso.GetPropertyValue(property));
+        }
+
+        // The value from the node or its nearest ancestor that has the property; null if none has.
+        private static object GetNodeProperty(IPCMNavigatorStructureObject nso, string property)
+        {
+            IPCMNavigatorStructureObject owner = FindNodeWithProperty(nso, property);
+            return owner == null ? null : owner.Dso.GetPropertyValue(property);
+        }
+
+        private static IPCMNavigatorStructureObject FindNodeWithProperty(IPCMNavigatorStructureObject nso, string property)
+        {
+            while (nso != null && !nso.Dso.HasProperty(property))
+                nso = nso.GetParent();
+            return nso;
+        }
+
+        // Sets the property on the node itself, creating it first when the node lacks it.
+        private static void SetNodeProperty(IPCMNavigatorStructureObject nso, string property, Type type, object value)
+        {
+            if (!nso.Dso.HasProperty(property))
+                nso.Dso.CreatePropertySpec(new PropertySpec(property, type));
+            nso.Dso.SetPropertyValue(property, value);
+        }
+
+        #endregion
+
+        #region Navigation
+
+        /// <summary>
+        /// The node itself or its nearest ancestor of the given type; null if there is none.
+        /// </summary>
+        public static IPCMNavigatorStructureObject GetParentNso(IPCMNavigatorStructureObject nso, DataStructureObjectType type)
+        {
+            while (nso != null && nso.Dso.DataStructureObjectType != type)
+                nso = nso.GetParent();
+            return nso;
+        }
+
+        /// <summary>
+        /// All descendants of the node that are of the given type, parents before their children.
+        /// </summary>
+        public static List<IPCMNavigatorStructureObject> GetChildNsos(IPCMNavigatorStructureObject nso, DataStructureObjectType type)
+        {
+            List<IPCMNavigatorStructureObject> found = new List<IPCMNavigatorStructureObject>();
+            IPCMNavigatorStructureObject[] children = nso.GetAllNodesOnObject();
+            if (children == null)
+                return found;
+            foreach (IPCMNavigatorStructureObject child in children)
+            {
+                if (child.Dso.DataStructureObjectType == type)
+                    found.Add(child);
+                found.AddRange(GetChildNsos(child, type));
+            }
+            return found;
+        }
+
+        #endregion
+
+        #region Languages
+
+        /// <summary>
+        /// Culture name for an internal language name, e.g. "en" or "EN" gives "en-US".
+        /// </summary>
+        public static string Map_to_CultureInfoName(string internalLanguageName)
+        {
+            return CultureInfo.CreateSpecificCulture(internalLanguageName).Name;
+        }
+
+        /// <summary>
+        /// Internal language name (the "Language Support" folder) for a culture, e.g. en-US gives "EN";
+        /// empty for a null culture.
+        /// </summary>
+        public static string Map_to_InternalLanguageName(CultureInfo culture)
+        {
+            if (culture == null)
+                return "";
+            return culture.TwoLetterISOLanguageName.ToUpperInvariant();
+        }
+
+        #endregion
+
+        #region Files
+
+        /// <summary>
+        /// Decompresses a gzip file next to it, without its last extension ("a.xml.gz" gives "a.xml").
+        /// Returns false when the file cannot be decompressed.
+        /// </summary>
+        public static bool GZipDecompress(string fileName, out string newFileName)
+        {
+            newFileName = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName));
+            try
+            {
+                using (FileStream input = File.OpenRead(fileName))
+                using (GZipStream unzip = new GZipStream(input, CompressionMode.Decompress))
+                using (FileStream output = File.Create(newFileName))
+                {
+                    unzip.CopyTo(output);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        #endregion
+
+        #region Not yet written
+
+        public static string GetTypeNameWithGuid(Guid typeGuid, IPCMNavigatorStructureObject iedNso, bool flag, string revision)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static bool ContainsSpecialParameters(string parameterXml)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void HideSpecialParameters(IPCMNavigatorStructureObject nso, XmlDocument doc)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static bool IsRequiredToFixMonitoringMenu(IPCMNavigatorStructureObject iedNso)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool PopulateCDSWithPreConfiguration(IPCMNavigatorStructureObject nso, List<string> requestedInstances, string iedType, object arg4, object arg5, bool flag1, bool flag2)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void CreateHWModules(IPCMNavigatorStructureObject nso, List<string> requestedInstances, string iedType)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void StoreCDS(IPCMNavigatorStructureObject nso)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Dictionary<string, List<string>> GetSourceSignalsListFromPDS(IPCMNavigatorStructureObject iedNso)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool SynchronizeFunctions(IPCMNavigatorStructureObject iedNso)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<string> ReadSatelliteSldFiles(IPCMNavigatorStructureObject nso, ref CommunicationHelper comHelper, string userName, string password)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool ReadDisplayConfigurationFromFile(IPCMNavigatorStructureObject nso, object lhmiDisplay, IIED ied, string fileName, bool flag, List<string> satellites)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool DoWriteDisplayConfigurationToIED(IPCMNavigatorStructureObject nso, object lhmiDisplay, IIED ied, bool flag)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger
+{
+    /// <summary>
+    /// Migrates an IED configuration between versions.
+    /// </summary>
+    public interface IIEDConfigurationMigration
+    {
+    }
+}
