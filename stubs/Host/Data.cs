@@ -170,6 +170,9 @@ namespace DRAVEVIO.PCM.Data
 
         public PropertySpecTable GetPropertyTable() => new PropertySpecTable(_entries.Select(e => e.Spec));
 
+        /// <summary>The table that holds the property, or null (for the host's property grid).</summary>
+        public string GetPropertyTableName(string name) => Find(name)?.Table;
+
         private Entry Find(string name) => _entries.FirstOrDefault(e => e.Spec.Name == name);
 
         private Entry Find(string name, string table) => _entries.FirstOrDefault(e => e.Spec.Name == name && e.Table == table);
