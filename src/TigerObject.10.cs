@@ -528,7 +528,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             string resFilesDir = "";
             // The two-letter prefix is tried first ("fi-FI" gives "fi"), then the full culture
             // name, then EN with a warning.
-            resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), actualCulture.Name.Substring(0, 2));
+            resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), actualCulture.Name.Substring(0, 2).ToUpperInvariant());
             if (!Directory.Exists(resFilesDir))
                 resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), actualCulture.Name);
 
@@ -690,7 +690,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 standard = currentCulture.Name;
             string workingDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), standard);
             if (!Directory.Exists(workingDir) && standard.Length > 1)
-                standard = standard.Substring(0, 2);
+                standard = standard.Substring(0, 2).ToUpperInvariant();
             // A null culture, or a name shorter than two characters such as the invariant
             // culture's empty name, returns name unchanged after a warning.
             if (currentCulture != null && currentCulture.Name != null && standard.Length > 1)
