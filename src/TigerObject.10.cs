@@ -801,7 +801,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 curr_ad_doc_file_name_2 = "t_conf_2";
                 if (splitResults.Length > 0) curr_ad_doc_file_name = splitResults[splitResults.Length - 1].ToUpperInvariant().Trim();
 
-                splitResults = pathToADdoc.Split('\\');
+                splitResults = pathToADdoc.Split('\\', '/');
                 if (splitResults.Length > 0) curr_ad_doc_file_name_2 = splitResults[splitResults.Length - 1].ToUpperInvariant().Trim();
 
                 if (curr_ad_doc_file_name != curr_ad_doc_file_name_2)

@@ -1,7 +1,9 @@
-// Stand-in for the host framework (not the real host): data structure objects, property specs and the project data server.
+// Stand-in for the host framework (not the real host): data structure objects, property specs, the property bag
+// and enumerated values of the property grid, and the project data server.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.Data.Events;
@@ -200,8 +202,11 @@ namespace DRAVEVIO.PCM.Data
         }
     }
 
-    /// <summary>The object a property grid shows for a data structure object.</summary>
-    public class PropertyBag
+    /// <summary>
+    /// The type descriptor a property grid shows for a data structure object: one property per spec of
+    /// its property table, with the spec's attributes, read from and written to the owner.
+    /// </summary>
+    public class PropertyBag : CustomTypeDescriptor
     {
         public PropertyBag(IDataStructureObject owner)
         {
@@ -209,6 +214,52 @@ namespace DRAVEVIO.PCM.Data
         }
 
         public IDataStructureObject Owner { get; }
+
+        public override PropertyDescriptorCollection GetProperties() => GetProperties(null);
+
+        public override PropertyDescriptorCollection GetProperties(Attribute[] attributes)
+        {
+            return new PropertyDescriptorCollection(Owner.GetPropertyTable().Properties.Cast<PropertySpec>()
+                .Select(spec => (PropertyDescriptor)new SpecDescriptor(Owner, spec))
+                .Where(p => attributes == null || p.Attributes.Contains(attributes)).ToArray());
+        }
+
+        public override object GetPropertyOwner(PropertyDescriptor pd) => this;
+
+        private class SpecDescriptor : PropertyDescriptor
+        {
+            private readonly IDataStructureObject _owner;
+            private readonly PropertySpec _spec;
+
+            public SpecDescriptor(IDataStructureObject owner, PropertySpec spec)
+                : base(spec.Name, spec.Attributes)
+            {
+                _owner = owner;
+                _spec = spec;
+            }
+
+            public override Type ComponentType => typeof(PropertyBag);
+
+            public override bool IsReadOnly => false;
+
+            public override Type PropertyType => _spec.Type;
+
+            public override bool CanResetValue(object component) => false;
+
+            public override object GetValue(object component) => _owner.GetPropertyValue(_spec.Name);
+
+            public override void ResetValue(object component)
+            {
+            }
+
+            public override void SetValue(object component, object value)
+            {
+                _owner.SetPropertyValue(_spec.Name, value);
+                OnValueChanged(component, EventArgs.Empty);
+            }
+
+            public override bool ShouldSerializeValue(object component) => false;
+        }
     }
 
     /// <summary>One choice of an enumerated property.</summary>
