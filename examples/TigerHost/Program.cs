@@ -41,9 +41,11 @@ namespace TigerHost
                 return 2;
             }
             Load(args[0]);
+            StartAutoAnswer();
             try
             {
                 command.Invoke(null, new object[] { args.Skip(2).ToArray() });
+                RunWindows();
             }
             catch (TargetInvocationException ex)
             {
