@@ -24,15 +24,15 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MinimizeBox = false;
             MaximizeBox = false;
-            ClientSize = new System.Drawing.Size(320, 110);
+            ClientSize = new System.Drawing.Size(320, 160);
 
             Label keyLabel = new Label { Text = "IED name:", Location = new System.Drawing.Point(10, 12), AutoSize = true };
             keyBox.SetBounds(90, 10, 220, 20);
-            messageLabel.SetBounds(10, 40, 300, 32);
+            messageLabel.SetBounds(10, 40, 300, 80);
 
-            Button okButton = new Button { Text = "OK", Location = new System.Drawing.Point(150, 78) };
+            Button okButton = new Button { Text = "OK", Location = new System.Drawing.Point(150, 128) };
             okButton.Click += OkClick;
-            Button cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new System.Drawing.Point(235, 78) };
+            Button cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new System.Drawing.Point(235, 128) };
             AcceptButton = okButton;
             CancelButton = cancelButton;
 
