@@ -289,6 +289,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             catch (Exception e)
             {
                 new PCMToolMessage("Failed to get number of fault records! " + e.Message + " " + e.StackTrace, Category.Error);
+                comH.EndSession();
                 throw e;
             }
 

@@ -69,6 +69,7 @@ namespace TigerHost
             };
             Kernel.AddServiceTool("ConfigurationDataServer", new ConfigurationDataServer());
             Kernel.AddServiceTool("ParameterDataServer", new ParameterDataServer());
+            Kernel.AddServiceTool("CommunicationServer", new CommunicationServer(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(projectFile)), project.GetAttribute("devices"))));
             Kernel.AddToolDescriptor("UMS", new PCMUserManagement { ShowWizards = project.GetAttribute("showWizards") == "true" });
             var nodes = new Dictionary<string, PCMNavigatorStructureObject>();
             foreach (XmlElement s in project.SelectNodes("Structure"))
@@ -129,6 +130,10 @@ namespace TigerHost
                     dso.SetPropertyValue(spec.Name, Convert.ChangeType(p.GetAttribute("value"), valueType));
             }
             var node = new PCMNavigatorStructureObject(Kernel, descriptor, dso, e.GetAttribute("caption"), Guid.NewGuid());
+            foreach (XmlElement p in e.SelectNodes("Parameter"))
+                ((ParameterDataServer)Kernel.GetServiceTool("ParameterDataServer")).GetEditedParameter(node, p.GetAttribute("name"), true).SetValue(p.GetAttribute("value"));
+            if (type == DataStructureObjectType.DSO_IED)
+                ((ConfigurationDataServer)Kernel.GetServiceTool("ConfigurationDataServer")).SetRootIEDObject(node, new IEDObject());
             nodes[node.Caption] = node;
             return node;
         }

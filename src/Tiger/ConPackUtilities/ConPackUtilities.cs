@@ -256,10 +256,16 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
             try
             {
                 using (FileStream input = File.OpenRead(fileName))
-                using (GZipStream unzip = new GZipStream(input, CompressionMode.Decompress))
-                using (FileStream output = File.Create(newFileName))
                 {
-                    unzip.CopyTo(output);
+                    // Only a file with the gzip signature is decompressed, so no other file is overwritten.
+                    if (input.ReadByte() != 0x1f || input.ReadByte() != 0x8b)
+                        return false;
+                    input.Position = 0;
+                    using (GZipStream unzip = new GZipStream(input, CompressionMode.Decompress))
+                    using (FileStream output = File.Create(newFileName))
+                    {
+                        unzip.CopyTo(output);
+                    }
                 }
                 return true;
             }
@@ -318,19 +324,49 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Reads the IED's satellite SLD files "Satellite1.sld", "Satellite2.sld", ... up to the first one the IED
+        /// does not give, into a temporary folder of the node; returns their local paths.
+        /// </summary>
         public List<string> ReadSatelliteSldFiles(IPCMNavigatorStructureObject nso, ref CommunicationHelper comHelper, string userName, string password)
         {
-            throw new NotImplementedException();
+            List<string> files = new List<string>();
+            string folder = Path.Combine(Path.GetTempPath(), "SLD_" + nso.GuidValue);
+            Directory.CreateDirectory(folder);
+            for (int i = 1; comHelper.ReadFileFromIED(nso, Path.Combine(folder, "Satellite" + i + ".sld"), userName, password, false); i++)
+                files.Add(Path.Combine(folder, "Satellite" + i + ".sld"));
+            return files;
         }
 
+        /// <summary>
+        /// Keeps the display configuration file and the satellite SLD files, as they are, on the IED's LHMI display.
+        /// </summary>
         public bool ReadDisplayConfigurationFromFile(IPCMNavigatorStructureObject nso, object lhmiDisplay, IIED ied, string fileName, bool flag, List<string> satellites)
         {
-            throw new NotImplementedException();
+            LHMIDisplay display = (LHMIDisplay)lhmiDisplay;
+            display.FileName = Path.GetFileName(fileName);
+            display.Configuration = File.ReadAllBytes(fileName);
+            display.Satellites.Clear();
+            foreach (string satellite in satellites)
+                display.Satellites[Path.GetFileName(satellite)] = File.ReadAllBytes(satellite);
+            return true;
         }
 
+        /// <summary>
+        /// Writes the display configuration kept on the LHMI display to the IED as the file it was read from;
+        /// false when nothing was read, the IED is offline or the transfer fails.
+        /// </summary>
         public bool DoWriteDisplayConfigurationToIED(IPCMNavigatorStructureObject nso, object lhmiDisplay, IIED ied, bool flag)
         {
-            throw new NotImplementedException();
+            LHMIDisplay display = (LHMIDisplay)lhmiDisplay;
+            CommunicationHelper comHelper = new CommunicationHelper();
+            if (display.Configuration == null || comHelper.IsDeviceOnline(nso) != true)
+                return false;
+            string localFile = Path.Combine(Path.GetTempPath(), display.FileName);
+            File.WriteAllBytes(localFile, display.Configuration);
+            bool written = comHelper.WriteFileToIED(nso, display.FileName, localFile, null, null, true);
+            File.Delete(localFile);
+            return written;
         }
 
         #endregion

@@ -1,0 +1,110 @@
+// Stand-in for the relay (the device, not a real one) and the host's communication service that reaches it:
+// each IED's parameter values and files, loaded from an XML file; in process, no network.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using DRAVEVIO.PCM.PCMInterfaces;
+using DRAVEVIO.PCM.PCMInterfaces.Communication;
+
+namespace DRAVEVIO.PCM.PCMInterfaces.Communication
+{
+    /// <summary>The host's communication service: parameter and file access to the device of an IED node.</summary>
+    public interface IPCMCommunicationServer
+    {
+        /// <summary>True when the node's device answers, false when it is offline, null when the node has none.</summary>
+        bool? IsOnline(IPCMNavigatorStructureObject nso);
+
+        void OpenSession(IPCMNavigatorStructureObject nso);
+
+        void CloseSession(IPCMNavigatorStructureObject nso);
+
+        PCMParameterDescription[] ReadParameters(IPCMNavigatorStructureObject nso, IEnumerable<string> names);
+
+        void WriteParameters(IPCMNavigatorStructureObject nso, IEnumerable<PCMParameterDescription> parameters);
+
+        byte[] ReadFile(IPCMNavigatorStructureObject nso, string path);
+
+        void WriteFile(IPCMNavigatorStructureObject nso, string path, byte[] content);
+    }
+}
+
+namespace DRAVEVIO.PCM.Services
+{
+    /// <summary>
+    /// Communication service over the devices of a file:
+    /// &lt;Devices&gt;&lt;Device ied="caption" online="true"&gt;&lt;Parameter name="" value=""/&gt;&lt;File name=""&gt;text&lt;/File&gt;...
+    /// </summary>
+    public class CommunicationServer : IPCMCommunicationServer
+    {
+        private readonly Dictionary<string, Device> devices = new Dictionary<string, Device>();
+
+        public CommunicationServer(string devicesFile)
+        {
+            var doc = new XmlDocument();
+            doc.Load(devicesFile);
+            foreach (XmlElement d in doc.DocumentElement.SelectNodes("Device"))
+            {
+                var device = new Device { Online = d.GetAttribute("online") == "true" };
+                foreach (XmlElement p in d.SelectNodes("Parameter"))
+                    device.Parameters[p.GetAttribute("name")] = p.GetAttribute("value");
+                foreach (XmlElement f in d.SelectNodes("File"))
+                    device.Files[f.GetAttribute("name")] = Encoding.UTF8.GetBytes(f.InnerText);
+                devices[d.GetAttribute("ied")] = device;
+            }
+        }
+
+        /// <summary>The device of the IED node of that caption, or null.</summary>
+        public Device this[string iedCaption] => devices.TryGetValue(iedCaption, out Device device) ? device : null;
+
+        public bool? IsOnline(IPCMNavigatorStructureObject nso) => this[nso.Caption]?.Online;
+
+        public void OpenSession(IPCMNavigatorStructureObject nso) => Reachable(nso).SessionOpen = true;
+
+        public void CloseSession(IPCMNavigatorStructureObject nso) => Reachable(nso).SessionOpen = false;
+
+        /// <summary>The stored values; a name the device does not have fails the read.</summary>
+        public PCMParameterDescription[] ReadParameters(IPCMNavigatorStructureObject nso, IEnumerable<string> names)
+        {
+            Device device = Reachable(nso);
+            return names.Select(name => device.Parameters.TryGetValue(name, out object value)
+                ? new PCMParameterDescription(name, value)
+                : throw new ArgumentException(nso.Caption + " has no parameter " + name)).ToArray();
+        }
+
+        public void WriteParameters(IPCMNavigatorStructureObject nso, IEnumerable<PCMParameterDescription> parameters)
+        {
+            Device device = Reachable(nso);
+            foreach (PCMParameterDescription p in parameters)
+                device.Parameters[p.Name] = p.Value;
+        }
+
+        public byte[] ReadFile(IPCMNavigatorStructureObject nso, string path)
+        {
+            return Reachable(nso).Files.TryGetValue(path, out byte[] content) ? content : throw new ArgumentException(nso.Caption + " has no file " + path);
+        }
+
+        public void WriteFile(IPCMNavigatorStructureObject nso, string path, byte[] content) => Reachable(nso).Files[path] = content;
+
+        private Device Reachable(IPCMNavigatorStructureObject nso)
+        {
+            Device device = this[nso.Caption];
+            if (device == null || !device.Online)
+                throw new InvalidOperationException(nso.Caption + " is offline");
+            return device;
+        }
+    }
+
+    /// <summary>A relay: online state, communication session, parameter values and files.</summary>
+    public class Device
+    {
+        public bool Online { get; set; }
+
+        public bool SessionOpen { get; set; }
+
+        public Dictionary<string, object> Parameters { get; } = new Dictionary<string, object>();
+
+        public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>();
+    }
+}
