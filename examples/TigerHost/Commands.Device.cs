@@ -20,15 +20,16 @@ namespace TigerHost
             return ((CommunicationServer)Kernel.GetServiceTool("CommunicationServer"))[iedCaption];
         }
 
-        // device <node> <name>: a parameter value or a file of the node's device.
+        // device <node> [<name>]: the node's device, a parameter value or file of it, or (without a name) its files.
         static void Cmd_device(string[] args)
         {
             Device device = DeviceOf(args[0]);
+            string name = args.Length > 1 ? args[1] : "";
             Print("online", device.Online);
-            if (device.Parameters.TryGetValue(args[1], out object value))
-                Print(args[1], value);
-            else if (device.Files.TryGetValue(args[1], out byte[] content))
-                Print(args[1], Encoding.UTF8.GetString(content));
+            if (device.Parameters.TryGetValue(name, out object value))
+                Print(name, value);
+            else if (device.Files.TryGetValue(name, out byte[] content))
+                Print(name, Encoding.UTF8.GetString(content));
             else
                 Print("files", device.Files.Keys);
         }
@@ -76,8 +77,8 @@ namespace TigerHost
         }
 
         /// <summary>
-        /// Answers the modal dialogs that open from now until disposed: a file dialog gets the next file (or is cancelled), a message
-        /// box its first button. The captions and texts of the answered message boxes are kept.
+        /// Answers the modal dialogs that open from now until disposed: a file dialog gets the next file (or is
+        /// cancelled), a message box its first button. The captions and texts of the answered message boxes are kept.
         /// </summary>
         public static DialogAnswers AnswerDialogs(params string[] files)
         {
@@ -110,16 +111,22 @@ namespace TigerHost
                 answered = form;
                 List<Control> controls = Descendants(form).ToList();
                 ComboBox fileName = controls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
-                Button button = fileName == null ? controls.OfType<Button>().First() : (Button)(files.Count > 0 ? form.AcceptButton : form.CancelButton);
-                if (fileName != null && files.Count > 0)
-                    fileName.Text = files.Dequeue();
-                else if (fileName == null)
+                Button button;
+                if (fileName == null)
                 {
-                    // Mono's message box keeps its text in this field.
+                    // A message box; Mono's keeps its text in this field.
                     object text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
                     MessageBoxes.Add(form.Text + ": " + text);
                     Console.WriteLine("message box: " + form.Text + ": " + text);
+                    button = controls.OfType<Button>().First();
                 }
+                else if (files.Count > 0)
+                {
+                    fileName.Text = files.Dequeue();
+                    button = (Button)form.AcceptButton;
+                }
+                else
+                    button = (Button)form.CancelButton;
                 // Clicked after this tick returns, so that a dialog the click opens is answered too.
                 form.BeginInvoke((Action)button.PerformClick);
             }
