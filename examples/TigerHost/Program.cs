@@ -70,6 +70,8 @@ namespace TigerHost
             Kernel.AddServiceTool("ConfigurationDataServer", new ConfigurationDataServer());
             Kernel.AddServiceTool("ParameterDataServer", new ParameterDataServer());
             Kernel.AddToolDescriptor("UMS", new PCMUserManagement { ShowWizards = project.GetAttribute("showWizards") == "true" });
+            foreach (XmlElement t in project.SelectNodes("ObjectType"))
+                Kernel.AddObjectTypeDescriptor(new PCMObjectTypeDescriptor(t.GetAttribute("name"), (DataStructureObjectType)Enum.Parse(typeof(DataStructureObjectType), t.GetAttribute("dsoType"))));
             var nodes = new Dictionary<string, PCMNavigatorStructureObject>();
             foreach (XmlElement s in project.SelectNodes("Structure"))
             {
@@ -129,6 +131,8 @@ namespace TigerHost
                     dso.SetPropertyValue(spec.Name, Convert.ChangeType(p.GetAttribute("value"), valueType));
             }
             var node = new PCMNavigatorStructureObject(Kernel, descriptor, dso, e.GetAttribute("caption"), Guid.NewGuid());
+            foreach (XmlElement signal in e.SelectNodes("SourceSignal"))
+                ((ParameterDataServer)Kernel.GetServiceTool("ParameterDataServer")).AddSourceSignal(node, signal.GetAttribute("source"), signal.GetAttribute("target"));
             nodes[node.Caption] = node;
             return node;
         }

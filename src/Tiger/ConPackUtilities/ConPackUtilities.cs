@@ -295,27 +295,90 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
 
         public bool PopulateCDSWithPreConfiguration(IPCMNavigatorStructureObject nso, List<string> requestedInstances, string iedType, object arg4, object arg5, bool flag1, bool flag2)
         {
-            throw new NotImplementedException();
+            // Creates each requested instance (hardware module or function, e.g. LD0.XGGIO120 or CSWI1) in
+            // the CDS from the node's type data. One without a type is reported and makes the result false;
+            // instances the CDS already holds stay as they are. arg4, arg5 and the flags are not used.
+            try
+            {
+                Tiger.CDS.CDSTypeDataDispatcher typeData = new Tiger.CDS.CDSTypeDataDispatcher();
+                typeData.InitializeTypeData(nso);
+                IDictionary<string, string> held = ((DRAVEVIO.PCM.Services.ConfigurationDataServer)nso.Kernel.GetServiceTool("ConfigurationDataServer")).GetInstances(nso);
+                bool complete = true;
+                foreach (string instance in requestedInstances)
+                {
+                    string type = typeData.FindModuleType(instance)?.InternalTypeName ?? typeData.FindFunctionType(instance)?.InternalTypeName;
+                    if (type == null)
+                    {
+                        new DRAVEVIO.PCM.Utility.Exceptions.PCMToolMessage(iedType + " type data has no type for " + instance + ".", DRAVEVIO.PCM.Utility.Logging.Category.Warning, "", nso.Caption);
+                        complete = false;
+                    }
+                    else if (!held.ContainsKey(instance))
+                        held.Add(instance, type);
+                }
+                return complete;
+            }
+            catch (Exception ex)
+            {
+                new DRAVEVIO.PCM.Utility.Exceptions.PCMToolMessage("Populating the CDS failed: " + ex.Message, DRAVEVIO.PCM.Utility.Logging.Category.Error, "", nso.Caption);
+                return false;
+            }
         }
 
         public void CreateHWModules(IPCMNavigatorStructureObject nso, List<string> requestedInstances, string iedType)
         {
-            throw new NotImplementedException();
+            // Creates the hardware module instances in the CDS from the node's type data; throws at the first
+            // instance that is no hardware module there. Instances already held stay as they are.
+            Tiger.CDS.CDSTypeDataDispatcher typeData = new Tiger.CDS.CDSTypeDataDispatcher();
+            typeData.InitializeTypeData(nso);
+            IDictionary<string, string> held = ((DRAVEVIO.PCM.Services.ConfigurationDataServer)nso.Kernel.GetServiceTool("ConfigurationDataServer")).GetInstances(nso);
+            foreach (string instance in requestedInstances)
+            {
+                DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.TypeData.IHardwareModuleType module = typeData.FindModuleType(instance);
+                if (module == null)
+                    throw new ArgumentException(iedType + " type data has no hardware module for " + instance + ".");
+                if (!held.ContainsKey(instance))
+                    held.Add(instance, module.InternalTypeName);
+            }
         }
 
         public void StoreCDS(IPCMNavigatorStructureObject nso)
         {
-            throw new NotImplementedException();
+            ((DRAVEVIO.PCM.Services.ConfigurationDataServer)nso.Kernel.GetServiceTool("ConfigurationDataServer")).Store(nso);
         }
 
         public Dictionary<string, List<string>> GetSourceSignalsListFromPDS(IPCMNavigatorStructureObject iedNso)
         {
-            throw new NotImplementedException();
+            // Source parameter name to the names of the target parameters its value is copied to.
+            return ((DRAVEVIO.PCM.Services.ParameterDataServer)iedNso.Kernel.GetServiceTool("ParameterDataServer")).GetSourceSignals(iedNso);
         }
 
         public bool SynchronizeFunctions(IPCMNavigatorStructureObject iedNso)
         {
-            throw new NotImplementedException();
+            // Brings the CDS application function instances of the IED in line with the logical nodes under
+            // the IED in the plant (product) structure: an instance without a node is removed, a node named
+            // as an application function gets an instance. True when the CDS changed.
+            Tiger.CDS.CDSTypeDataDispatcher typeData = new Tiger.CDS.CDSTypeDataDispatcher();
+            typeData.InitializeTypeData(iedNso);
+            IDictionary<string, string> held = ((DRAVEVIO.PCM.Services.ConfigurationDataServer)iedNso.Kernel.GetServiceTool("ConfigurationDataServer")).GetInstances(iedNso);
+            IPCMNavigatorStructureObject plantIed = iedNso.Kernel.Navigator.GetStructure(DataStructureType.ENUM_PRODUCT_STRUCTURE).GetObject(iedNso.GuidValue);
+            List<string> nodes = GetChildNsos(plantIed, DataStructureObjectType.LogicalNode).ConvertAll(n => n.Caption);
+            bool changed = false;
+            foreach (KeyValuePair<string, string> instance in new List<KeyValuePair<string, string>>(held))
+            {
+                DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.TypeData.IFunctionBlockType function = (DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.TypeData.IFunctionBlockType)typeData.FunctionBlockTypes[instance.Value];
+                if (function != null && !function.IsSystemFunction && !nodes.Contains(instance.Key))
+                    changed |= held.Remove(instance.Key);
+            }
+            foreach (string node in nodes)
+            {
+                DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.TypeData.IFunctionBlockType function = typeData.FindFunctionType(node);
+                if (function != null && !function.IsSystemFunction && !held.ContainsKey(node))
+                {
+                    held.Add(node, function.InternalTypeName);
+                    changed = true;
+                }
+            }
+            return changed;
         }
 
         public List<string> ReadSatelliteSldFiles(IPCMNavigatorStructureObject nso, ref CommunicationHelper comHelper, string userName, string password)

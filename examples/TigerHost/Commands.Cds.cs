@@ -1,0 +1,150 @@
+// Commands of jobs 13, 14, 15 and 24: the configuration data server (CDS), project open and close, edited
+// parameters. `click <node> "Populate CDS" | "Get CDS typedata" | "Add Type Data" <file>` runs without a user:
+// the dialogs of these verbs are answered by code (message boxes with Yes or OK, the file dialog with <file>,
+// the type data window printed and closed).
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DRAVEVIO.PCM.Data.EnumTypes;
+using DRAVEVIO.PCM.PCMInterfaces;
+using DRAVEVIO.PCM.Services;
+
+namespace TigerHost
+{
+    public static partial class Program
+    {
+        static readonly string[] CdsVerbs = { "Populate CDS", "Get CDS typedata", "Add Type Data" };
+
+        // Runs with the other static fields of Program, before the command.
+        static readonly Timer cdsDialogAnswerer = AnswerCdsVerbDialogs();
+
+        static ConfigurationDataServer Cds => (ConfigurationDataServer)Kernel.GetServiceTool("ConfigurationDataServer");
+
+        static ParameterDataServer Pds => (ParameterDataServer)Kernel.GetServiceTool("ParameterDataServer");
+
+        /// <summary>`open-project`: the open hooks and event; then the bays of this type in the logical structure.</summary>
+        static void Cmd_open_project(string[] args)
+        {
+            OpenProject();
+            foreach (IPCMNavigatorStructureObject bay in Kernel.Navigator.GetStructure(DataStructureType.Logical).GetRoot().GetAllNodesOnObject())
+                Print(bay.Caption, "ConPackRevision " + bay.Dso.GetPropertyValue("ConPackRevision") + ", CRWOngoing " + bay.Dso.GetPropertyValue("CRWOngoing"));
+        }
+
+        /// <summary>`close-project [<node> <name> <value>]`: opens and closes the project, then edits the parameter if given.</summary>
+        static void Cmd_close_project(string[] args)
+        {
+            OpenProject();
+            ObjectType.ProjectClose("server", "project", "", HookPhase.Pre);
+            Kernel.ProjectDataServer.RaiseCloseProjectPost();
+            ObjectType.ProjectClose("server", "project", "", HookPhase.Post);
+            Console.WriteLine("project closed");
+            if (args.Length == 3)
+                EditParameter(args);
+        }
+
+        /// <summary>`edit-parameter <node> <name> <value>`: in the opened project, edits the node's parameter and prints the IED's source signal targets.</summary>
+        static void Cmd_edit_parameter(string[] args)
+        {
+            OpenProject();
+            EditParameter(args);
+        }
+
+        /// <summary>`cds <node> [<verb caption>... [<file>]]`: clicks the CDS verbs on the node, then prints the node's CDS instances.</summary>
+        static void Cmd_cds(string[] args)
+        {
+            PCMNavigatorStructureObject node = Node(args[0]);
+            foreach (string verb in args.Skip(1).Where(CdsVerbs.Contains))
+                ObjectType.GetVerbs(node).First(v => v.Text == verb).PerformClick(node);
+            Console.Write(Cds.Print(node));
+        }
+
+        /// <summary>`resync <node> <tool name>`: in the opened project, the CDS asks for a resync of the IED from that tool; then the CDS instances.</summary>
+        static void Cmd_resync(string[] args)
+        {
+            OpenProject();
+            Cds.Raise(new Tool(args[1]), Node(args[0]).GuidValue);
+            Console.Write(Cds.Print(Node(args[0])));
+        }
+
+        static void OpenProject()
+        {
+            ObjectType.ProjectOpen("server", "project", "", HookPhase.Pre);
+            Kernel.ProjectDataServer.RaiseOpenProjectPost();
+            ObjectType.ProjectOpen("server", "project", "", HookPhase.Post);
+        }
+
+        static void EditParameter(string[] args)
+        {
+            PCMNavigatorStructureObject node = Node(args[0]);
+            Pds.GetEditedParameter(node, args[1], true).SetValue(args[2]);
+            IPCMNavigatorStructureObject ied = node;
+            while (ied.Dso.DataStructureObjectType != DataStructureObjectType.IED)
+                ied = ied.GetParent();
+            foreach (var source in Pds.GetSourceSignals(ied))
+                foreach (string target in source.Value)
+                    Print(node.GetParent().Caption + " " + target, Pds.GetEditedParameter(node.GetParent(), target, true).GetValue());
+        }
+
+        /// <summary>A host tool of the given name.</summary>
+        class Tool : IPCMTool
+        {
+            public Tool(string name) => Name = name;
+
+            public string Name { get; }
+        }
+
+        static Timer AnswerCdsVerbDialogs()
+        {
+            string[] line = Environment.GetCommandLineArgs();
+            if (line.Length > 4 && (line[2] == "click" && CdsVerbs.Contains(line[4]) || line[2] == "cds"))
+                return AnswerDialogs(line.Last());
+            return null;
+        }
+
+        /// <summary>The texts of the message boxes and windows the dialog answerer has answered, oldest first.</summary>
+        public static readonly System.Collections.Generic.List<string> AnsweredDialogs = new System.Collections.Generic.List<string>();
+
+        /// <summary>
+        /// Starts a timer that answers the modal dialogs shown while it runs: a message box with Yes (or OK), the
+        /// file dialog with the file (cancelled when there is no such file); any other window's text box is read
+        /// and the window closed. Each text is printed and kept in <see cref="AnsweredDialogs"/>.
+        /// </summary>
+        public static Timer AnswerDialogs(string file)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    RichTextBox text = form.Controls.OfType<RichTextBox>().FirstOrDefault();
+                    if (message != null)
+                    {
+                        Answered("message box: " + message.GetValue(form));
+                        form.DialogResult = form.Controls.OfType<Button>().Any(b => b.Text.Replace("&", "") == "Yes") ? DialogResult.Yes : DialogResult.OK;
+                    }
+                    else if (form.GetType().Name == "DialogForm")
+                    {
+                        bool found = System.IO.File.Exists(file);
+                        form.Controls.OfType<ComboBox>().ElementAt(1).Text = found ? System.IO.Path.GetFullPath(file) : "";
+                        form.Controls.OfType<Button>().First(b => b.Text == (found ? "Open" : "Cancel")).PerformClick();
+                    }
+                    else if (text != null)
+                    {
+                        Answered(text.Text);
+                        form.Close();
+                    }
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        static void Answered(string text)
+        {
+            Console.WriteLine(text);
+            AnsweredDialogs.Add(text);
+        }
+    }
+}
