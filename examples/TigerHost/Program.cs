@@ -73,6 +73,8 @@ namespace TigerHost
             Kernel.AddServiceTool("ParameterDataServer", new ParameterDataServer());
             Kernel.AddServiceTool("CommunicationServer", new CommunicationServer(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(projectFile)), project.GetAttribute("devices"))));
             Kernel.AddToolDescriptor("UMS", new PCMUserManagement { ShowWizards = project.GetAttribute("showWizards") == "true" });
+            foreach (XmlElement t in project.SelectNodes("ObjectType"))
+                Kernel.AddObjectTypeDescriptor(new PCMObjectTypeDescriptor(t.GetAttribute("name"), (DataStructureObjectType)Enum.Parse(typeof(DataStructureObjectType), t.GetAttribute("dsoType"))));
             var nodes = new Dictionary<string, PCMNavigatorStructureObject>();
             foreach (XmlElement s in project.SelectNodes("Structure"))
             {
@@ -136,6 +138,8 @@ namespace TigerHost
                 ((ParameterDataServer)Kernel.GetServiceTool("ParameterDataServer")).GetEditedParameter(node, p.GetAttribute("name"), true).SetValue(p.GetAttribute("value"));
             if (type == DataStructureObjectType.DSO_IED)
                 ((ConfigurationDataServer)Kernel.GetServiceTool("ConfigurationDataServer")).SetRootIEDObject(node, new IEDObject());
+            foreach (XmlElement signal in e.SelectNodes("SourceSignal"))
+                ((ParameterDataServer)Kernel.GetServiceTool("ParameterDataServer")).AddSourceSignal(node, signal.GetAttribute("source"), signal.GetAttribute("target"));
             nodes[node.Caption] = node;
             return node;
         }
