@@ -11,13 +11,13 @@ namespace DRAVEVIO.PCM.PST
     /// <summary>
     /// Type data of one parameter, read from the outer XML of one AD parameter element:
     /// <code>
-    /// &lt;commonSA:Parameter xmlns:commonSA="…" name="LD0.PHPTOC1.StrVal.setMag" caption="key" description="key"
-    ///     dataCategory="Setting" format="0.00" max="40"&gt;…&lt;/commonSA:Parameter&gt;
+    /// &lt;commonSA:Parameter xmlns:commonSA="…" name="LD0.PHPTOC1.StrVal.setMag" caption="StrVal" description="StrVal_desc"
+    ///     dataCategory="NoGroups" format="0.00" max="40"&gt;…&lt;/commonSA:Parameter&gt;
     /// </code>
     /// name gives NativeName (and the first IEC61850Name); dataCategory a ParameterFunction member name (other or no
-    /// value: 0); caption (default: name) and description are keys looked up in the resource manager, the key itself
-    /// being the text when the manager has no entry. Child elements (values, cases) and the cases/nso arguments are not
-    /// used.
+    /// value: 0), except that a parameter with a groupNumber (one setting group's copy) is ACTIVE_SETTING; caption
+    /// (default: name) and description are keys looked up in the resource manager, the key itself being the text when
+    /// there is no manager or no entry. Child elements and the cases/nso arguments are not used.
     /// </summary>
     public class ParameterData : IParameterTypeData_v11
     {
@@ -36,7 +36,9 @@ namespace DRAVEVIO.PCM.PST
             Format = parameter.HasAttribute("format") ? parameter.GetAttribute("format") : null;
             MaximumValue = parameter.HasAttribute("max") ? parameter.GetAttribute("max") : null;
             ParameterFunction category;
-            if (Enum.TryParse(parameter.GetAttribute("dataCategory"), true, out category))
+            if (parameter.HasAttribute("groupNumber"))
+                Category = ParameterFunction.ACTIVE_SETTING;
+            else if (Enum.TryParse(parameter.GetAttribute("dataCategory"), true, out category))
                 Category = category;
             Caption = ResourceText.Get(resourceManager, parameter.HasAttribute("caption") ? parameter.GetAttribute("caption") : NativeName);
             Description = ResourceText.Get(resourceManager, parameter.HasAttribute("description") ? parameter.GetAttribute("description") : null);
@@ -86,15 +88,13 @@ namespace DRAVEVIO.PCM.PST
     /// <summary>
     /// Builds a parameter menu tree from the menu fragment the object type assembles from its AD file:
     /// <code>
-    /// &lt;XMLFrag xmlns:commonSA="…"&gt;&lt;commonSA:Object type="Function"&gt;&lt;commonSA:Name&gt;…&lt;/commonSA:Name&gt;&lt;commonSA:Node id="…" name="…"&gt;…&lt;/commonSA:Node&gt;
-    ///   &lt;commonSA:Menu id="PHPTOC1" name="Settings"&gt;&lt;commonSA:Menu id="…" name="…" /&gt;
-    ///     &lt;commonSA:MenuItem name="StartValue" link="LD0.PHPTOC1.StrVal.setMag" /&gt;&lt;/commonSA:Menu&gt;
-    /// &lt;/commonSA:Object&gt;…&lt;/XMLFrag&gt;
+    /// &lt;XMLFrag xmlns:commonSA="…"&gt;&lt;commonSA:Object type="Function"&gt;&lt;commonSA:Name&gt;…&lt;/commonSA:Name&gt;&lt;commonSA:Node id="…" name="…"/&gt;
+    ///   &lt;commonSA:Menu id="PHPTOC1_Settings" name="Settings"&gt;&lt;commonSA:Menu id="StrVal" name="StrVal" link="LD0.PHPTOC1.StrVal.setMag"/&gt;
+    ///   &lt;/commonSA:Menu&gt;&lt;/commonSA:Object&gt;&lt;commonSA:Object type="FUNCTIONGROUP"&gt;…&lt;/commonSA:Object&gt;&lt;/XMLFrag&gt;
     /// </code>
-    /// The root entry stands for the document element, with caption "". Every Menu element and every element with a
-    /// link attribute becomes an entry under the nearest such ancestor (other elements are looked through): Name is its
-    /// name attribute (else link), Caption the text of its caption attribute (else name) as a resource key, falling back
-    /// to the key itself, and LinkedParameter its link attribute.
+    /// The root entry stands for the document element, with caption "". Every Menu element becomes an entry under the
+    /// entry of its nearest Menu ancestor (other elements are looked through): Name is its id (else name), Caption the
+    /// resource text of its name (else the name itself), LinkedParameter its link attribute (null for a sub-menu).
     /// </summary>
     public class MenuBuilder
     {
@@ -115,13 +115,13 @@ namespace DRAVEVIO.PCM.PST
                 XmlElement child = node as XmlElement;
                 if (child == null)
                     continue;
-                if (child.LocalName != "Menu" && !child.HasAttribute("link"))
+                if (child.LocalName != "Menu")
                 {
                     AddEntries(menu, child, resourceManager);
                     continue;
                 }
-                ParameterMenu entry = new ParameterMenu(child.HasAttribute("name") ? child.GetAttribute("name") : child.GetAttribute("link"));
-                entry.Caption = ResourceText.Get(resourceManager, child.HasAttribute("caption") ? child.GetAttribute("caption") : entry.Name);
+                ParameterMenu entry = new ParameterMenu(child.HasAttribute("id") ? child.GetAttribute("id") : child.GetAttribute("name"));
+                entry.Caption = ResourceText.Get(resourceManager, child.GetAttribute("name"));
                 entry.LinkedParameter = child.HasAttribute("link") ? child.GetAttribute("link") : null;
                 entry.Parent = menu;
                 menu.addMenu(entry);

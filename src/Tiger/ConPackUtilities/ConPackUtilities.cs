@@ -32,6 +32,16 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
         public const string OrderCodeVersionsFile = "OrderCodeVersions.xml";
 
         /// <summary>
+        /// The complete application design file of a design version folder.
+        /// </summary>
+        public const string CompleteDesignFile = "pc00_complete.xml";
+
+        /// <summary>
+        /// The active setting group parameter; its range depends on the IED's number of setting groups.
+        /// </summary>
+        public const string ActiveSettingGroupParameter = "LD0.LLN0.SGCB.ActSG";
+
+        /// <summary>
         /// The entries of the order-code versions file by letter; read again when set to null.
         /// </summary>
         public static Dictionary<string, OrderCodeVersionInfo> OrderCodeVersions { get; set; }
@@ -106,10 +116,14 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
 
         /// <summary>
         /// The node's application design file. A relative value is taken relative to "Application Designs".
-        /// Throws when neither the node nor an ancestor has one (callers then fall back to their default file).
+        /// Without one on the node or an ancestor, the complete design of the node's order-code version
+        /// (&lt;ConPack_Version&gt;/pc00_complete.xml); throws when there is no order-code version information
+        /// either (callers then fall back to their default file).
         /// </summary>
         public static string GetADFilePath(IPCMNavigatorStructureObject nso)
         {
+            if (FindNodeWithProperty(nso, ADFileProperty) == null && GetOrderCodeVersionInfo(nso) != null)
+                return Path.Combine(Path.Combine(GetApplicationDesignsDirectory(), GetOrderCodeVersionInfo(nso).ConPack_Version), CompleteDesignFile);
             return GetFilePath(nso, ADFileProperty);
         }
 
@@ -273,24 +287,57 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
 
         #region Not yet written
 
-        public static string GetTypeNameWithGuid(Guid typeGuid, IPCMNavigatorStructureObject iedNso, bool flag, string revision)
+        /// <summary>
+        /// The FunctionID form "&lt;Node name&gt;+&lt;Name&gt;" (only the Node name when withName is false) of the
+        /// FUNCTION object in the IED's AD file whose Node has the guid and, for a non-empty revision, whose Name
+        /// ends with "_&lt;revision&gt;". Throws when there is none.
+        /// </summary>
+        public static string GetTypeNameWithGuid(Guid typeGuid, IPCMNavigatorStructureObject iedNso, bool withName, string revision)
         {
-            throw new NotImplementedException();
+            XmlDocument ad = new XmlDocument();
+            ad.Load(GetADFilePath(iedNso));
+            foreach (XmlElement node in XMLHandler.GetXPathNodes(ad, "//commonSA:Object[@type='FUNCTION']/commonSA:Node"))
+            {
+                Guid guid;
+                string name = node.ParentNode["Name", node.NamespaceURI].InnerText;
+                if (Guid.TryParse(node.GetAttribute("guid"), out guid) && guid == typeGuid
+                    && (string.IsNullOrEmpty(revision) || name.EndsWith("_" + revision)))
+                    return withName ? node.GetAttribute("name") + "+" + name : node.GetAttribute("name");
+            }
+            throw new InvalidOperationException("No function with guid " + typeGuid + " in " + iedNso.Caption + ".");
         }
 
+        /// <summary>
+        /// Whether the parameter XML holds a parameter whose range depends on the IED (the active setting group).
+        /// </summary>
         public static bool ContainsSpecialParameters(string parameterXml)
         {
-            throw new NotImplementedException();
+            return parameterXml.Contains(ActiveSettingGroupParameter);
         }
 
+        /// <summary>
+        /// Hides the setting groups the node's IED does not have: the maximum of each active setting group
+        /// parameter in the document is lowered to the IED's number of setting groups.
+        /// </summary>
         public static void HideSpecialParameters(IPCMNavigatorStructureObject nso, XmlDocument doc)
         {
-            throw new NotImplementedException();
+            foreach (XmlElement parameter in XMLHandler.GetXPathNodes(doc, "//commonSA:Parameter[@name='" + ActiveSettingGroupParameter + "'][@max]"))
+            {
+                int groups = TigerObject.GetNumberOfSettingGroups(nso);
+                if (int.Parse(parameter.GetAttribute("max")) > groups)
+                    parameter.SetAttribute("max", groups.ToString());
+            }
         }
 
+        /// <summary>
+        /// Whether the IED's AD file has the combined monitoring menus (binary input and output values) that
+        /// the monitoring functions' menus must be cut from.
+        /// </summary>
         public static bool IsRequiredToFixMonitoringMenu(IPCMNavigatorStructureObject iedNso)
         {
-            throw new NotImplementedException();
+            XmlDocument ad = new XmlDocument();
+            ad.Load(GetADFilePath(iedNso));
+            return XMLHandler.GetXPathNodes(ad, "//commonSA:Menu[@id='STD_Binary_input_values' or @id='STD_Binary_output_values']").Count > 0;
         }
 
         public bool PopulateCDSWithPreConfiguration(IPCMNavigatorStructureObject nso, List<string> requestedInstances, string iedType, object arg4, object arg5, bool flag1, bool flag2)
