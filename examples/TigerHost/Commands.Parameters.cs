@@ -23,6 +23,8 @@ namespace TigerHost
             IParameterTypeData[] parameters = ObjectType.GetParametersForLNs(Node(args[0]), out folder);
             Print("resource folder", folder);
             PrintParameters(parameters);
+            // Both readers keep their results in the same per-IED cache: release it so the texts are read.
+            ObjectType.ReleaseTypedataReferences(Node(args[0]));
             Console.WriteLine("-- language mapped");
             PrintParameters(ObjectType.GetLanguageMappedParametersForLNs(Node(args[0]), out folder));
         }
