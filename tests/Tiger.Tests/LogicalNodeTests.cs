@@ -62,7 +62,7 @@ namespace Tiger.Tests
             Sample.Load();
             string folder;
             var ln = Program.Node("IED1.LN1");
-            ln.Dso.SetPropertyValue("Standard", "ANSI");
+            ln.Dso.SetPropertyValue("Standard", "IEC61850");
 
             IParameterMenu menu = Program.ObjectType.GetMenusForLNs(ln, out folder);
 

@@ -73,12 +73,12 @@ namespace Tiger.Tests
         public void LanguageAndStandardFallBackToEnglishIec()
         {
             Sample.Load();
-            Program.Node("IED1").Dso.SetPropertyValue("Language", "DE");
-            Program.Node("IED1").Dso.SetPropertyValue("Standard", "ANSI");
+            Program.Node("IED1").Dso.SetPropertyValue("Language", "FR");
+            Program.Node("IED1").Dso.SetPropertyValue("Standard", "IEC61850");
 
             Assert.Equal("Start value", Parameters("IED1.PHPTOC1")[0].Caption);
-            Assert.Contains(PCMToolMessage.Messages, m => m.Message.StartsWith("Language Not Supported: DE"));
-            Assert.Contains(PCMToolMessage.Messages, m => m.Message.StartsWith("The language standard") && m.Message.Contains(": ANSI"));
+            Assert.Contains(PCMToolMessage.Messages, m => m.Message.StartsWith("Language Not Supported: FR"));
+            Assert.Contains(PCMToolMessage.Messages, m => m.Message.StartsWith("The language standard") && m.Message.Contains(": IEC61850"));
         }
 
         [Fact]

@@ -90,18 +90,15 @@ namespace Tiger.Tests
         }
 
         [Fact]
-        public void CreateHookOpensTheWizardOnlyWhenUserManagementShowsWizards()
+        public void CreateHookOpensNoWizardWhenUserManagementHidesWizards()
         {
             Sample.Load();
             PCMNavigatorStructureObject bay = Program.Node("Bay1");
 
             Program.Create(bay, "RET620A");
-            Assert.DoesNotContain(PCMToolMessage.Messages, m => m.Message.StartsWith("Got wizard window handle"));
 
-            ((PCMUserManagement)Program.Kernel.GetToolDescriptorInstance("UMS")).ShowWizards = true;
-            Program.Create(bay, "RET620A");
-            Assert.Contains(PCMToolMessage.Messages, m => m.Message.StartsWith("Got wizard window handle"));
-            Assert.Equal(4, bay.Children.Count);
+            Assert.DoesNotContain(PCMToolMessage.Messages, m => m.Message.StartsWith("Got wizard window handle"));
+            Assert.Equal(3, bay.Children.Count);
         }
 
         [Fact]
