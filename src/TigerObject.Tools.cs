@@ -35,7 +35,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
         /// <summary>
         /// Gives the IED back the state a finished LD file leaves it in: fault record row 1 selected,
-        /// configuration edit off. A failure is reported, not thrown, so that the caller can end the session.
+        /// configuration edit off. A failure is reported, not thrown, so that the caller can disconnect.
         /// </summary>
         private void SetParameterAccess(CommunicationHelper comH, IPCMNavigatorStructureObject iedNso)
         {

@@ -1,7 +1,6 @@
 // Commands of jobs 13, 14, 15 and 24: the configuration data server (CDS), project open and close, edited
-// parameters. `click <node> "Populate CDS" | "Get CDS typedata" | "Add Type Data" <file>` runs without a user:
-// the dialogs of these verbs are answered by code (message boxes with Yes or OK, the file dialog with <file>,
-// the type data window printed and closed).
+// parameters. `cds <node> <verb>... [<file>]` clicks the CDS verbs without a user: their dialogs are answered
+// by code (message boxes with Yes or OK, the file dialog with <file>, the type data window printed and closed).
 using System;
 using System.Linq;
 using System.Reflection;
@@ -15,9 +14,6 @@ namespace TigerHost
     public static partial class Program
     {
         static readonly string[] CdsVerbs = { "Populate CDS", "Get CDS typedata", "Add Type Data" };
-
-        // Runs with the other static fields of Program, before the command.
-        static readonly Timer cdsDialogAnswerer = AnswerCdsVerbDialogs();
 
         static ConfigurationDataServer Cds => (ConfigurationDataServer)Kernel.GetServiceTool("ConfigurationDataServer");
 
@@ -54,8 +50,9 @@ namespace TigerHost
         static void Cmd_cds(string[] args)
         {
             PCMNavigatorStructureObject node = Node(args[0]);
-            foreach (string verb in args.Skip(1).Where(CdsVerbs.Contains))
-                ObjectType.GetVerbs(node).First(v => v.Text == verb).PerformClick(node);
+            using (AnswerDialogs(args.Skip(1).Where(a => !CdsVerbs.Contains(a)).ToArray()))
+                foreach (string verb in args.Skip(1).Where(CdsVerbs.Contains))
+                    ObjectType.GetVerbs(node).First(v => v.Text == verb).PerformClick(node);
             Console.Write(Cds.Print(node));
         }
 
@@ -92,59 +89,6 @@ namespace TigerHost
             public Tool(string name) => Name = name;
 
             public string Name { get; }
-        }
-
-        static Timer AnswerCdsVerbDialogs()
-        {
-            string[] line = Environment.GetCommandLineArgs();
-            if (line.Length > 4 && (line[2] == "click" && CdsVerbs.Contains(line[4]) || line[2] == "cds"))
-                return AnswerDialogs(line.Last());
-            return null;
-        }
-
-        /// <summary>The texts of the message boxes and windows the dialog answerer has answered, oldest first.</summary>
-        public static readonly System.Collections.Generic.List<string> AnsweredDialogs = new System.Collections.Generic.List<string>();
-
-        /// <summary>
-        /// Starts a timer that answers the modal dialogs shown while it runs: a message box with Yes (or OK), the
-        /// file dialog with the file (cancelled when there is no such file); any other window's text box is read
-        /// and the window closed. Each text is printed and kept in <see cref="AnsweredDialogs"/>.
-        /// </summary>
-        public static Timer AnswerDialogs(string file)
-        {
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (sender, e) =>
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    RichTextBox text = form.Controls.OfType<RichTextBox>().FirstOrDefault();
-                    if (message != null)
-                    {
-                        Answered("message box: " + message.GetValue(form));
-                        form.DialogResult = form.Controls.OfType<Button>().Any(b => b.Text.Replace("&", "") == "Yes") ? DialogResult.Yes : DialogResult.OK;
-                    }
-                    else if (form.GetType().Name == "DialogForm")
-                    {
-                        bool found = System.IO.File.Exists(file);
-                        form.Controls.OfType<ComboBox>().ElementAt(1).Text = found ? System.IO.Path.GetFullPath(file) : "";
-                        form.Controls.OfType<Button>().First(b => b.Text == (found ? "Open" : "Cancel")).PerformClick();
-                    }
-                    else if (text != null)
-                    {
-                        Answered(text.Text);
-                        form.Close();
-                    }
-                }
-            };
-            timer.Start();
-            return timer;
-        }
-
-        static void Answered(string text)
-        {
-            Console.WriteLine(text);
-            AnsweredDialogs.Add(text);
         }
     }
 }

@@ -78,7 +78,8 @@ namespace TigerHost
 
         /// <summary>
         /// Answers the modal dialogs that open from now until disposed: a file dialog gets the next file (or is
-        /// cancelled), a message box its first button. The captions and texts of the answered message boxes are kept.
+        /// cancelled), a message box its Yes or OK button (else its first), any other window is read and closed.
+        /// The captions and texts of the answered message boxes and the texts of the closed windows are kept.
         /// </summary>
         public static DialogAnswers AnswerDialogs(params string[] files)
         {
@@ -103,6 +104,9 @@ namespace TigerHost
             /// <summary>"caption: text" of each message box answered so far.</summary>
             public List<string> MessageBoxes { get; } = new List<string>();
 
+            /// <summary>The text of each other window closed so far (its rich text box, else its caption).</summary>
+            public List<string> Windows { get; } = new List<string>();
+
             private void Answer(object sender, EventArgs e)
             {
                 Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && !openBefore.Contains(f));
@@ -112,13 +116,22 @@ namespace TigerHost
                 List<Control> controls = Descendants(form).ToList();
                 ComboBox fileName = controls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
                 Button button;
+                // A message box; Mono's keeps its text in this field.
+                FieldInfo messageText = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (fileName == null && messageText == null)
+                {
+                    RichTextBox text = controls.OfType<RichTextBox>().FirstOrDefault();
+                    Windows.Add(text != null ? text.Text : form.Text);
+                    Console.WriteLine("window: " + Windows.Last());
+                    form.BeginInvoke((Action)form.Close);
+                    return;
+                }
                 if (fileName == null)
                 {
-                    // A message box; Mono's keeps its text in this field.
-                    object text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
-                    MessageBoxes.Add(form.Text + ": " + text);
-                    Console.WriteLine("message box: " + form.Text + ": " + text);
-                    button = controls.OfType<Button>().First();
+                    MessageBoxes.Add(form.Text + ": " + messageText.GetValue(form));
+                    Console.WriteLine("message box: " + MessageBoxes.Last());
+                    List<Button> buttons = controls.OfType<Button>().ToList();
+                    button = buttons.FirstOrDefault(b => b.Text.Replace("&", "") == "Yes" || b.Text == "OK") ?? buttons.First();
                 }
                 else if (files.Count > 0)
                 {

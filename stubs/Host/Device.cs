@@ -16,9 +16,9 @@ namespace DRAVEVIO.PCM.PCMInterfaces.Communication
         /// <summary>True when the node's device answers, false when it is offline, null when the node has none.</summary>
         bool? IsOnline(IPCMNavigatorStructureObject nso);
 
-        void OpenSession(IPCMNavigatorStructureObject nso);
+        void Connect(IPCMNavigatorStructureObject nso);
 
-        void CloseSession(IPCMNavigatorStructureObject nso);
+        void Disconnect(IPCMNavigatorStructureObject nso);
 
         PCMParameterDescription[] ReadParameters(IPCMNavigatorStructureObject nso, IEnumerable<string> names);
 
@@ -60,9 +60,9 @@ namespace DRAVEVIO.PCM.Services
 
         public bool? IsOnline(IPCMNavigatorStructureObject nso) => this[nso.Caption]?.Online;
 
-        public void OpenSession(IPCMNavigatorStructureObject nso) => Reachable(nso).SessionOpen = true;
+        public void Connect(IPCMNavigatorStructureObject nso) => Reachable(nso).Connected = true;
 
-        public void CloseSession(IPCMNavigatorStructureObject nso) => Reachable(nso).SessionOpen = false;
+        public void Disconnect(IPCMNavigatorStructureObject nso) => Reachable(nso).Connected = false;
 
         /// <summary>The stored values; a name the device does not have fails the read.</summary>
         public PCMParameterDescription[] ReadParameters(IPCMNavigatorStructureObject nso, IEnumerable<string> names)
@@ -96,12 +96,12 @@ namespace DRAVEVIO.PCM.Services
         }
     }
 
-    /// <summary>A relay: online state, communication session, parameter values and files.</summary>
+    /// <summary>A relay: online state, connection, parameter values and files.</summary>
     public class Device
     {
         public bool Online { get; set; }
 
-        public bool SessionOpen { get; set; }
+        public bool Connected { get; set; }
 
         public Dictionary<string, object> Parameters { get; } = new Dictionary<string, object>();
 

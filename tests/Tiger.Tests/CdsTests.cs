@@ -22,11 +22,13 @@ namespace Tiger.Tests
 
         static ParameterDataServer Pds => (ParameterDataServer)Program.Kernel.GetServiceTool("ParameterDataServer");
 
-        static void Click(string node, string verb, string file = null)
+        static Program.DialogAnswers Click(string node, string verb, params string[] files)
         {
-            Program.AnsweredDialogs.Clear();
-            using (Program.AnswerDialogs(file))
+            using (Program.DialogAnswers answers = Program.AnswerDialogs(files))
+            {
                 Program.ObjectType.GetVerbs(Program.Node(node)).Single(v => v.Text == verb).PerformClick(Program.Node(node));
+                return answers;
+            }
         }
 
         static void OpenProject()
@@ -39,8 +41,7 @@ namespace Tiger.Tests
         public void PopulateCdsCreatesEachRequestedInstanceOnceFromTheTypeData()
         {
             Sample.Load();
-            Click("IED7", "Populate CDS");
-            Assert.Equal(new[] { "message box: Clicking OK will create HW modules to CDS.\nOnly for development purposes.", "message box: Success :)" }, Program.AnsweredDialogs);
+            Assert.Equal(new[] { "Create HW modules: Clicking OK will create HW modules to CDS.\nOnly for development purposes.", ": Success :)" }, Click("IED7", "Populate CDS").MessageBoxes);
             IDictionary<string, string> held = Cds.GetInstances(Program.Node("IED7"));
             Assert.Equal(18, held.Count);
             Assert.Equal("AIM0006", held["LD0.XGGIO120"]);
@@ -78,10 +79,9 @@ namespace Tiger.Tests
             ConPackUtilities.SetADFilePath(ied, Path.Combine(dir, "device.xml"));
             ConPackUtilities.SetDeviceFilePath(ied, Path.Combine(dir, "device.xml"));
 
-            Click("IED7", "Get CDS typedata");
+            string window = Click("IED7", "Get CDS typedata").Windows.Last();
 
-            Assert.Contains(PCMToolMessage.Messages, m => m.Message == "File access took: 0ms.");
-            string window = Program.AnsweredDialogs.Last();
+            Assert.Contains(PCMToolMessage.Messages, m => m.Message.StartsWith("File access took: "));
             Assert.Contains("Name: H, Desc: half, NumberOfSLots: 2\n\tModuleTypes:\n\tName: BIO,", window);
             Assert.Contains("\tHWModuleType: BIO, Position: X110\n", window);
             Assert.Contains("Name: CSWI1, Desc: Circuit breaker control, InternalTypeName: CSWI1,", window);

@@ -55,11 +55,11 @@ namespace Tiger.Tests
             Assert.Equal("2024-03-05T10:30:15-00:00", records[1].Element("Time").Value);
             Assert.Equal(new[] { "41.2", "120.5", "39.8", "118.7" }, records[1].Element("PhaseA").Elements().Select(e => e.Value));
             Assert.Equal("99.5", records[0].Element("PhaseC").Element("BiasCurrent").Value);
-            // Setting group 1 was made active; row 1 is selected and configuration edit off again; the session ended.
+            // Setting group 1 was made active; row 1 is selected and configuration edit off again; disconnected.
             Assert.Equal(1, device.Parameters["LD0.LLN0.SGCB.EditSG"]);
             Assert.Equal(1, device.Parameters["LD0.FLTMSTA1.SelRow.Oper.ctlVal"]);
             Assert.Equal(0, device.Parameters["LD0.LLN0.SGCB.CnfEdit"]);
-            Assert.False(device.SessionOpen);
+            Assert.False(device.Connected);
             Assert.Contains(PCMToolMessage.Messages, m => m.Message == "100% Ready.");
         }
 
@@ -89,7 +89,7 @@ namespace Tiger.Tests
             // T with phase letter C: four records, the count is not read from the device.
             device.Parameters.Remove("LD0.FLTMSTA1.OpCnt.stVal");
             Assert.Equal(4, CreateLDToolFile(SampleFile("ld-tool.xml"), "HBTBAAAANNBA1BBN1C").Count);
-            Assert.False(device.SessionOpen);
+            Assert.False(device.Connected);
         }
 
         [Fact]
@@ -102,7 +102,7 @@ namespace Tiger.Tests
             device.Online = false;
             Assert.Equal(new[] { "IED is offline: IED2." }, Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")));
 
-            // A fault record the device cannot give: access restored, session ended, no file.
+            // A fault record the device cannot give: access restored, disconnected, no file.
             device.Online = true;
             device.Parameters["LD0.LLN0.SGCB.CnfEdit"] = 1;
             device.Parameters.Remove("LD0.FLTMSTA1.RstAmpsC.mag.f");
@@ -110,12 +110,12 @@ namespace Tiger.Tests
                 Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")));
             Assert.Equal(1, device.Parameters["LD0.FLTMSTA1.SelRow.Oper.ctlVal"]);
             Assert.Equal(0, device.Parameters["LD0.LLN0.SGCB.CnfEdit"]);
-            Assert.False(device.SessionOpen);
+            Assert.False(device.Connected);
 
-            // The number of fault records cannot be read: the session ends too.
+            // The number of fault records cannot be read: the connection ends too.
             device.Parameters.Remove("LD0.FLTMSTA1.OpCnt.stVal");
             Assert.Equal(new[] { "File creation failed: IED2 has no parameter LD0.FLTMSTA1.OpCnt.stVal" }, Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")));
-            Assert.False(device.SessionOpen);
+            Assert.False(device.Connected);
             Assert.False(File.Exists(LdFile("ld-tool.xml")));
         }
 

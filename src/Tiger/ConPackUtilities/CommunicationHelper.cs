@@ -14,21 +14,21 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
     {
         private const string CommunicationService = "CommunicationServer";
 
-        // The node whose session is open, or null.
-        private IPCMNavigatorStructureObject sessionNso;
+        // The node connected to, or null.
+        private IPCMNavigatorStructureObject connectedNso;
 
         public void BeginSession(IPCMNavigatorStructureObject iedNso)
         {
-            Server(iedNso).OpenSession(iedNso);
-            sessionNso = iedNso;
+            Server(iedNso).Connect(iedNso);
+            connectedNso = iedNso;
         }
 
-        /// <summary>Ends the session begun last; without one it does nothing.</summary>
+        /// <summary>Ends the connection made last; without one it does nothing.</summary>
         public void EndSession()
         {
-            if (sessionNso != null)
-                Server(sessionNso).CloseSession(sessionNso);
-            sessionNso = null;
+            if (connectedNso != null)
+                Server(connectedNso).Disconnect(connectedNso);
+            connectedNso = null;
         }
 
         /// <summary>True or false as the device answers; null when the host has no device for the node.</summary>
