@@ -110,7 +110,7 @@ namespace Tiger.Tests
         }
 
         [Fact]
-        public void IedWithGuidPairsReadsTheMenuByNodeGuid()
+        public void IedWithGuidPairsReadsTheMenuAndParametersByNodeGuid()
         {
             Sample.Load();
             PCMNavigatorStructureObject ied = Program.Node("IED1");
@@ -126,6 +126,7 @@ namespace Tiger.Tests
             Assert.Equal("F1", menu.Caption);
             IParameterMenu settings = Child(Child(Child(menu, "Protection"), "Three-phase overcurrent (PHPTOC1)"), "Settings");
             Assert.Equal(new[] { "LD0.PHPTOC1.StrVal.setMag", "LD0.PHPTOC1.OpDlTmms.setVal" }, settings.Menus.Cast<IParameterMenu>().Select(m => m.LinkedParameter));
+            Assert.Equal("Start value", ((ParameterData)Program.ObjectType.GetParameters(function)[0]).Caption);
         }
     }
 }

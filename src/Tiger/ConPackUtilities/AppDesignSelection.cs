@@ -17,8 +17,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
             string designsDirectory = ConPackUtilities.GetApplicationDesignsDirectory();
             if (Directory.Exists(designsDirectory))
             {
+                // An application design folder holds the complete AD file the callers then read.
                 foreach (string folder in Directory.GetDirectories(designsDirectory))
-                    designList.Items.Add(Path.GetFileName(folder));
+                    if (File.Exists(Path.Combine(folder, "pc00_complete.xml")))
+                        designList.Items.Add(Path.GetFileName(folder));
             }
             if (designList.Items.Count > 0)
                 designList.SelectedIndex = 0;
