@@ -37,7 +37,7 @@ namespace TigerHost
         }
 
         /// <summary>Pumps messages until no window is shown any more (the wizard opens through BeginInvoke).</summary>
-        static void RunWindows()
+        public static void RunWindows()
         {
             do
             {

@@ -43,9 +43,7 @@ namespace Tiger.Tests
                 };
                 timer.Start();
                 action();
-                do
-                    Application.DoEvents();
-                while (Application.OpenForms.Cast<Form>().Any(f => f.Visible));
+                Program.RunWindows();
             }
             Assert.Equal(answers.Length, next);
         }
