@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Jobs 5, 6 and 25: context-menu verbs, tools and structure hooks.</summary>
+    /// <summary>Jobs 5, 6 and 25: context-menu verbs, tools and the create hook (the delete hook: DeviceTests).</summary>
     public class VerbAndToolTests
     {
         static readonly string[] DebugVerbsOfVersionB =
@@ -99,18 +99,6 @@ namespace Tiger.Tests
 
             Assert.DoesNotContain(PCMToolMessage.Messages, m => m.Message.StartsWith("Got wizard window handle"));
             Assert.Equal(3, bay.Children.Count);
-        }
-
-        [Fact]
-        public void DeleteHookLetsTheNodeGo()
-        {
-            Sample.Load();
-            PCMNavigatorStructureObject ied = Program.Node("IED2");
-            IPCMNavigatorStructureObject bay = ied.GetParent();
-
-            Program.Delete(ied);
-
-            Assert.Null(Program.StructureOf(bay).GetObject(ied.GuidValue));
         }
     }
 }
