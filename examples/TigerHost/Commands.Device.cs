@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.InstanceData;
-using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
 using DRAVEVIO.PCM.Services;
 
 namespace TigerHost
@@ -47,9 +46,6 @@ namespace TigerHost
         // gde-test <node> <file>: "GDE Read Test" with the file, then "GDE Write Test"; shows what the device holds.
         static void Cmd_gde_test(string[] args)
         {
-            // The read test starts from the node's AD file, which "Add Type Data" (job 15) sets; the sample IEDs have none.
-            if (!Node(args[0]).Dso.HasProperty("ADFilePath"))
-                ConPackUtilities.SetADFilePath(Node(args[0]), "RET620A.xml");
             using (AnswerDialogs(args[1]))
             {
                 Cmd_click(new[] { args[0], "GDE Read Test" });

@@ -62,6 +62,8 @@ namespace TigerHost
             structures.Clear();
             string dataLocation = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(projectFile)), project.GetAttribute("dataLocation")));
             Directory.CreateDirectory(dataLocation);
+            // Mono's file dialog opens the desktop folder when the folder it remembers is gone.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             Kernel = new PCMKernel
             {
                 ProductID = project.GetAttribute("productId"),
@@ -71,7 +73,8 @@ namespace TigerHost
             };
             Kernel.AddServiceTool("ConfigurationDataServer", new ConfigurationDataServer());
             Kernel.AddServiceTool("ParameterDataServer", new ParameterDataServer());
-            Kernel.AddServiceTool("CommunicationServer", new CommunicationServer(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(projectFile)), project.GetAttribute("devices"))));
+            if (project.HasAttribute("devices"))
+                Kernel.AddServiceTool("CommunicationServer", new CommunicationServer(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(projectFile)), project.GetAttribute("devices"))));
             Kernel.AddToolDescriptor("UMS", new PCMUserManagement { ShowWizards = project.GetAttribute("showWizards") == "true" });
             foreach (XmlElement t in project.SelectNodes("ObjectType"))
                 Kernel.AddObjectTypeDescriptor(new PCMObjectTypeDescriptor(t.GetAttribute("name"), (DataStructureObjectType)Enum.Parse(typeof(DataStructureObjectType), t.GetAttribute("dsoType"))));

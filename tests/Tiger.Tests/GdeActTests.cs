@@ -21,17 +21,10 @@ namespace Tiger.Tests
 
         static LHMIDisplay Display(string node) => (LHMIDisplay)Ied(node).LHMIDisplay;
 
-        static void LoadWithADFiles()
-        {
-            Sample.Load();
-            ConPackUtilities.SetADFilePath(Program.Node("IED1"), "RET620A.xml");
-            ConPackUtilities.SetADFilePath(Program.Node("IED2"), "RET620A.xml");
-        }
-
         [Fact]
         public void GdeReadKeepsAGzipOrPlainFileAndReadsSatellitesOnlyWhenOnline()
         {
-            LoadWithADFiles();
+            Sample.Load();
             byte[] sld = File.ReadAllBytes(DeviceTests.SampleFile("display.xml"));
             string gz = Path.Combine(Folder, "sld.xml.gz");
             using (var output = new GZipStream(File.Create(gz), CompressionMode.Compress))
@@ -55,7 +48,7 @@ namespace Tiger.Tests
         [Fact]
         public void GdeWriteSendsTheReadConfigurationAndIsRefusedWithoutOneOrOffline()
         {
-            LoadWithADFiles();
+            Sample.Load();
             var cpu = new ConPackUtilities();
             IPCMNavigatorStructureObject ied2 = Program.Node("IED2");
             Assert.False(cpu.DoWriteDisplayConfigurationToIED(ied2, Display("IED2"), Ied("IED2"), true));

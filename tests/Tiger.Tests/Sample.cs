@@ -11,10 +11,10 @@ namespace Tiger.Tests
 
         public static string DataLocation => Path.Combine(Path.GetDirectoryName(ProjectFile), "data");
 
-        public static void Load()
+        public static void Load(string file = "project.xml")
         {
             PCMToolMessage.Messages.Clear();
-            Program.Load(ProjectFile);
+            Program.Load(Path.Combine(Path.GetDirectoryName(ProjectFile), file));
         }
     }
 }

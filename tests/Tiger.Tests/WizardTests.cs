@@ -84,7 +84,7 @@ namespace Tiger.Tests
         [Fact]
         public void FinishingTheWizardKeepsTheNode()
         {
-            Sample.Load();
+            Sample.Load("wizards.xml");
             PCMNavigatorStructureObject node = CreateWithWizard("PCM600", false, f => ((PCMConfigurationWizard)f).Finish());
             Assert.True(InProject(node));
         }
