@@ -88,7 +88,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 			Guid deviceGuid = iedNso.GuidValue;
 			if (ConPackUtilities.ConPackUtilities.GetParentNso(iedNso, DataStructureObjectType.IED).Dso.HasProperty("guidPairs"))
 			{
-				return oldGetParameters(nso);
+				return GetParametersUsingGuid(nso);
 			}
 
 			switch (nso.PCMObjectType.Type)

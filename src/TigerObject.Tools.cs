@@ -1,6 +1,7 @@
 /*
  * Verb handlers and helpers of TigerObject that open the separate tools (fault record tool, load
- * profile tool, differential characteristics tool, ACT layout) and report the LD tool's progress.
+ * profile tool, differential characteristics tool, ACT layout) and report the LD tool's progress,
+ * and the parameter reader of IEDs with guidPairs.
  */
 using System;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using System.Windows.Forms;
 
 using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Communication;
+using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
 using DRAVEVIO.PCM.Utility.Exceptions;
 using DRAVEVIO.PCM.Utility.Logging;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
@@ -163,6 +165,27 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             dlg.Filter = "ACT layout files (*.xml)|*.xml|All files (*.*)|*.*";
             if (dlg.ShowDialog() == DialogResult.OK)
                 File.WriteAllBytes(dlg.FileName, layout);
+        }
+
+        /// <summary>
+        /// The parameters of a node of an IED with guidPairs, as oldGetParameters reads them, kept in
+        /// collectedParameters under the IED's guid and the node's FunctionID, where GetMenuUsingGuid
+        /// looks for them.
+        /// </summary>
+        public IParameterTypeData[] GetParametersUsingGuid(IPCMNavigatorStructureObject nso)
+        {
+            Guid iedGuid = GetParentIEDNso(nso).GuidValue;
+            string functionID = nso.Dso.HasProperty("FunctionID") ? (string)nso.Dso.GetPropertyValue("FunctionID") : "";
+            if (collectedParameters.ContainsKey(iedGuid) && collectedParameters[iedGuid].ContainsKey(functionID))
+                return collectedParameters[iedGuid][functionID].ToArray();
+
+            IParameterTypeData[] parameters = oldGetParameters(nso);
+            if (parameters == null)
+                return null;
+            if (!collectedParameters.ContainsKey(iedGuid))
+                collectedParameters.Add(iedGuid, new Dictionary<string, List<IParameterTypeData>>());
+            collectedParameters[iedGuid][functionID] = new List<IParameterTypeData>(parameters);
+            return parameters;
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using DRAVEVIO.PCM.Data;
 using DRAVEVIO.PCM.Data.EnumTypes;
+using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
 using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
 using DRAVEVIO.PCM.PST;
@@ -59,9 +61,12 @@ namespace Tiger.Tests
         {
             Sample.Load();
             var dso = Program.Node("IED1.PHPTOC1").Dso;
-            dso.SetPropertyValue("FunctionID", "6d1f3c2a-0b7e-4c55-9a10-2f4c8e7b1a02");
+            // The function's Node is named "Master trip (TRPPTRC1)".
+            dso.SetPropertyValue("FunctionID", "6d1f3c2a-0b7e-4c55-9a10-2f4c8e7b1a03");
             dso.SetPropertyValue("FunctionRevision", "1");
-            Assert.Equal(9, Names("IED1.PHPTOC1").Length);
+            Assert.Equal(new[] { "LD0.TRPPTRC1.TrPlsTmms.setVal" }, Names("IED1.PHPTOC1"));
+            IParameterMenu menu = Program.ObjectType.GetMenu(Program.Node("IED1.PHPTOC1"));
+            Assert.Equal("LD0.TRPPTRC1.TrPlsTmms.setVal", ((IParameterMenu)Child(Child(menu, "Settings"), "Settings").Menus[0]).LinkedParameter);
 
             dso.SetPropertyValue("FunctionRevision", "2");
             Assert.Null(Program.ObjectType.GetParameters(Program.Node("IED1.PHPTOC1")));
@@ -115,6 +120,10 @@ namespace Tiger.Tests
             Sample.Load();
             PCMNavigatorStructureObject ied = Program.Node("IED1");
             ied.Dso.SetPropertyValue("guidPairs", "");
+            // The AD file of such an IED gives its settings as dataCategory "Setting".
+            string ad = Path.Combine(Sample.DataLocation, "guid_pairs.xml");
+            File.WriteAllText(ad, File.ReadAllText(ConPackUtilities.GetADFilePath(ied)).Replace("NoGroups", "Setting"));
+            ConPackUtilities.SetADFilePath(ied, ad);
             var dso = new DataStructureObject(DataStructureObjectType.FunctionGroup);
             dso.SetPropertyValue("FunctionID", "6d1f3c2a-0b7e-4c55-9a10-2f4c8e7b1a02");
             dso.SetPropertyValue("FunctionRevision", "1");
@@ -125,8 +134,9 @@ namespace Tiger.Tests
 
             Assert.Equal("F1", menu.Caption);
             IParameterMenu settings = Child(Child(Child(menu, "Protection"), "Three-phase overcurrent (PHPTOC1)"), "Settings");
-            Assert.Equal(new[] { "LD0.PHPTOC1.StrVal.setMag", "LD0.PHPTOC1.OpDlTmms.setVal" }, settings.Menus.Cast<IParameterMenu>().Select(m => m.LinkedParameter));
-            Assert.Equal("Start value", ((ParameterData)Program.ObjectType.GetParameters(function)[0]).Caption);
+            Assert.Equal(new[] { "LD0.PHPTOC1.StrVal.setMag_SG_4", "LD0.PHPTOC1.OpDlTmms.setVal_SG_4" }, Child(settings, "Setting Group 4").Menus.Cast<IParameterMenu>().Select(m => m.LinkedParameter));
+            Assert.DoesNotContain(PCMToolMessage.Messages, m => m.Message.StartsWith("Could not find parameters"));
+            Assert.Equal("LD0.PHPTOC1.StrVal.setMag_SG_1", Program.ObjectType.GetParameters(function)[0].NativeName);
         }
     }
 }

@@ -296,7 +296,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
         /// <summary>
         /// The FunctionID form "&lt;Node name&gt;+&lt;Name&gt;" (only the Node name when withName is false) of the
         /// FUNCTION object in the IED's AD file whose Node has the guid and, for a non-empty revision, whose Name
-        /// ends with "_&lt;revision&gt;". Throws when there is none.
+        /// ends with "_&lt;revision&gt;". The Node name is given without spaces, '(', ')', ',' and '/', as the
+        /// readers compare it. Throws when there is none.
         /// </summary>
         public static string GetTypeNameWithGuid(Guid typeGuid, IPCMNavigatorStructureObject iedNso, bool withName, string revision)
         {
@@ -308,7 +309,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
                 string name = node.ParentNode["Name", node.NamespaceURI].InnerText;
                 if (Guid.TryParse(node.GetAttribute("guid"), out guid) && guid == typeGuid
                     && (string.IsNullOrEmpty(revision) || name.EndsWith("_" + revision)))
-                    return withName ? node.GetAttribute("name") + "+" + name : node.GetAttribute("name");
+                {
+                    string nodeName = node.GetAttribute("name").Replace(" ", "").Replace("(", "").Replace(")", "").Replace(",", "").Replace("/", "");
+                    return withName ? nodeName + "+" + name : nodeName;
+                }
             }
             throw new InvalidOperationException("No function with guid " + typeGuid + " in " + iedNso.Caption + ".");
         }
