@@ -35,6 +35,7 @@ namespace DRAVEVIO.PCM.Services
     /// <summary>
     /// Communication service over the devices of a file:
     /// &lt;Devices&gt;&lt;Device ied="caption" online="true"&gt;&lt;Parameter name="" value=""/&gt;&lt;File name=""&gt;text&lt;/File&gt;...
+    /// and fault records, &lt;FaultRecord row="1"&gt;&lt;Parameter name="LD0.FLTMSTA1.…" value=""/&gt;…&lt;/FaultRecord&gt;.
     /// </summary>
     public class CommunicationServer : IPCMCommunicationServer
     {
@@ -47,8 +48,10 @@ namespace DRAVEVIO.PCM.Services
             foreach (XmlElement d in doc.DocumentElement.SelectNodes("Device"))
             {
                 var device = new Device { Online = d.GetAttribute("online") == "true" };
+                foreach (XmlElement r in d.SelectNodes("FaultRecord"))
+                    device.FaultRecords[r.GetAttribute("row")] = r.SelectNodes("Parameter").Cast<XmlElement>().ToDictionary(p => p.GetAttribute("name"), p => (object)p.GetAttribute("value"));
                 foreach (XmlElement p in d.SelectNodes("Parameter"))
-                    device.Parameters[p.GetAttribute("name")] = p.GetAttribute("value");
+                    device.Write(p.GetAttribute("name"), p.GetAttribute("value"));
                 foreach (XmlElement f in d.SelectNodes("File"))
                     device.Files[f.GetAttribute("name")] = Encoding.UTF8.GetBytes(f.InnerText);
                 devices[d.GetAttribute("ied")] = device;
@@ -77,7 +80,7 @@ namespace DRAVEVIO.PCM.Services
         {
             Device device = Reachable(nso);
             foreach (PCMParameterDescription p in parameters)
-                device.Parameters[p.Name] = p.Value;
+                device.Write(p.Name, p.Value);
         }
 
         public byte[] ReadFile(IPCMNavigatorStructureObject nso, string path)
@@ -106,5 +109,20 @@ namespace DRAVEVIO.PCM.Services
         public Dictionary<string, object> Parameters { get; } = new Dictionary<string, object>();
 
         public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>();
+
+        /// <summary>The parameter that selects the fault record row that LD0.FLTMSTA1.* present.</summary>
+        public const string SelectedFaultRecord = "LD0.FLTMSTA1.SelRow.Oper.ctlVal";
+
+        /// <summary>The fault records by row number: the values a row presents while it is selected.</summary>
+        public Dictionary<string, Dictionary<string, object>> FaultRecords { get; } = new Dictionary<string, Dictionary<string, object>>();
+
+        /// <summary>Stores the value; selecting a fault record row presents that row's values.</summary>
+        public void Write(string name, object value)
+        {
+            Parameters[name] = value;
+            if (name == SelectedFaultRecord && FaultRecords.TryGetValue(Convert.ToString(value), out Dictionary<string, object> record))
+                foreach (KeyValuePair<string, object> v in record)
+                    Parameters[v.Key] = v.Value;
+        }
     }
 }

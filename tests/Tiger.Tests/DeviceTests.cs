@@ -52,8 +52,8 @@ namespace Tiger.Tests
             Assert.Equal(new[] { "10", "5", "31", "151", "20", "10", "32", "152" }, doc.Root.Element("SettingGroups").Descendants().Where(e => !e.HasElements).Select(e => e.Value));
             List<XElement> records = doc.Descendants("FaultRecord").ToList();
             Assert.Equal(2, records.Count);
-            Assert.Equal("2024-03-05T10:30:15-00:00", records[1].Element("Time").Value);
-            Assert.Equal(new[] { "41.2", "120.5", "39.8", "118.7" }, records[1].Element("PhaseA").Elements().Select(e => e.Value));
+            Assert.Equal(new[] { "2024-03-05T10:30:15-00:00", "2024-03-06T14:05:42-00:00" }, records.Select(r => r.Element("Time").Value));
+            Assert.Equal(new[] { "65.5", "148", "64", "146.2" }, records[1].Element("PhaseA").Elements().Select(e => e.Value));
             Assert.Equal("99.5", records[0].Element("PhaseC").Element("BiasCurrent").Value);
             // Setting group 1 was made active; row 1 is selected and configuration edit off again; disconnected.
             Assert.Equal(1, device.Parameters["LD0.LLN0.SGCB.EditSG"]);
@@ -106,6 +106,7 @@ namespace Tiger.Tests
             device.Online = true;
             device.Parameters["LD0.LLN0.SGCB.CnfEdit"] = 1;
             device.Parameters.Remove("LD0.FLTMSTA1.RstAmpsC.mag.f");
+            device.FaultRecords["1"].Remove("LD0.FLTMSTA1.RstAmpsC.mag.f");
             Assert.Equal(new[] { "Error: IED2 has no parameter LD0.FLTMSTA1.RstAmpsC.mag.f", "File creation failed: Could not initialize the task. Did not process request." },
                 Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")));
             Assert.Equal(1, device.Parameters["LD0.FLTMSTA1.SelRow.Oper.ctlVal"]);
