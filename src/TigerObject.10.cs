@@ -526,8 +526,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 actualConPackRevision = ocviGetProperty.ConPack_Version;
 
             string resFilesDir = "";
-            // The two-letter prefix is tried first ("fi-FI" gives "fi"), then the full culture
-            // name, then EN with a warning.
+            // The two-letter prefix is tried first, upper-cased as the folders are named ("fi-FI"
+            // gives "FI"), then the full culture name, then EN with a warning.
             resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), actualCulture.Name.Substring(0, 2).ToUpperInvariant());
             if (!Directory.Exists(resFilesDir))
                 resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), actualCulture.Name);
@@ -684,8 +684,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             if (ocviGetProperty != null)
                 actualConPackRevision = ocviGetProperty.ConPack_Version;
             // Here standard temporarily holds the culture name. The full name folder is tried
-            // first and, if missing, the two-letter prefix is used, which is the reverse of the
-            // order in GetCommunicationEventDescriptions.
+            // first and, if missing, the upper-cased two-letter prefix is used, which is the reverse
+            // of the order in GetCommunicationEventDescriptions.
             if (currentCulture != null && currentCulture.Name != null)
                 standard = currentCulture.Name;
             string workingDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), standard);
@@ -789,8 +789,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             string[] splitResults;
             string curr_ad_doc_file_name;
             string curr_ad_doc_file_name_2;
-            // Compares the last '/' segment of the loaded document's BaseURI with the last '\'
-            // segment of the AD path, both upper-cased and trimmed. Example: ".../A.xml" and
+            // Compares the last '/' segment of the loaded document's BaseURI with the last '\' or
+            // '/' segment of the AD path, both upper-cased and trimmed. Example: ".../A.xml" and
             // "...\a.xml" both give "A.XML", so the same file name in another folder keeps the
             // cached document. The differing defaults are always replaced, because Split returns
             // at least one element.

@@ -1,6 +1,7 @@
 // Stand-in for the host framework (not the real host): configuration data server and connectivity contracts.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.InstanceData;
@@ -17,6 +18,10 @@ namespace DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces
         event CDSResyncControlsEventHandler CDSResyncControlsEvent;
 
         IIED GetRootIEDObject(IPCMNavigatorStructureObject nso);
+
+        IDictionary<string, string> GetInstances(IPCMNavigatorStructureObject iedNso);
+
+        void Store(IPCMNavigatorStructureObject iedNso);
     }
 }
 

@@ -1,5 +1,6 @@
 // Stand-in for the host framework (not the real host): parameter data server, parameter tool and communication contracts.
 using System.Collections;
+using System.Collections.Generic;
 
 namespace DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer
 {
@@ -58,6 +59,8 @@ namespace DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer
         event EditedParameterEventHandler editedParameterChanged;
 
         IEditedParameter GetEditedParameter(IPCMNavigatorStructureObject nso, string nativeName, bool flag);
+
+        Dictionary<string, List<string>> GetSourceSignals(IPCMNavigatorStructureObject iedNso);
     }
 
     /// <summary>The edited value of one parameter of one node.</summary>

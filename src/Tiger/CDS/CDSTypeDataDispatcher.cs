@@ -105,7 +105,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.CDS
             string description;
             if (!descriptions.TryGetValue(name, out description))
                 missingFBDescs.Add(name);
-            FunctionBlockType function = new FunctionBlockType(e, name, description ?? "", isSystemFunction);
+            FunctionBlockType function = new FunctionBlockType(e, name, description == null ? "" : description, isSystemFunction);
             FunctionBlockTypes[function.InternalTypeName] = function;
         }
 

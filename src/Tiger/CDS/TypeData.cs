@@ -72,8 +72,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.CDS
         {
             List<SignalType> signals = new List<SignalType>();
             foreach (XmlNode n in e.ChildNodes)
-                if (n is XmlElement s && s.LocalName == direction)
-                    signals.Add(new SignalType(s));
+                if (n.NodeType == XmlNodeType.Element && n.LocalName == direction)
+                    signals.Add(new SignalType((XmlElement)n));
             return signals;
         }
     }

@@ -7,7 +7,9 @@ using System.Xml;
 using DRAVEVIO.PCM.Data;
 using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.PCMInterfaces;
+using DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.InstanceData;
+using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
 
 namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
 {
@@ -291,7 +293,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
 
         #endregion
 
-        #region Not yet written
+        #region Application design, CDS and display configuration
 
         /// <summary>
         /// The FunctionID form "&lt;Node name&gt;+&lt;Name&gt;" (only the Node name when withName is false) of the
@@ -359,11 +361,13 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
             {
                 Tiger.CDS.CDSTypeDataDispatcher typeData = new Tiger.CDS.CDSTypeDataDispatcher();
                 typeData.InitializeTypeData(nso);
-                IDictionary<string, string> held = ((DRAVEVIO.PCM.Services.ConfigurationDataServer)nso.Kernel.GetServiceTool("ConfigurationDataServer")).GetInstances(nso);
+                IDictionary<string, string> held = ((IPCMConfigurationDataServer)nso.Kernel.GetServiceTool("ConfigurationDataServer")).GetInstances(nso);
                 bool complete = true;
                 foreach (string instance in requestedInstances)
                 {
-                    string type = typeData.FindModuleType(instance)?.InternalTypeName ?? typeData.FindFunctionType(instance)?.InternalTypeName;
+                    DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.TypeData.IHardwareModuleType module = typeData.FindModuleType(instance);
+                    DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.TypeData.IFunctionBlockType function = typeData.FindFunctionType(instance);
+                    string type = module != null ? module.InternalTypeName : function != null ? function.InternalTypeName : null;
                     if (type == null)
                     {
                         new DRAVEVIO.PCM.Utility.Exceptions.PCMToolMessage(iedType + " type data has no type for " + instance + ".", DRAVEVIO.PCM.Utility.Logging.Category.Warning, "", nso.Caption);
@@ -387,7 +391,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
             // instance that is no hardware module there. Instances already held stay as they are.
             Tiger.CDS.CDSTypeDataDispatcher typeData = new Tiger.CDS.CDSTypeDataDispatcher();
             typeData.InitializeTypeData(nso);
-            IDictionary<string, string> held = ((DRAVEVIO.PCM.Services.ConfigurationDataServer)nso.Kernel.GetServiceTool("ConfigurationDataServer")).GetInstances(nso);
+            IDictionary<string, string> held = ((IPCMConfigurationDataServer)nso.Kernel.GetServiceTool("ConfigurationDataServer")).GetInstances(nso);
             foreach (string instance in requestedInstances)
             {
                 DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.TypeData.IHardwareModuleType module = typeData.FindModuleType(instance);
@@ -400,13 +404,13 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
 
         public void StoreCDS(IPCMNavigatorStructureObject nso)
         {
-            ((DRAVEVIO.PCM.Services.ConfigurationDataServer)nso.Kernel.GetServiceTool("ConfigurationDataServer")).Store(nso);
+            ((IPCMConfigurationDataServer)nso.Kernel.GetServiceTool("ConfigurationDataServer")).Store(nso);
         }
 
         public Dictionary<string, List<string>> GetSourceSignalsListFromPDS(IPCMNavigatorStructureObject iedNso)
         {
             // Source parameter name to the names of the target parameters its value is copied to.
-            return ((DRAVEVIO.PCM.Services.ParameterDataServer)iedNso.Kernel.GetServiceTool("ParameterDataServer")).GetSourceSignals(iedNso);
+            return ((IParameterDataServer)iedNso.Kernel.GetServiceTool("ParameterDataServer")).GetSourceSignals(iedNso);
         }
 
         public bool SynchronizeFunctions(IPCMNavigatorStructureObject iedNso)
@@ -416,9 +420,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
             // as an application function gets an instance. True when the CDS changed.
             Tiger.CDS.CDSTypeDataDispatcher typeData = new Tiger.CDS.CDSTypeDataDispatcher();
             typeData.InitializeTypeData(iedNso);
-            IDictionary<string, string> held = ((DRAVEVIO.PCM.Services.ConfigurationDataServer)iedNso.Kernel.GetServiceTool("ConfigurationDataServer")).GetInstances(iedNso);
+            IDictionary<string, string> held = ((IPCMConfigurationDataServer)iedNso.Kernel.GetServiceTool("ConfigurationDataServer")).GetInstances(iedNso);
             IPCMNavigatorStructureObject plantIed = iedNso.Kernel.Navigator.GetStructure(DataStructureType.ENUM_PRODUCT_STRUCTURE).GetObject(iedNso.GuidValue);
-            List<string> nodes = GetChildNsos(plantIed, DataStructureObjectType.LogicalNode).ConvertAll(n => n.Caption);
+            List<string> nodes = new List<string>();
+            foreach (IPCMNavigatorStructureObject node in GetChildNsos(plantIed, DataStructureObjectType.LogicalNode))
+                nodes.Add(node.Caption);
             bool changed = false;
             foreach (KeyValuePair<string, string> instance in new List<KeyValuePair<string, string>>(held))
             {
