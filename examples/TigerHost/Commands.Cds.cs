@@ -15,9 +15,9 @@ namespace TigerHost
     {
         static readonly string[] CdsVerbs = { "Populate CDS", "Get CDS typedata", "Add Type Data" };
 
-        static ConfigurationDataServer Cds => (ConfigurationDataServer)Kernel.GetServiceTool("ConfigurationDataServer");
+        public static ConfigurationDataServer Cds => (ConfigurationDataServer)Kernel.GetServiceTool("ConfigurationDataServer");
 
-        static ParameterDataServer Pds => (ParameterDataServer)Kernel.GetServiceTool("ParameterDataServer");
+        public static ParameterDataServer Pds => (ParameterDataServer)Kernel.GetServiceTool("ParameterDataServer");
 
         /// <summary>`open-project`: the open hooks and event; then the bays of this type in the logical structure.</summary>
         static void Cmd_open_project(string[] args)
@@ -50,7 +50,7 @@ namespace TigerHost
         static void Cmd_cds(string[] args)
         {
             PCMNavigatorStructureObject node = Node(args[0]);
-            using (AnswerDialogs(args.Skip(1).Where(a => !CdsVerbs.Contains(a)).ToArray()))
+            using (new DialogAnswers(args.Skip(1).Where(a => !CdsVerbs.Contains(a))))
                 foreach (string verb in args.Skip(1).Where(CdsVerbs.Contains))
                     ObjectType.GetVerbs(node).First(v => v.Text == verb).PerformClick(node);
             Console.Write(Cds.Print(node));
@@ -64,7 +64,8 @@ namespace TigerHost
             Console.Write(Cds.Print(Node(args[0])));
         }
 
-        static void OpenProject()
+        /// <summary>Opens the project as a host does: the open hooks around the open event.</summary>
+        public static void OpenProject()
         {
             ObjectType.ProjectOpen("server", "project", "", HookPhase.Pre);
             Kernel.ProjectDataServer.RaiseOpenProjectPost();
@@ -84,7 +85,7 @@ namespace TigerHost
         }
 
         /// <summary>A host tool of the given name.</summary>
-        class Tool : IPCMTool
+        public class Tool : IPCMTool
         {
             public Tool(string name) => Name = name;
 

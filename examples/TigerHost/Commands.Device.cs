@@ -37,8 +37,7 @@ namespace TigerHost
         // turn and its message boxes with their first button; then lists the windows left open.
         static void Cmd_click_file(string[] args)
         {
-            using (AnswerDialogs(args.Skip(2).ToArray()))
-                Cmd_click(args);
+            Click(args[0], args[1], args.Skip(2).ToArray());
             foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible))
                 Print("open window", form.Text);
         }
@@ -46,13 +45,9 @@ namespace TigerHost
         // gde-test <node> <file>: "GDE Read Test" with the file, then "GDE Write Test"; shows what the device holds.
         static void Cmd_gde_test(string[] args)
         {
-            using (AnswerDialogs(args[1]))
-            {
-                Cmd_click(new[] { args[0], "GDE Read Test" });
-                Cmd_click(new[] { args[0], "GDE Write Test" });
-            }
-            var cds = (ConfigurationDataServer)Kernel.GetServiceTool("ConfigurationDataServer");
-            var display = (LHMIDisplay)cds.GetRootIEDObject(Node(args[0])).LHMIDisplay;
+            Click(args[0], "GDE Read Test", args[1]);
+            Click(args[0], "GDE Write Test");
+            var display = (LHMIDisplay)Cds.GetRootIEDObject(Node(args[0])).LHMIDisplay;
             Print("display configuration", display.FileName + ", " + display.Configuration?.Length + " bytes");
             Print("satellites", display.Satellites.Keys);
             Print("device files", DeviceOf(args[0]).Files.Keys);
@@ -64,25 +59,37 @@ namespace TigerHost
             // As a host does, the node the verbs are used on is the selected one.
             ((DRAVEVIO.PCM.PCMInterfaces.PCMNavigatorStructure)Kernel.Navigator.ActiveStructure).SelectedObject = Node(args[0]);
             System.IO.File.Delete(args[2]);
-            using (AnswerDialogs(args[1], args[2]))
-            {
-                Cmd_click(new[] { args[0], "Load ACT layout.." });
-                Cmd_click(new[] { args[0], "Save ACT layout.." });
-            }
+            Click(args[0], "Load ACT layout..", args[1]);
+            Click(args[0], "Save ACT layout..", args[2]);
             Print("same content", System.IO.File.Exists(args[2]) && System.IO.File.ReadAllBytes(args[1]).SequenceEqual(System.IO.File.ReadAllBytes(args[2])));
         }
 
-        /// <summary>
-        /// Answers the modal dialogs that open from now until disposed: a file dialog gets the next file (or is
-        /// cancelled), a message box its Yes or OK button (else its first), any other window is read and closed.
-        /// The captions and texts of the answered message boxes and the texts of the closed windows are kept.
-        /// </summary>
-        public static DialogAnswers AnswerDialogs(params string[] files)
+        /// <summary>Clicks the node's verb while DialogAnswers answers its dialogs with the files; returns the answers.</summary>
+        public static DialogAnswers Click(string node, string verb, params string[] files)
         {
-            return new DialogAnswers(files);
+            using (DialogAnswers answers = new DialogAnswers(files))
+            {
+                Cmd_click(new[] { node, verb });
+                return answers;
+            }
         }
 
-        /// <summary>Answers modal dialogs from a timer of the UI thread.</summary>
+        static IEnumerable<Control> Descendants(Control control)
+        {
+            foreach (Control child in control.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in Descendants(child))
+                    yield return grandChild;
+            }
+        }
+
+        /// <summary>
+        /// Answers the modal dialogs that open from now until disposed, one at a time from a timer of the UI thread:
+        /// each goes to the next of the given answers; when none is left, a file dialog gets the next file (or is
+        /// cancelled), a message box its Yes or OK button (else its first), any other window is read and closed, and
+        /// the texts of both are kept. With Default set, every window that opens, modal or not, goes to it instead.
+        /// </summary>
         public sealed class DialogAnswers : IDisposable
         {
             private readonly Queue<string> files;
@@ -90,12 +97,22 @@ namespace TigerHost
             private readonly List<Form> openBefore = Application.OpenForms.Cast<Form>().ToList();
             private Form answered;
 
-            public DialogAnswers(IEnumerable<string> files)
+            public DialogAnswers(IEnumerable<string> files, params Action<Form>[] answers)
             {
                 this.files = new Queue<string>(files.Select(System.IO.Path.GetFullPath));
+                Answers = new Queue<Action<Form>>(answers);
                 timer.Tick += Answer;
                 timer.Start();
             }
+
+            /// <summary>The given answers not used yet.</summary>
+            public Queue<Action<Form>> Answers { get; }
+
+            /// <summary>The answer of every window, in place of the others.</summary>
+            public Action<Form> Default { get; set; }
+
+            /// <summary>Milliseconds from one look for a window to the next (100).</summary>
+            public int Interval { set { timer.Interval = value; } }
 
             /// <summary>"caption: text" of each message box answered so far.</summary>
             public List<string> MessageBoxes { get; } = new List<string>();
@@ -105,13 +122,20 @@ namespace TigerHost
 
             private void Answer(object sender, EventArgs e)
             {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && !openBefore.Contains(f));
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && !openBefore.Contains(f) && (f.Modal || Default != null));
                 if (form == null || form == answered)
                     return;
                 answered = form;
+                Action<Form> answer = Default ?? (Answers.Count > 0 ? Answers.Dequeue() : AnswerDialog);
+                // Answered after this tick returns, so that a dialog the answer opens is answered too; the form
+                // may be answered again once the answer is done (a dialog shown again).
+                form.BeginInvoke((Action)(() => { answer(form); answered = null; }));
+            }
+
+            private void AnswerDialog(Form form)
+            {
                 List<Control> controls = Descendants(form).ToList();
                 ComboBox fileName = controls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
-                Button button;
                 // A message box; Mono's keeps its text in this field.
                 FieldInfo messageText = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                 if (fileName == null && messageText == null)
@@ -119,35 +143,22 @@ namespace TigerHost
                     RichTextBox text = controls.OfType<RichTextBox>().FirstOrDefault();
                     Windows.Add(text != null ? text.Text : form.Text);
                     Console.WriteLine("window: " + Windows.Last());
-                    form.BeginInvoke((Action)form.Close);
-                    return;
+                    form.Close();
                 }
-                if (fileName == null)
+                else if (fileName == null)
                 {
                     MessageBoxes.Add(form.Text + ": " + messageText.GetValue(form));
                     Console.WriteLine("message box: " + MessageBoxes.Last());
                     List<Button> buttons = controls.OfType<Button>().ToList();
-                    button = buttons.FirstOrDefault(b => b.Text.Replace("&", "") == "Yes" || b.Text == "OK") ?? buttons.First();
+                    (buttons.FirstOrDefault(b => b.Text.Replace("&", "") == "Yes" || b.Text == "OK") ?? buttons.First()).PerformClick();
                 }
                 else if (files.Count > 0)
                 {
                     fileName.Text = files.Dequeue();
-                    button = (Button)form.AcceptButton;
+                    ((Button)form.AcceptButton).PerformClick();
                 }
                 else
-                    button = (Button)form.CancelButton;
-                // Clicked after this tick returns, so that a dialog the click opens is answered too.
-                form.BeginInvoke((Action)button.PerformClick);
-            }
-
-            private static IEnumerable<Control> Descendants(Control control)
-            {
-                foreach (Control child in control.Controls)
-                {
-                    yield return child;
-                    foreach (Control grandChild in Descendants(child))
-                        yield return grandChild;
-                }
+                    ((Button)form.CancelButton).PerformClick();
             }
 
             public void Dispose()

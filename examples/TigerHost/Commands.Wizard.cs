@@ -5,7 +5,6 @@
 // (Finish / OK) or "close" (close the window): each window that opens is then answered that way
 // after a second, and what it showed is printed.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
@@ -16,7 +15,7 @@ namespace TigerHost
 {
     public static partial class Program
     {
-        static Timer autoAnswer;
+        static DialogAnswers autoAnswer;
 
         static void Cmd_import(string[] args)
         {
@@ -53,13 +52,10 @@ namespace TigerHost
             string mode = Environment.GetEnvironmentVariable("TIGERHOST_AUTO");
             if (string.IsNullOrEmpty(mode))
                 return;
-            autoAnswer = new Timer { Interval = 1000 };
-            autoAnswer.Tick += (sender, e) =>
+            autoAnswer = new DialogAnswers(new string[0]) { Interval = 1000 };
+            autoAnswer.Default = form =>
             {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-                if (form == null)
-                    return;
-                Console.WriteLine("window \"" + form.Text + "\" showed: " + string.Join(" | ", Texts(form)) + "; " + mode);
+                Console.WriteLine("window \"" + form.Text + "\" showed: " + string.Join(" | ", Descendants(form).Select(c => c.Text).Where(t => t.Length > 0)) + "; " + mode);
                 if (mode == "finish" && form is PCMConfigurationWizard wizard)
                     wizard.Finish();
                 else if (mode == "finish" && form.AcceptButton != null)
@@ -67,12 +63,6 @@ namespace TigerHost
                 else
                     form.Close();
             };
-            autoAnswer.Start();
-        }
-
-        static IEnumerable<string> Texts(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c.Text }.Concat(Texts(c))).Where(t => t.Length > 0);
         }
     }
 }

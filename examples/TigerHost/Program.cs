@@ -12,6 +12,7 @@ using System.Xml;
 using DRAVEVIO.PCM.Data;
 using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.ObjectTypes.FI;
+using DRAVEVIO.PCM.ObjectTypes.FI.Tiger;
 using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.Services;
 
@@ -49,7 +50,7 @@ namespace TigerHost
             }
             catch (TargetInvocationException ex)
             {
-                Console.WriteLine("error: " + ex.InnerException.Message);
+                Console.WriteLine("error: " + Helper.GetInnerErrors(ex.InnerException));
                 return 1;
             }
             return 0;
@@ -138,11 +139,11 @@ namespace TigerHost
             }
             var node = new PCMNavigatorStructureObject(Kernel, descriptor, dso, e.GetAttribute("caption"), Guid.NewGuid());
             foreach (XmlElement p in e.SelectNodes("Parameter"))
-                ((ParameterDataServer)Kernel.GetServiceTool("ParameterDataServer")).GetEditedParameter(node, p.GetAttribute("name"), true).SetValue(p.GetAttribute("value"));
+                Pds.GetEditedParameter(node, p.GetAttribute("name"), true).SetValue(p.GetAttribute("value"));
             if (type == DataStructureObjectType.DSO_IED)
-                ((ConfigurationDataServer)Kernel.GetServiceTool("ConfigurationDataServer")).SetRootIEDObject(node, new IEDObject());
+                Cds.SetRootIEDObject(node, new IEDObject());
             foreach (XmlElement signal in e.SelectNodes("SourceSignal"))
-                ((ParameterDataServer)Kernel.GetServiceTool("ParameterDataServer")).AddSourceSignal(node, signal.GetAttribute("source"), signal.GetAttribute("target"));
+                Pds.AddSourceSignal(node, signal.GetAttribute("source"), signal.GetAttribute("target"));
             nodes[node.Caption] = node;
             return node;
         }

@@ -8,7 +8,6 @@ using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.CDS;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
 using DRAVEVIO.PCM.PCMInterfaces;
-using DRAVEVIO.PCM.Services;
 using DRAVEVIO.PCM.Utility.Exceptions;
 using TigerHost;
 using Xunit;
@@ -18,31 +17,12 @@ namespace Tiger.Tests
     /// <summary>Jobs 13, 14, 15 and 24: CDS type data and instances, Add Type Data, project hooks and events.</summary>
     public class CdsTests
     {
-        static ConfigurationDataServer Cds => (ConfigurationDataServer)Program.Kernel.GetServiceTool("ConfigurationDataServer");
-
-        static ParameterDataServer Pds => (ParameterDataServer)Program.Kernel.GetServiceTool("ParameterDataServer");
-
-        static Program.DialogAnswers Click(string node, string verb, params string[] files)
-        {
-            using (Program.DialogAnswers answers = Program.AnswerDialogs(files))
-            {
-                Program.ObjectType.GetVerbs(Program.Node(node)).Single(v => v.Text == verb).PerformClick(Program.Node(node));
-                return answers;
-            }
-        }
-
-        static void OpenProject()
-        {
-            Program.Kernel.ProjectDataServer.RaiseOpenProjectPost();
-            Program.ObjectType.ProjectOpen("server", "project", "", HookPhase.Post);
-        }
-
         [Fact]
         public void PopulateCdsCreatesEachRequestedInstanceOnceFromTheTypeData()
         {
             Sample.Load();
-            Assert.Equal(new[] { "Create HW modules: Clicking OK will create HW modules to CDS.\nOnly for development purposes.", ": Success :)" }, Click("IED7", "Populate CDS").MessageBoxes);
-            IDictionary<string, string> held = Cds.GetInstances(Program.Node("IED7"));
+            Assert.Equal(new[] { "Create HW modules: Clicking OK will create HW modules to CDS.\nOnly for development purposes.", ": Success :)" }, Program.Click("IED7", "Populate CDS").MessageBoxes);
+            IDictionary<string, string> held = Program.Cds.GetInstances(Program.Node("IED7"));
             Assert.Equal(18, held.Count);
             Assert.Equal("AIM0006", held["LD0.XGGIO120"]);
             Assert.Equal("CSWI1", held["CSWI1"]);
@@ -56,7 +36,7 @@ namespace Tiger.Tests
 
             Assert.Throws<ArgumentException>(() => cpu.CreateHWModules(Program.Node("IED7"), new List<string> { "CSWI1" }, "RET620A"));
             Assert.False(cpu.PopulateCDSWithPreConfiguration(Program.Node("IED1"), new List<string> { "CSWI1" }, "RET620A", null, null, true, true));
-            Assert.Empty(Cds.GetInstances(Program.Node("IED1")));
+            Assert.Empty(Program.Cds.GetInstances(Program.Node("IED1")));
         }
 
         [Fact]
@@ -79,7 +59,7 @@ namespace Tiger.Tests
             ConPackUtilities.SetADFilePath(ied, Path.Combine(dir, "device.xml"));
             ConPackUtilities.SetDeviceFilePath(ied, Path.Combine(dir, "device.xml"));
 
-            string window = Click("IED7", "Get CDS typedata").Windows.Last();
+            string window = Program.Click("IED7", "Get CDS typedata").Windows.Last();
 
             Assert.Contains(PCMToolMessage.Messages, m => m.Message.StartsWith("File access took: "));
             Assert.Contains("Name: H, Desc: half, NumberOfSLots: 2\n\tModuleTypes:\n\tName: BIO,", window);
@@ -108,8 +88,8 @@ namespace Tiger.Tests
             string device = ConPackUtilities.GetDeviceFilePath(ied), designs = Path.GetDirectoryName(device);
             try
             {
-                Click("IED7", "Add Type Data", device);
-                Click("IED7", "Add Type Data", device);
+                Program.Click("IED7", "Add Type Data", device);
+                Program.Click("IED7", "Add Type Data", device);
 
                 string name = ied.GuidValue + "_Substation_new";
                 Assert.Equal(Path.Combine(designs, name + "AD.xml"), ConPackUtilities.GetADFilePath(ied));
@@ -121,7 +101,7 @@ namespace Tiger.Tests
                 Assert.Equal(new[] { "PCM Computer Node", "IEC61850 OPC Server", "IEC61850 Subnetwork" },
                     new[] { root.GetAllNodesOnObject()[0], root.GetAllNodesOnObject()[0].GetAllNodesOnObject()[0], subnetwork }.Select(n => n.Caption));
                 Assert.All(subnetwork.GetAllNodesOnObject(), n => Assert.Same(ied.Dso, n.Dso));
-                Assert.Equal(new[] { "LD0.LEDGGIO1", "LD0.XGGIO100", "LD0.XGGIO110", "LD0.XGGIO120" }, Cds.GetStoredInstances(ied).Keys);
+                Assert.Equal(new[] { "LD0.LEDGGIO1", "LD0.XGGIO100", "LD0.XGGIO110", "LD0.XGGIO120" }, Program.Cds.GetStoredInstances(ied).Keys);
             }
             finally
             {
@@ -135,22 +115,22 @@ namespace Tiger.Tests
         {
             Sample.Load();
             PCMNavigatorStructureObject ied = Program.Node("IED7");
-            IDictionary<string, string> held = Cds.GetInstances(ied);
+            IDictionary<string, string> held = Program.Cds.GetInstances(ied);
             held.Add("XCBR1", "XCBR1");
             held.Add("LD0.XGGIO120", "AIM0006");
             ((DataStructureObject)ied.Dso).CreatePropertySpec(new PropertySpec("UsedLogicalSignals", typeof(string)), "SCLTypeDataTable");
             Program.StructureOf(Program.Node("XCBR1")).DeleteObject(Program.Node("XCBR1"));
 
-            OpenProject();
+            Program.OpenProject();
             IPCMNavigatorStructureObject bay = Program.Kernel.Navigator.GetStructure(DataStructureType.Logical).GetRoot().GetAllNodesOnObject()[0];
             Assert.Equal("4.0", bay.Dso.GetPropertyValue("ConPackRevision"));
             Assert.Equal(false, bay.Dso.GetPropertyValue("CRWOngoing"));
 
-            Cds.Raise(new Tool("PST"), ied.GuidValue);
+            Program.Cds.Raise(new Program.Tool("PST"), ied.GuidValue);
             Assert.Equal(new[] { "LD0.XGGIO120", "XCBR1" }, held.Keys);
             Assert.False(ied.Dso.HasProperty("UsedLogicalSignals", "SCLTypeDataTable"));
 
-            Cds.Raise(new Tool("ACT"), ied.GuidValue);
+            Program.Cds.Raise(new Program.Tool("ACT"), ied.GuidValue);
             Assert.Equal(new[] { "CSWI1", "LD0.XGGIO120" }, held.Keys);
         }
 
@@ -159,29 +139,22 @@ namespace Tiger.Tests
         {
             Sample.Load();
             PCMNavigatorStructureObject ied = Program.Node("IED7");
-            Pds.AddSourceSignal(ied, "XCBR1.BlkCls", "Chained");
-            Func<string, object> value = name => Pds.GetEditedParameter(ied, name, true).GetValue();
+            Program.Pds.AddSourceSignal(ied, "XCBR1.BlkCls", "Chained");
+            Func<string, object> value = name => Program.Pds.GetEditedParameter(ied, name, true).GetValue();
 
-            Pds.GetEditedParameter(Program.Node("CSWI1"), "BlkCls", true).SetValue("1");
+            Program.Pds.GetEditedParameter(Program.Node("CSWI1"), "BlkCls", true).SetValue("1");
             Assert.Null(value("XCBR1.BlkCls"));
 
-            OpenProject();
-            Pds.GetEditedParameter(Program.Node("CSWI1"), "BlkCls", true).SetValue("2");
+            Program.OpenProject();
+            Program.Pds.GetEditedParameter(Program.Node("CSWI1"), "BlkCls", true).SetValue("2");
             Assert.Equal(new object[] { "2", "2" }, new[] { value("XCBR1.BlkCls"), value("CSWI1.BlkCls") });
-            Assert.Null(Pds.GetEditedParameter(Program.Node("Bay3"), "Chained", true).GetValue());
-            Pds.GetEditedParameter(ied, "XCBR1.BlkCls", true).SetValue("3");
-            Assert.Equal("3", Pds.GetEditedParameter(Program.Node("Bay3"), "Chained", true).GetValue());
+            Assert.Null(Program.Pds.GetEditedParameter(Program.Node("Bay3"), "Chained", true).GetValue());
+            Program.Pds.GetEditedParameter(ied, "XCBR1.BlkCls", true).SetValue("3");
+            Assert.Equal("3", Program.Pds.GetEditedParameter(Program.Node("Bay3"), "Chained", true).GetValue());
 
             Program.Kernel.ProjectDataServer.RaiseCloseProjectPost();
-            Pds.GetEditedParameter(Program.Node("CSWI1"), "BlkCls", true).SetValue("4");
+            Program.Pds.GetEditedParameter(Program.Node("CSWI1"), "BlkCls", true).SetValue("4");
             Assert.Equal("3", value("XCBR1.BlkCls"));
-        }
-
-        class Tool : IPCMTool
-        {
-            public Tool(string name) => Name = name;
-
-            public string Name { get; }
         }
     }
 }

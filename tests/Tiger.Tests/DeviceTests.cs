@@ -19,16 +19,6 @@ namespace Tiger.Tests
     {
         public static string SampleFile(string name) => Path.Combine(Path.GetDirectoryName(Sample.ProjectFile), name);
 
-        /// <summary>Clicks the verb, answering its file dialogs with the files; returns the message boxes answered.</summary>
-        public static List<string> Click(string node, string verb, params string[] files)
-        {
-            using (Program.DialogAnswers answers = Program.AnswerDialogs(files))
-            {
-                Program.ObjectType.GetVerbs(Program.Node(node)).Single(v => v.Text == verb).PerformClick(Program.Node(node));
-                return answers.MessageBoxes;
-            }
-        }
-
         static string LdFile(string template) => Path.Combine(Sample.DataLocation, "Differential Characteristics Tool", Path.GetFileNameWithoutExtension(template) + "_LD.xml");
 
         static List<XElement> CreateLDToolFile(string template, string orderCode)
@@ -46,7 +36,7 @@ namespace Tiger.Tests
             Device device = Program.DeviceOf("IED2");
             File.Delete(LdFile("ld-tool.xml"));
 
-            Assert.Empty(Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")));
+            Assert.Empty(Program.Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")).MessageBoxes);
 
             XDocument doc = XDocument.Load(LdFile("ld-tool.xml"));
             Assert.Equal(new[] { "10", "5", "31", "151", "20", "10", "32", "152" }, doc.Root.Element("SettingGroups").Descendants().Where(e => !e.HasElements).Select(e => e.Value));
@@ -100,7 +90,7 @@ namespace Tiger.Tests
             File.Delete(LdFile("ld-tool.xml"));
 
             device.Online = false;
-            Assert.Equal(new[] { "IED is offline: IED2." }, Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")));
+            Assert.Equal(new[] { "IED is offline: IED2." }, Program.Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")).MessageBoxes);
 
             // A fault record the device cannot give: access restored, disconnected, no file.
             device.Online = true;
@@ -108,14 +98,14 @@ namespace Tiger.Tests
             device.Parameters.Remove("LD0.FLTMSTA1.RstAmpsC.mag.f");
             device.FaultRecords["1"].Remove("LD0.FLTMSTA1.RstAmpsC.mag.f");
             Assert.Equal(new[] { "Error: IED2 has no parameter LD0.FLTMSTA1.RstAmpsC.mag.f", "File creation failed: Could not initialize the task. Did not process request." },
-                Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")));
+                Program.Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")).MessageBoxes);
             Assert.Equal(1, device.Parameters["LD0.FLTMSTA1.SelRow.Oper.ctlVal"]);
             Assert.Equal(0, device.Parameters["LD0.LLN0.SGCB.CnfEdit"]);
             Assert.False(device.Connected);
 
             // The number of fault records cannot be read: the connection ends too.
             device.Parameters.Remove("LD0.FLTMSTA1.OpCnt.stVal");
-            Assert.Equal(new[] { "File creation failed: IED2 has no parameter LD0.FLTMSTA1.OpCnt.stVal" }, Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")));
+            Assert.Equal(new[] { "File creation failed: IED2 has no parameter LD0.FLTMSTA1.OpCnt.stVal" }, Program.Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")).MessageBoxes);
             Assert.False(device.Connected);
             Assert.False(File.Exists(LdFile("ld-tool.xml")));
         }
@@ -124,8 +114,8 @@ namespace Tiger.Tests
         public void FaultRecordAndLoadProfileToolsOpenForTheNodeAndTheLoadProfileToolCloses()
         {
             Sample.Load();
-            Click("IED2", "Fault records...");
-            Click("IED2", "Load profile...");
+            Program.Click("IED2", "Fault records...");
+            Program.Click("IED2", "Load profile...");
             Form[] open = Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToArray();
             Assert.Contains(open, f => f.Text == "Fault record tool - IED2");
             Form loadProfile = open.Single(f => f.Text == "Load profile tool - IED2");
@@ -133,7 +123,7 @@ namespace Tiger.Tests
             Program.Delete(Program.Node("IED1"));
             Assert.True(loadProfile.IsDisposed);
 
-            Click("IED2", "Load profile...");
+            Program.Click("IED2", "Load profile...");
             loadProfile = Application.OpenForms.Cast<Form>().Single(f => f.Text == "Load profile tool - IED2");
             Program.Kernel.ProjectDataServer.RaiseCloseProjectPost();
             Assert.True(loadProfile.IsDisposed);

@@ -58,7 +58,7 @@ namespace Tiger.Tests
 
             update.PerformClick(Program.Node("IED1"));
 
-            Assert.Contains(PCMToolMessage.Messages, m => m.Message.Contains("IED1"));
+            Assert.Contains(PCMToolMessage.Messages, m => m.Message == "Update tool started for IED1");
         }
 
         static string[] Tools(string node)

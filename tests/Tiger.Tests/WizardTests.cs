@@ -24,28 +24,15 @@ namespace Tiger.Tests
             void IDataStructureObject.SetPropertyValue(string name, object value) => throw new UnauthorizedAccessException("access denied");
         }
 
-        // Runs the action while a timer answers the windows it opens: each visible window goes to the
-        // next answer; windows beyond the answers are closed, so nothing can block the test.
+        // Runs the action while the example's answerer gives the windows it opens the answers in turn.
         static void Answering(Action action, params Action<Form>[] answers)
         {
-            int next = 0;
-            using (var timer = new Timer { Interval = 50 })
+            using (var dialogs = new Program.DialogAnswers(new string[0], answers))
             {
-                timer.Tick += (sender, e) =>
-                {
-                    Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-                    if (form == null)
-                        return;
-                    if (next < answers.Length)
-                        answers[next++](form);
-                    else
-                        form.Close();
-                };
-                timer.Start();
                 action();
                 Program.RunWindows();
+                Assert.Empty(dialogs.Answers);
             }
-            Assert.Equal(answers.Length, next);
         }
 
         static PCMNavigatorStructureObject CreateWithWizard(string productId, bool debug, Action<Form> answer)
