@@ -34,7 +34,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities
         /// <summary>True or false as the device answers; null when the host has no device for the node.</summary>
         public bool? IsDeviceOnline(IPCMNavigatorStructureObject nso)
         {
-            return Server(nso) != null ? Server(nso).IsOnline(nso) : null;
+            IPCMCommunicationServer server = Server(nso);
+            return server != null ? server.IsOnline(nso) : null;
         }
 
         /// <summary>Copies the IED file named like localPath's file name to localPath; false when that fails.</summary>
