@@ -280,6 +280,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         // after the function.
                         bool foundMenu = false;
                         string displayNameOfFunction = "";
+                        // Name of the function whose Node was captured; its group is searched by it,
+                        // as later FUNCTION objects change displayNameOfFunction.
+                        string displayNameOfMenuFunction = "";
                         XmlTextReader xtrSecond = null;
                         // Start of the timing for type-data reading, which is added to
                         // menuTypeDataReading after the loop.
@@ -420,7 +423,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                                     looping2 = true;
                                                                     foundMenu = true;
                                                                     infoNodeFound = true;
-                                                                    
+                                                                    displayNameOfMenuFunction = displayNameOfFunction;
                                                                 }
 
                                                                 // Every Menu element in the matched object is
@@ -484,12 +487,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                 functionInNso = xtrSecond.Value;
 
                                                 // A group matches when its first Name equals the
-                                                // function's display name, or when the display name
-                                                // is exactly name + "_" + instance. Only the first
+                                                // captured function's display name, or is exactly
+                                                // name + "_" + instance. Only the first
                                                 // Name of each group is examined, because of the
                                                 // break below.
-                                                if (String.Compare(functionInNso, displayNameOfFunction, StringComparison.InvariantCultureIgnoreCase) == 0
-                                                    || String.Compare(displayNameOfFunction, functionNameToSearch + "_" + functionInstanceIndex[functionNamesIndex], StringComparison.InvariantCultureIgnoreCase) == 0)
+                                                if (String.Compare(functionInNso, displayNameOfMenuFunction, StringComparison.InvariantCultureIgnoreCase) == 0
+                                                    || String.Compare(functionInNso, functionNameToSearch + "_" + functionInstanceIndex[functionNamesIndex], StringComparison.InvariantCultureIgnoreCase) == 0)
                                                 {
                                                     // Found functiongroup
                                                     functionGroupNode = XMLObjectContent;

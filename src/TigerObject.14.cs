@@ -376,7 +376,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                 xtCurrentFocus.Read();
                                                 strMenu = xtCurrentFocus.Value;
 
-                                                if (String.Compare(strMenu, FG, StringComparison.InvariantCultureIgnoreCase) == 0 || string.Compare(strFunctionGroup, FG + "_" + RevisionArray[arrayIndex], StringComparison.InvariantCultureIgnoreCase) == 0)
+                                                if (String.Compare(strMenu, FG, StringComparison.InvariantCultureIgnoreCase) == 0 || string.Compare(strMenu, FG + "_" + RevisionArray[arrayIndex], StringComparison.InvariantCultureIgnoreCase) == 0)
                                                 {
                                                     menuBanOut = xmlBan;
                                                     menuFG = true;
