@@ -181,6 +181,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         // ShowDialog blocks until the user closes the selection form.
                         appDesignSelection.ShowDialog();
                         appdata_version = appDesignSelection.GetSelectedApplicationDesign();
+                        appDesignSelection.Dispose();
                         appDesignSelection = null;
                         // Processes pending window messages after the modal dialog closes, before
                         // the file reading below starts.
@@ -530,6 +531,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                 // and yields null.
                                 PCMToolMessage pst = new PCMToolMessage(resourceManager.GetString("invalidXMLFile"), Category.Information);
                                 return null;
+                            }
+                            finally
+                            {
+                                // The type-data file is closed after every searched name.
+                                if (xtr != null)
+                                    xtr.Close();
                             }
                         }
 

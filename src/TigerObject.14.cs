@@ -157,6 +157,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         Tiger.ConPackUtilities.AppDesignSelection t = new DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.AppDesignSelection(nso);
                         t.ShowDialog();
                         appdata_version = t.GetSelectedApplicationDesign();
+                        t.Dispose();
                         t = null;
                         Application.DoEvents();
 
@@ -405,6 +406,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             {
                                 new PCMToolMessage(resourceManager.GetString("invalidXMLFile"), Category.error);                                
                                 return null;
+                            }
+                            finally
+                            {
+                                if (xtrAppData != null)
+                                    xtrAppData.Close();
                             }
 
                         }
