@@ -544,13 +544,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             t = new PCMCultureInfo(_descriptors.IsAnsi() == true ? Terminology.ANSI : Terminology.IEC, CultureInfo.GetCultureInfo(cultureName));
                             break;
                     }
-                    //Add
-                    ret.Add(t);
-
                     //Make sure we do not add duplicate Terminologies for language to languagesupported
                     string checkstring = cultureName + t.Terminology.Value.ToString();
                     if (!termCheck.Contains(checkstring))
                     {
+                        //Add
+                        ret.Add(t);
                         termCheck.Add(checkstring);
                     }
 

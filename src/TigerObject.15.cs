@@ -180,10 +180,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
               culture = new PCMCultureInfo(_descriptors.IsAnsi() ? Terminology.ANSI : Terminology.IEC, CultureInfo.GetCultureInfo(mapped_culture));
               break;
           }
-          lSupportedLanguageCulture.Add(culture);
           string CheckString = mapped_culture + culture.Terminology.Value.ToString();
           if (!processed.Contains(CheckString))
           {
+            lSupportedLanguageCulture.Add(culture);
             processed.Add(CheckString);
           }
 
