@@ -603,7 +603,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             lang = Tiger.ConPackUtilities.ConPackUtilities.Map_to_InternalLanguageName(currentCulture);
       
 
-            if (Directory.Exists(Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), ConPack_ver), "Language Support"), lang)) == false)
+            if (Directory.Exists(Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), ConPack_ver), "Language Support"), lang)) == false && currentCulture != null && currentCulture.Name.Length > 1)
                 lang = currentCulture.Name.Substring(0, 2);
 
            
@@ -671,6 +671,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 }
                 catch
                 {
+                }
+                finally
+                {
+                    resman.ReleaseAllResources();
                 }
             }
             return name;
