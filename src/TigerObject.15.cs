@@ -285,6 +285,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 					Unload_ad_documents(nsoIED_least);
 					ht_ad_type_data.Remove(nsoIED_least.GuidValue);
 				}
+				else
+					ht_ad_type_data.Remove(kMax);
 			}
 			else
 			{
