@@ -297,10 +297,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 if (sourceSignalsList.ContainsKey(nativeName))
                 {
                     locPaDS.editedParameterChanged -= new EditedParameterEventHandler(paDS_editedParameterChanged);
-                    iedNso = nso.GetParent();
                     foreach (string sourceSignal in sourceSignalsList[nativeName])
                     {
                         param = null;
+                        iedNso = nso.GetParent();
                         while ((param == null) && (iedNso.Dso.DataStructureObjectType != DataStructureObjectType.DataStructureRoot) && (iedNso.Dso.DataStructureObjectType != DataStructureObjectType.CRW600MObject))
                         {
                             param = locPaDS.GetEditedParameter(iedNso, sourceSignal, true); 

@@ -8,6 +8,8 @@ using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.CDS;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
 using DRAVEVIO.PCM.PCMInterfaces;
+using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
+using DRAVEVIO.PCM.Services;
 using DRAVEVIO.PCM.Utility.Exceptions;
 using TigerHost;
 using Xunit;
@@ -155,6 +157,23 @@ namespace Tiger.Tests
             Program.Kernel.ProjectDataServer.RaiseCloseProjectPost();
             Program.Pds.GetEditedParameter(Program.Node("CSWI1"), "BlkCls", true).SetValue("4");
             Assert.Equal("3", value("XCBR1.BlkCls"));
+
+            // A target no node up the tree holds does not stop the search for the next one.
+            Program.Kernel.AddServiceTool("ParameterDataServer", new ServerWithoutMissing());
+            Program.Pds.AddSourceSignal(ied, "BlkCls", "Missing");
+            Program.Pds.AddSourceSignal(ied, "BlkCls", "XCBR1.BlkCls");
+            Program.OpenProject();
+            Program.Pds.GetEditedParameter(Program.Node("CSWI1"), "BlkCls", true).SetValue("5");
+            Assert.Equal("5", value("XCBR1.BlkCls"));
+        }
+
+        /// <summary>A parameter data server whose nodes have no parameter "Missing".</summary>
+        class ServerWithoutMissing : ParameterDataServer, IParameterDataServer
+        {
+            IEditedParameter IParameterDataServer.GetEditedParameter(IPCMNavigatorStructureObject nso, string nativeName, bool flag)
+            {
+                return nativeName == "Missing" ? null : GetEditedParameter(nso, nativeName, flag);
+            }
         }
     }
 }
