@@ -317,6 +317,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             }
             catch
             {
+                if (locPaDS != null)
+                {
+                    locPaDS.editedParameterChanged -= new EditedParameterEventHandler(paDS_editedParameterChanged);
+                    locPaDS.editedParameterChanged += new EditedParameterEventHandler(paDS_editedParameterChanged);
+                }
                 new PCMToolMessage("Error occured while setting the source signal \"" + nativeName + "\"", Category.Error);
             }
         }
