@@ -377,7 +377,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 						faultRecords.Add("LD0.FLTMSTA" + i + ".MaxRstA3.mag.f");
 						faultRecords.Add("LD0.FLTMSTA" + i + ".MinRstA3.mag.f");
 					} 
-					else if (ProductType.Equals("D") && (PhaseDifCH.Equals("C")==true || PhaseDifCH.Equals("B")==true))
+					else if (ProductType.Equals("T") && (PhaseDifCH.Equals("C")==true || PhaseDifCH.Equals("B")==true))
 					{
                         faultRecords.Clear();
 				

@@ -65,7 +65,7 @@ namespace Tiger.Tests
             for (int i = 1; i <= 3; i++)
                 for (int k = 1; k < names.Length; k++)
                     device.Parameters["LD0.FLTMSTA" + i + "." + names[k]] = (i + k / 100.0).ToString(CultureInfo.InvariantCulture);
-            for (int i = 1; i <= 3; i++)
+            for (int i = 1; i <= 4; i++)
                 device.Parameters["LD0.FLTMSTA" + i + ".OpCnt.t"] = "0" + i + ".01.2024 08:00:00.0000";
 
             // D with phase letter A: each record from its own FLTMSTA<n>, as many as recorded but at most SelRow.maxVal.
@@ -76,9 +76,15 @@ namespace Tiger.Tests
             Assert.Equal(new[] { "201", "203" }, records[1].Element("PhaseA").Elements().Select(e => e.Value));
             Assert.Equal("309", records[2].Element("PhaseC").Element("MinBiasCurrent").Value);
 
-            // T with phase letter C: four records, the count is not read from the device.
+            // T with phase letter C: four records, each from its own FLTMSTA<n>; the count is not read from the device.
             device.Parameters.Remove("LD0.FLTMSTA1.OpCnt.stVal");
-            Assert.Equal(4, CreateLDToolFile(SampleFile("ld-tool.xml"), "HBTBAAAANNBA1BBN1C").Count);
+            string[] clc = { "MxDifAClcA", "MxRstAClcA", "DifAmpsA", "RstAmpsA", "MxDifAClcB", "MxRstAClcB", "DifAmpsB", "RstAmpsB", "MxDifAClcC", "MxRstAClcC", "DifAmpsC", "RstAmpsC" };
+            for (int i = 1; i <= 4; i++)
+                for (int k = 0; k < clc.Length; k++)
+                    device.Parameters["LD0.FLTMSTA" + i + "." + clc[k] + ".mag.f"] = (i + (k + 1) / 100.0).ToString(CultureInfo.InvariantCulture);
+            records = CreateLDToolFile(SampleFile("ld-tool.xml"), "HBTBAAAANNBA1BBN1C");
+            Assert.Equal(4, records.Count);
+            Assert.Equal(new[] { "401", "402", "403", "404" }, records[3].Element("PhaseA").Elements().Select(e => e.Value));
             Assert.False(device.Connected);
         }
 
