@@ -442,6 +442,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                 XmlNode faultRecordNode = null;
 
+                try
+                {
                 foreach (XmlNode xmlTmpNode in protoNode.ChildNodes)
                 {
                     switch (xmlTmpNode.Name)
@@ -634,6 +636,15 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             new PCMToolMessage("Invalid XML format in setting groups in LD file!", Category.Error);
                             break;
                     }
+                }
+                }
+                catch (Exception ex)
+                {
+                    SetParameterAccess(comH, iednso);
+                    MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    comH.EndSession();
+                    comH = null; //Release
+                    return null;
                 }
 
                 faultRecordNode = protoNode.Clone();

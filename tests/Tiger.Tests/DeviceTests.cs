@@ -109,6 +109,13 @@ namespace Tiger.Tests
             Assert.Equal(0, device.Parameters["LD0.LLN0.SGCB.CnfEdit"]);
             Assert.False(device.Connected);
 
+            // A fault record value that is no number: access restored and disconnected too.
+            device.Parameters["LD0.LLN0.SGCB.CnfEdit"] = 1;
+            device.FaultRecords["1"]["LD0.FLTMSTA1.RstAmpsC.mag.f"] = "n/a";
+            Program.Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml"));
+            Assert.Equal(0, device.Parameters["LD0.LLN0.SGCB.CnfEdit"]);
+            Assert.False(device.Connected);
+
             // The number of fault records cannot be read: the connection ends too.
             device.Parameters.Remove("LD0.FLTMSTA1.OpCnt.stVal");
             Assert.Equal(new[] { "File creation failed: IED2 has no parameter LD0.FLTMSTA1.OpCnt.stVal" }, Program.Click("IED2", "Logical Device Tool", SampleFile("ld-tool.xml")).MessageBoxes);
