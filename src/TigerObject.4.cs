@@ -244,6 +244,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             if (locCdsTool != null)
             {
                 locCdsTool.CDSResyncControlsEvent -= new CDSResyncControlsEventHandler(this.Tiger_CDSResyncControlsEvent);
+                locCdsTool.CDSResyncControlsEvent -= new CDSResyncControlsEventHandler(this.cds_CDSResyncControlsEvent);
             }
             locPaDS = kernel.GetServiceTool("ParameterDataServer") as IParameterDataServer;
             if (locPaDS != null)
