@@ -1,6 +1,6 @@
 /*
- * Two verb handlers on the device object act as diagnostic tools. The first rescales the
- * accumulated timing fields and reports them, with the loop counters, as tool messages. It then
+ * Two verb handlers on the device object act as diagnostic tools. The first reports the
+ * accumulated timing fields rescaled, with the loop counters, as tool messages. It then
  * initializes the node's type data and, if the user agrees, walks housings, hardware modules,
  * channels, function blocks and signals into text sections. Along the way it checks every type
  * identifier against one shared dictionary to find collisions. The result opens in a modal window
@@ -72,15 +72,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         // instead of propagating.
         private void getProps_Click(object sender, PCMVerbEventArgs e)
         {
-            // The timing fields are divided in place by 10000 so the printed values match the ms
-            // label, e.g. a field holding 25,000,000 becomes 2500; the fields themselves keep the
-            // divided value afterwards.
-            extraMenuBuilding /= 10000;
-            fileReadTime /= 10000;
-            parameterTypeDataReading /= 10000;
-            menuTypeDataReading /= 10000;
-            parameterReaderReading /= 10000;
-            menubuilder /= 10000;
+            // The timing fields hold ticks and are printed divided by 10000 so the printed values
+            // match the ms label, e.g. a field holding 25,000,000 prints 2500; the fields themselves
+            // keep accumulating ticks.
             // The server is looked up by service name and cast directly, so a service of another
             // type throws InvalidCastException here, before the try block starts.
             IPCMConfigurationDataServer cds = (IPCMConfigurationDataServer)e.Nso.Kernel.GetServiceTool("ConfigurationDataServer");
@@ -89,12 +83,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             // Only this header message carries the object name and node caption; the following
             // messages pass just text and category.
             new PCMToolMessage("Times used on this PCM session for this object for collecting parameter typedata:", Category.Information, Name, e.Nso.Caption);
-            new PCMToolMessage("File access took: " + fileReadTime + "ms.", Category.Information);
-            new PCMToolMessage("Extra menu bulding took: " + extraMenuBuilding + "ms.", Category.Information);
-            new PCMToolMessage("Parameter type data reading took: " + parameterTypeDataReading + "ms.", Category.Information);
-            new PCMToolMessage("Menu type data reading took: " + menuTypeDataReading + "ms.", Category.Information);
-            new PCMToolMessage("Parameter reader reading took: " + parameterReaderReading + "ms.", Category.Information);
-            new PCMToolMessage("Menu builder took: " + menubuilder + "ms.", Category.Information);
+            new PCMToolMessage("File access took: " + (fileReadTime / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Extra menu bulding took: " + (extraMenuBuilding / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Parameter type data reading took: " + (parameterTypeDataReading / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Menu type data reading took: " + (menuTypeDataReading / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Parameter reader reading took: " + (parameterReaderReading / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Menu builder took: " + (menubuilder / 10000) + "ms.", Category.Information);
             // Loop counters are printed unscaled, unlike the timing fields above.
             new PCMToolMessage("Parameter outer loop: " + parameterLooperCount + " Parameter inner loop: " + parameterInnerLooperCount, Category.Information);
             new PCMToolMessage("Menu outer loop: " + menuLooperCount + " Menu inner loop: " + menuInnerLooperCount, Category.Information);
