@@ -130,22 +130,24 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         foreach (IHardwareModuleType hmt in ht.ModuleTypes)
                         {
                             IHardwareModuleType mt = (IHardwareModuleType)hmt;
-                            // Any exception while describing a module, including a
-                            // NullReferenceException from reading FunctionType.Name when
-                            // FunctionType is null, is swallowed, and that module contributes no
-                            // line.
+                            // A null FunctionType is printed as "null"; any other exception
+                            // while describing a module is swallowed, and that module contributes
+                            // no line.
                             try
                             {
+                                string fbName = "null";
+                                if (mt.FunctionType != null)
+                                    fbName = mt.FunctionType.Name;
                                 // Both bitmaps must be present; a module with only one of them is
                                 // reported as null.
                                 if (mt.HwModuleBitmapBinaryInputs != null && mt.HwModuleBitmapBinaryOutputs != null)
                                 {
-                                    housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + mt.FunctionType.Name + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: found something\n";
+                                    housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + fbName + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: found something\n";
                                     bitmap1 = mt.HwModuleBitmapBinaryInputs;
                                     bitmap2 = mt.HwModuleBitmapBinaryOutputs;
                                 }
                                 else
-                                    housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + mt.FunctionType.Name + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: null\n";
+                                    housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + fbName + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: null\n";
                             }
                             catch { }
                         }
@@ -155,7 +157,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         foreach (ISlotConfigurationDescriptor scd in ht.ValidHousingConfigurations)
                             housings += "\tHWModuleType: " + scd.HwModuleType + ", Position: " + scd.Position + "\n";
                     }
-                    // Modules are enumerated as objects and cast; unlike the housing loop, a null
+                    // Modules are enumerated as objects and cast; as in the housing loop, a null
                     // FunctionType is printed as "null" instead of failing.
                     foreach (object hardwareModuleTypesData in iedTypeDescriptor.HardwareModuleTypes.Values)
                     {
