@@ -285,8 +285,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     showList.Controls.Add(pb1);
                     showList.Controls.Add(pb2);
                     showList.Controls.Add(pb3);
-                    // ShowDialog blocks until the window is closed, after which the handler ends.
+                    // ShowDialog blocks until the window is closed, after which the window is
+                    // disposed and the handler ends.
                     showList.ShowDialog();
+                    showList.Dispose();
                 }
             }
             catch (Exception ex)
