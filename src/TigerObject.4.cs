@@ -179,6 +179,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                     configWizard.GetWizardControl().Dispose();
                 }
+                configWizard.Dispose();
                 configWizard = null;
             }
         }
