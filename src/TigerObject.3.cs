@@ -1,6 +1,6 @@
 /*
- * Two verb handlers on the device object act as diagnostic tools. The first rescales the
- * accumulated timing fields and reports them, with the loop counters, as tool messages. It then
+ * Two verb handlers on the device object act as diagnostic tools. The first reports the
+ * accumulated timing fields rescaled, with the loop counters, as tool messages. It then
  * initializes the node's type data and, if the user agrees, walks housings, hardware modules,
  * channels, function blocks and signals into text sections. Along the way it checks every type
  * identifier against one shared dictionary to find collisions. The result opens in a modal window
@@ -72,15 +72,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         // instead of propagating.
         private void getProps_Click(object sender, PCMVerbEventArgs e)
         {
-            // The timing fields are divided in place by 10000 so the printed values match the ms
-            // label, e.g. a field holding 25,000,000 becomes 2500; the fields themselves keep the
-            // divided value afterwards.
-            extraMenuBuilding /= 10000;
-            fileReadTime /= 10000;
-            parameterTypeDataReading /= 10000;
-            menuTypeDataReading /= 10000;
-            parameterReaderReading /= 10000;
-            menubuilder /= 10000;
+            // The timing fields hold ticks and are printed divided by 10000 so the printed values
+            // match the ms label, e.g. a field holding 25,000,000 prints 2500; the fields themselves
+            // keep accumulating ticks.
             // The server is looked up by service name and cast directly, so a service of another
             // type throws InvalidCastException here, before the try block starts.
             IPCMConfigurationDataServer cds = (IPCMConfigurationDataServer)e.Nso.Kernel.GetServiceTool("ConfigurationDataServer");
@@ -89,12 +83,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             // Only this header message carries the object name and node caption; the following
             // messages pass just text and category.
             new PCMToolMessage("Times used on this PCM session for this object for collecting parameter typedata:", Category.Information, Name, e.Nso.Caption);
-            new PCMToolMessage("File access took: " + fileReadTime + "ms.", Category.Information);
-            new PCMToolMessage("Extra menu bulding took: " + extraMenuBuilding + "ms.", Category.Information);
-            new PCMToolMessage("Parameter type data reading took: " + parameterTypeDataReading + "ms.", Category.Information);
-            new PCMToolMessage("Menu type data reading took: " + menuTypeDataReading + "ms.", Category.Information);
-            new PCMToolMessage("Parameter reader reading took: " + parameterReaderReading + "ms.", Category.Information);
-            new PCMToolMessage("Menu builder took: " + menubuilder + "ms.", Category.Information);
+            new PCMToolMessage("File access took: " + (fileReadTime / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Extra menu bulding took: " + (extraMenuBuilding / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Parameter type data reading took: " + (parameterTypeDataReading / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Menu type data reading took: " + (menuTypeDataReading / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Parameter reader reading took: " + (parameterReaderReading / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("Menu builder took: " + (menubuilder / 10000) + "ms.", Category.Information);
             // Loop counters are printed unscaled, unlike the timing fields above.
             new PCMToolMessage("Parameter outer loop: " + parameterLooperCount + " Parameter inner loop: " + parameterInnerLooperCount, Category.Information);
             new PCMToolMessage("Menu outer loop: " + menuLooperCount + " Menu inner loop: " + menuInnerLooperCount, Category.Information);
@@ -136,22 +130,24 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         foreach (IHardwareModuleType hmt in ht.ModuleTypes)
                         {
                             IHardwareModuleType mt = (IHardwareModuleType)hmt;
-                            // Any exception while describing a module, including a
-                            // NullReferenceException from reading FunctionType.Name when
-                            // FunctionType is null, is swallowed, and that module contributes no
-                            // line.
+                            // A null FunctionType is printed as "null"; any other exception
+                            // while describing a module is swallowed, and that module contributes
+                            // no line.
                             try
                             {
+                                string fbName = "null";
+                                if (mt.FunctionType != null)
+                                    fbName = mt.FunctionType.Name;
                                 // Both bitmaps must be present; a module with only one of them is
                                 // reported as null.
                                 if (mt.HwModuleBitmapBinaryInputs != null && mt.HwModuleBitmapBinaryOutputs != null)
                                 {
-                                    housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + mt.FunctionType.Name + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: found something\n";
+                                    housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + fbName + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: found something\n";
                                     bitmap1 = mt.HwModuleBitmapBinaryInputs;
                                     bitmap2 = mt.HwModuleBitmapBinaryOutputs;
                                 }
                                 else
-                                    housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + mt.FunctionType.Name + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: null\n";
+                                    housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + fbName + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: null\n";
                             }
                             catch { }
                         }
@@ -161,7 +157,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         foreach (ISlotConfigurationDescriptor scd in ht.ValidHousingConfigurations)
                             housings += "\tHWModuleType: " + scd.HwModuleType + ", Position: " + scd.Position + "\n";
                     }
-                    // Modules are enumerated as objects and cast; unlike the housing loop, a null
+                    // Modules are enumerated as objects and cast; as in the housing loop, a null
                     // FunctionType is printed as "null" instead of failing.
                     foreach (object hardwareModuleTypesData in iedTypeDescriptor.HardwareModuleTypes.Values)
                     {
@@ -289,8 +285,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     showList.Controls.Add(pb1);
                     showList.Controls.Add(pb2);
                     showList.Controls.Add(pb3);
-                    // ShowDialog blocks until the window is closed, after which the handler ends.
+                    // ShowDialog blocks until the window is closed, after which the window is
+                    // disposed and the handler ends.
                     showList.ShowDialog();
+                    showList.Dispose();
                 }
             }
             catch (Exception ex)

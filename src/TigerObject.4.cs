@@ -179,6 +179,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                     configWizard.GetWizardControl().Dispose();
                 }
+                configWizard.Dispose();
                 configWizard = null;
             }
         }
@@ -244,6 +245,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             if (locCdsTool != null)
             {
                 locCdsTool.CDSResyncControlsEvent -= new CDSResyncControlsEventHandler(this.Tiger_CDSResyncControlsEvent);
+                locCdsTool.CDSResyncControlsEvent -= new CDSResyncControlsEventHandler(this.cds_CDSResyncControlsEvent);
             }
             locPaDS = kernel.GetServiceTool("ParameterDataServer") as IParameterDataServer;
             if (locPaDS != null)
@@ -297,10 +299,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 if (sourceSignalsList.ContainsKey(nativeName))
                 {
                     locPaDS.editedParameterChanged -= new EditedParameterEventHandler(paDS_editedParameterChanged);
-                    iedNso = nso.GetParent();
                     foreach (string sourceSignal in sourceSignalsList[nativeName])
                     {
                         param = null;
+                        iedNso = nso.GetParent();
                         while ((param == null) && (iedNso.Dso.DataStructureObjectType != DataStructureObjectType.DataStructureRoot) && (iedNso.Dso.DataStructureObjectType != DataStructureObjectType.CRW600MObject))
                         {
                             param = locPaDS.GetEditedParameter(iedNso, sourceSignal, true); 
@@ -317,6 +319,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             }
             catch
             {
+                if (locPaDS != null)
+                {
+                    locPaDS.editedParameterChanged -= new EditedParameterEventHandler(paDS_editedParameterChanged);
+                    locPaDS.editedParameterChanged += new EditedParameterEventHandler(paDS_editedParameterChanged);
+                }
                 new PCMToolMessage("Error occured while setting the source signal \"" + nativeName + "\"", Category.Error);
             }
         }

@@ -377,7 +377,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 						faultRecords.Add("LD0.FLTMSTA" + i + ".MaxRstA3.mag.f");
 						faultRecords.Add("LD0.FLTMSTA" + i + ".MinRstA3.mag.f");
 					} 
-					else if (ProductType.Equals("D") && (PhaseDifCH.Equals("C")==true || PhaseDifCH.Equals("B")==true))
+					else if (ProductType.Equals("T") && (PhaseDifCH.Equals("C")==true || PhaseDifCH.Equals("B")==true))
 					{
                         faultRecords.Clear();
 				
@@ -442,6 +442,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                 XmlNode faultRecordNode = null;
 
+                try
+                {
                 foreach (XmlNode xmlTmpNode in protoNode.ChildNodes)
                 {
                     switch (xmlTmpNode.Name)
@@ -634,6 +636,15 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             new PCMToolMessage("Invalid XML format in setting groups in LD file!", Category.Error);
                             break;
                     }
+                }
+                }
+                catch (Exception ex)
+                {
+                    SetParameterAccess(comH, iednso);
+                    MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    comH.EndSession();
+                    comH = null; //Release
+                    return null;
                 }
 
                 faultRecordNode = protoNode.Clone();
