@@ -179,7 +179,6 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                     configWizard.GetWizardControl().Dispose();
                 }
-                configWizard.Dispose();
                 configWizard = null;
             }
         }
