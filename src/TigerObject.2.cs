@@ -609,7 +609,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         {
                             foreach (XmlNode multipleMenu in childNodeOfChildNode.ParentNode.ChildNodes)
                             {
-                                if (multipleMenu != childNodeOfChildNode && String.Compare(multipleMenu.LocalName, "Menu", StringComparison.InvariantCultureIgnoreCase) == 0)
+                                // A menu already queued for removal takes no children, so the
+                                // kept menu and its children stay in place.
+                                if (multipleMenu != childNodeOfChildNode && !movedNodes.Contains(childNodeOfChildNode) && String.Compare(multipleMenu.LocalName, "Menu", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
                                     // Two menus are duplicates when both their id and their name
                                     // attribute values match exactly, with case mattering. A Menu
@@ -795,8 +797,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     foreach (XmlNode multipleMenu in newParentNode.ChildNodes)
                     {
                         // Siblings already queued for removal are skipped, so a duplicate is not
-                        // compared again as if it were still present.
-                        if (multipleMenu != childNode && !movedNodes.Contains(multipleMenu) && String.Compare(multipleMenu.LocalName, "Menu", StringComparison.InvariantCultureIgnoreCase) == 0)
+                        // compared again as if it were still present, and a menu queued for
+                        // removal does not claim the kept menu's children.
+                        if (multipleMenu != childNode && !movedNodes.Contains(multipleMenu) && !movedNodes.Contains(childNode) && String.Compare(multipleMenu.LocalName, "Menu", StringComparison.InvariantCultureIgnoreCase) == 0)
                         {
                             // Duplicates need matching id and name values, exactly as in
                             // FixMultipleMenus.
