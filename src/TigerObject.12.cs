@@ -506,7 +506,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                             // Builds the opening Menu tag from the group's first
                                                             // Node id and name; it wraps the menus when more
                                                             // than one was captured.
-                                                            menuStart = "<commonSA:Menu id=\"" + xtrSecond.GetAttribute("id") + "\" name=\"" + xtrSecond.GetAttribute("name") + "\">";
+                                                            menuStart = "<commonSA:Menu id=\"" + System.Security.SecurityElement.Escape(xtrSecond.GetAttribute("id")) + "\" name=\"" + System.Security.SecurityElement.Escape(xtrSecond.GetAttribute("name")) + "\">";
                                                             break;
                                                         }
                                                     }

@@ -386,7 +386,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                                                         if (xtCurrentFocus.Prefix.Equals("commonSA") && xtCurrentFocus.LocalName.Equals("Node") && xtCurrentFocus.NodeType != XmlNodeType.EndElement)
                                                         {
-                                                            menuID = "<commonSA:Menu id=\"" + xtCurrentFocus.GetAttribute("id") + "\" name=\"" + xtCurrentFocus.GetAttribute("name") + "\">";
+                                                            menuID = "<commonSA:Menu id=\"" + System.Security.SecurityElement.Escape(xtCurrentFocus.GetAttribute("id")) + "\" name=\"" + System.Security.SecurityElement.Escape(xtCurrentFocus.GetAttribute("name")) + "\">";
 
                                                             break;
                                                         }

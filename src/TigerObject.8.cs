@@ -481,7 +481,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                             {
                                                 if (reader2.Prefix.Equals("commonSA") && reader2.LocalName.Equals("Node") && reader2.NodeType != XmlNodeType.EndElement)
                                                 {
-                                                    applicationMenu = "<commonSA:Menu id=\"" + reader2.GetAttribute("id") + "\" name=\"" + reader2.GetAttribute("name") + "\">";
+                                                    applicationMenu = "<commonSA:Menu id=\"" + System.Security.SecurityElement.Escape(reader2.GetAttribute("id")) + "\" name=\"" + System.Security.SecurityElement.Escape(reader2.GetAttribute("name")) + "\">";
                                                     break;
                                                 }
                                             } while (reader2.Read());

@@ -396,7 +396,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                 if (functionNodeReader.Prefix.Equals("commonSA") && functionNodeReader.LocalName.Equals("Node") &&
                                                 functionNodeReader.NodeType != XmlNodeType.EndElement)
                                                 {
-                                                    functionGroupMenuString = "<commonSA:Menu id=\"" + functionNodeReader.GetAttribute("id") + "\" name=\"" + functionNodeReader.GetAttribute("name") + "\">";
+                                                    functionGroupMenuString = "<commonSA:Menu id=\"" + System.Security.SecurityElement.Escape(functionNodeReader.GetAttribute("id")) + "\" name=\"" + System.Security.SecurityElement.Escape(functionNodeReader.GetAttribute("name")) + "\">";
                                                     break;
                                                 }
                                             } while (functionNodeReader.Read());

@@ -101,6 +101,15 @@ namespace Tiger.Tests
             Assert.Equal(new[] { "LD0.PHPTOC1.StrVal.setMag_SG_2", "LD0.PHPTOC1.OpDlTmms.setVal_SG_2" }, group2.Menus.Cast<IParameterMenu>().Select(m => m.LinkedParameter));
             Assert.Equal("StrVal_2", ((IParameterMenu)group2.Menus[0]).Name);
             Assert.Equal("LD0.PHPTOC1.Beh.stVal", ((IParameterMenu)Child(function, "Monitoring").Menus[0]).LinkedParameter);
+
+            // A group name with an ampersand, and a later empty menu with the id and name of Monitoring.
+            PCMNavigatorStructureObject ied = Program.Node("IED1");
+            string ad = Path.Combine(Sample.DataLocation, "menu_names.xml");
+            File.WriteAllText(ad, File.ReadAllText(ConPackUtilities.GetADFilePath(ied)).Replace("name=\"Protection\"", "name=\"Protection &amp; Control\"")
+                .Replace("link=\"LD0.PHPTOC1.Beh.stVal\" />", "link=\"LD0.PHPTOC1.Beh.stVal\" /></commonSA:Menu><commonSA:Menu id=\"PHPTOC1_Monitoring\" name=\"Monitoring\">"));
+            ConPackUtilities.SetADFilePath(ied, ad);
+            function = Child(Child(Program.ObjectType.GetMenu(Program.Node("IED1.PHPTOC1")), "Protection & Control"), "Three-phase overcurrent (PHPTOC1)");
+            Assert.Equal(new[] { "Settings", "Monitoring" }, function.Menus.Cast<IParameterMenu>().Select(m => m.Caption));
         }
 
         [Fact]
