@@ -497,6 +497,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     }
                     catch
                     {
+                        if (reader != null)
+                            reader.Close();
                         new DRAVEVIO.PCM.Utility.Exceptions.PCMToolMessage(resourceManager.GetString("invalidXMLFile"),
                             DRAVEVIO.PCM.Utility.Logging.Category.ERROR);
                         return null;
