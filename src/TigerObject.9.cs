@@ -396,7 +396,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                 if (functionNodeReader.Prefix.Equals("commonSA") && functionNodeReader.LocalName.Equals("Node") &&
                                                 functionNodeReader.NodeType != XmlNodeType.EndElement)
                                                 {
-                                                    functionGroupMenuString = "<commonSA:Menu id=\"" + functionNodeReader.GetAttribute("id") + "\" name=\"" + functionNodeReader.GetAttribute("name") + "\">";
+                                                    functionGroupMenuString = "<commonSA:Menu id=\"" + System.Security.SecurityElement.Escape(functionNodeReader.GetAttribute("id")) + "\" name=\"" + System.Security.SecurityElement.Escape(functionNodeReader.GetAttribute("name")) + "\">";
                                                     break;
                                                 }
                                             } while (functionNodeReader.Read());
@@ -497,6 +497,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     }
                     catch
                     {
+                        if (reader != null)
+                            reader.Close();
                         new DRAVEVIO.PCM.Utility.Exceptions.PCMToolMessage(resourceManager.GetString("invalidXMLFile"),
                             DRAVEVIO.PCM.Utility.Logging.Category.ERROR);
                         return null;
