@@ -209,7 +209,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 resFileDir = Path.Combine(resFileDir, Tiger.ConPackUtilities.ConPackUtilities.GetStandard(nso));
                 if (File.Exists(Path.Combine(resFileDir, AD_RES_PATH + ".resources")) == false)
                 {
-                    new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso) + ". " + resourceManager.GetString("defaulting"), Category.info, "", nso.Caption);
+                    new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + Tiger.ConPackUtilities.ConPackUtilities.GetStandard(nso) + ". " + resourceManager.GetString("defaulting"), Category.info, "", nso.Caption);
                     resFileDir = Path.Combine(Directory.GetParent(resFileDir).FullName, "IEC");
                 }
                 resourceFileDirectory = resFileDir;

@@ -204,7 +204,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 languageDir = Path.Combine(languageDir, ConPackUtilities.GetStandard(nso));
                 if (!File.Exists(Path.Combine(languageDir, AD_RES_PATH + ".resources")))
                 {
-                    new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + ConPackUtilities.GetLanguage(nso) + ". " + resourceManager.GetString("defaulting"), Category.Event, "",
+                    new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + ConPackUtilities.GetStandard(nso) + ". " + resourceManager.GetString("defaulting"), Category.Event, "",
                                        nso.Caption);
                     languageDir = Path.Combine(Directory.GetParent(languageDir).FullName, "IEC");
                 }

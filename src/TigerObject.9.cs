@@ -227,7 +227,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 if (!File.Exists(Path.Combine(languageMapFileLocation, "ad.resources")))
                 {
                     new DRAVEVIO.PCM.Utility.Exceptions.PCMToolMessage(resourceManager.GetString("standardNotSupported") +
-                        ": " + ConPackUtilities.ConPackUtilities.GetLanguage(nso) + ". " +
+                        ": " + ConPackUtilities.ConPackUtilities.GetStandard(nso) + ". " +
                         resourceManager.GetString("defaulting"),
                             DRAVEVIO.PCM.Utility.Logging.Category.INFORMATIOM, "", nso.Caption);
                     languageMapFileLocation = Path.Combine(Directory.GetParent(languageMapFileLocation).FullName, "IEC");
@@ -245,6 +245,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         xmlString = "";
                         bool SG_LDID_found = false;
                         string functionNodeName = "";
+                        // Name of the function whose Node was captured; its group is searched by it,
+                        // as later FUNCTION objects change functionNodeName.
+                        string menuFunctionNodeName = "";
                         functionNameString = "";
                         functionMenuName = "";
                         DateTime beforeReading = DateTime.Now;
@@ -334,6 +337,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                                     menuOutput = true;
                                                                     SG_LDID_found = true;
                                                                     functionNodeFound = true;
+                                                                    menuFunctionNodeName = functionNodeName;
                                                                 }
                                                             }
                                                             if (functionNodeReader.Prefix.Equals("commonSA") && functionNodeReader.LocalName.Equals("Menu") &&
@@ -384,8 +388,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                         functionNodeReader.Read();
                                         functionName = functionNodeReader.Value;
 
-                                        if (string.Compare(functionName, functionNodeName, StringComparison.InvariantCultureIgnoreCase) == 0 ||
-                                            string.Compare(functionNodeName, functionID + "_" + functionIDInAD, StringComparison.InvariantCultureIgnoreCase) == 0)
+                                        if (string.Compare(functionName, menuFunctionNodeName, StringComparison.InvariantCultureIgnoreCase) == 0 ||
+                                            string.Compare(functionName, functionID + "_" + functionIDInAD, StringComparison.InvariantCultureIgnoreCase) == 0)
                                         {
                                             functionGroupString = functionNodeString;
                                             isOneLog = true;

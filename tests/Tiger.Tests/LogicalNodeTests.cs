@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
-using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
 using DRAVEVIO.PCM.PST;
 using DRAVEVIO.PCM.Utility.Exceptions;
@@ -21,16 +19,6 @@ namespace Tiger.Tests
         static readonly string EnIec = Path.Combine("Application Designs", "4.0", "Language Support", "EN", "IEC");
 
         static string[] Captions(IParameterMenu menu) => menu.Menus.Cast<IParameterMenu>().SelectMany(m => new[] { m.Caption }.Concat(Captions(m))).ToArray();
-
-        // Gives the node's IED the sample AD file with every FUNCTIONGROUP object moved after all FUNCTION objects.
-        static void GroupsLast(IPCMNavigatorStructureObject node)
-        {
-            const string group = "<commonSA:Object type=\"FUNCTIONGROUP\">.*?</commonSA:Object>";
-            string ad = Path.Combine(Sample.DataLocation, "groups_last.xml"), text = File.ReadAllText(ConPackUtilities.GetADFilePath(node));
-            string groups = string.Concat(Regex.Matches(text, group, RegexOptions.Singleline).Cast<Match>().Select(m => m.Value));
-            File.WriteAllText(ad, Regex.Replace(text, group, "", RegexOptions.Singleline).Replace("<commonSA:Services />", groups + "<commonSA:Services />"));
-            ConPackUtilities.SetADFilePath(node, ad);
-        }
 
         [Fact]
         public void LnParametersOfEachFunctionBlockAreCachedPerIed()
@@ -83,7 +71,7 @@ namespace Tiger.Tests
             Assert.Equal("IED1.LN1", menu.Caption);
             Assert.Equal(new[] { "Protection", "PHPTOC1", "Settings", "StrVal", "OpDlTmms", "Monitoring", "Beh", "Settings", "TrPlsTmms" }, Captions(menu));
             // Each function still gets its own group when the groups follow all functions.
-            GroupsLast(ln);
+            Sample.GroupsLast(ln);
             Assert.Equal(Captions(menu), Captions(Program.ObjectType.GetMenusForLNs(ln, out folder)));
         }
 
@@ -98,7 +86,7 @@ namespace Tiger.Tests
             Assert.EndsWith(EnIec, folder);
             Assert.Equal(new[] { "Protection", "Three-phase overcurrent (PHPTOC1)", "Settings", "Start value", "Operate delay time", "Monitoring", "Behaviour", "Settings", "Trip pulse time" }, Captions(menu));
             // With the groups after all functions, a function gets its own group, also one found by its Node name.
-            GroupsLast(Program.Node("IED4"));
+            Sample.GroupsLast(Program.Node("IED4"));
             Program.Node("IED4").Dso.SetPropertyValue("FunctionID", "DRAVEVIOParameterDataPropertyTable", "TRPPTRC_1|PSTFilterFBRevSeparatorCOM600|PHPTOC_1");
             Assert.Equal("Protection", Captions(Program.ObjectType.GetLanguageMappedMenusForLNs(Program.Node("IED4"), out folder))[0]);
             Program.Node("IED4").Dso.SetPropertyValue("FunctionID", "DRAVEVIOParameterDataPropertyTable", "LLN0_Settings");

@@ -102,8 +102,12 @@ namespace Tiger.Tests
             Assert.Equal("StrVal_2", ((IParameterMenu)group2.Menus[0]).Name);
             Assert.Equal("LD0.PHPTOC1.Beh.stVal", ((IParameterMenu)Child(function, "Monitoring").Menus[0]).LinkedParameter);
 
-            // A group name with an ampersand, and a later empty menu with the id and name of Monitoring.
+            // With the groups after all functions, the function still gets its own group.
             PCMNavigatorStructureObject ied = Program.Node("IED1");
+            Sample.GroupsLast(ied);
+            Assert.Equal("Protection", ((IParameterMenu)Program.ObjectType.GetMenu(Program.Node("IED1.PHPTOC1")).Menus[0]).Caption);
+
+            // A group name with an ampersand, and a later empty menu with the id and name of Monitoring.
             string ad = Path.Combine(Sample.DataLocation, "menu_names.xml");
             File.WriteAllText(ad, File.ReadAllText(ConPackUtilities.GetADFilePath(ied)).Replace("name=\"Protection\"", "name=\"Protection &amp; Control\"")
                 .Replace("link=\"LD0.PHPTOC1.Beh.stVal\" />", "link=\"LD0.PHPTOC1.Beh.stVal\" /></commonSA:Menu><commonSA:Menu id=\"PHPTOC1_Monitoring\" name=\"Monitoring\">"));

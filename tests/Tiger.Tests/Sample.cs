@@ -1,4 +1,8 @@
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
+using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.Utility.Exceptions;
 using TigerHost;
 
@@ -15,6 +19,16 @@ namespace Tiger.Tests
         {
             PCMToolMessage.Messages.Clear();
             Program.Load(Path.Combine(Path.GetDirectoryName(ProjectFile), file));
+        }
+
+        // Gives the node's IED the sample AD file with every FUNCTIONGROUP object moved after all FUNCTION objects.
+        public static void GroupsLast(IPCMNavigatorStructureObject node)
+        {
+            const string group = "<commonSA:Object type=\"FUNCTIONGROUP\">.*?</commonSA:Object>";
+            string ad = Path.Combine(DataLocation, "groups_last.xml"), text = File.ReadAllText(ConPackUtilities.GetADFilePath(node));
+            string groups = string.Concat(Regex.Matches(text, group, RegexOptions.Singleline).Cast<Match>().Select(m => m.Value));
+            File.WriteAllText(ad, Regex.Replace(text, group, "", RegexOptions.Singleline).Replace("<commonSA:Services />", groups + "<commonSA:Services />"));
+            ConPackUtilities.SetADFilePath(node, ad);
         }
     }
 }
