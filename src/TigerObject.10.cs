@@ -285,6 +285,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     // parameterTypeDataReading, which accumulates across calls; the two looper
                     // counters likewise count reader steps.
                     DateTime startTime = DateTime.Now;
+                    try
+                    {
                     while (reader.Read())
                     {
                         parameterLooperCount++;
@@ -443,8 +445,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             }
                         }
                     }
-
-                    reader.Close();
+                    }
+                    finally
+                    {
+                        reader.Close();
+                    }
 
                     long Elapsedlength = DateTime.Now.Ticks;
                     Elapsedlength -= startTime.Ticks;
@@ -744,6 +749,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                     // Just return the original string
                 }
+                finally
+                {
+                    // Closes the resource file this manager opened for the lookup.
+                    if (resMgr != null) resMgr.ReleaseAllResources();
+                }
             }
 
             return name;
@@ -881,6 +891,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         {
             if (nso != null)
             {
+                if (this.ad_type_data_documents == null) return;
                 this.ad_type_data_documents[nso.GuidValue] = null;
                 this.ad_type_data_documents.Remove(nso.GuidValue);
             }

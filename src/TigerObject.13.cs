@@ -246,6 +246,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 catch (Exception ex)
                 {
                     new PCMToolMessage(resourceManager.GetString("invalidResourceFile") + ex.Message, Category.Error);
+                    reader.Close();
                     return null;
                 }
 
@@ -254,6 +255,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     return null;
 
                 DateTime startTime = DateTime.Now;
+                try
+                {
                 while (reader.Read())
                 {
                     parameterLooperCount++;
@@ -339,9 +342,13 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         }
                     }
                 }
+                }
+                finally
+                {
+                    reader.Close();
+                }
 
                 adResourceManager = null;
-                reader.Close();
                 long elapsed = DateTime.Now.Ticks - startTime.Ticks;
                 parameterTypeDataReading += elapsed;
 

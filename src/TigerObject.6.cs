@@ -245,6 +245,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 						catch (Exception ex)
 						{
 							new PCMToolMessage(resourceManager.GetString("invalidResourceFile") + ex.Message, Category.Error);
+							reader.Close();
 							return null;
 						}
 						List<IParameterTypeData> parameters = new List<IParameterTypeData>();
@@ -252,6 +253,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 							return null;
 
 						var startExtraction = DateTime.Now;
+						try
+						{
 						while (reader.Read())
 						{
 							parameterLooperCount ++;
@@ -458,8 +461,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 								}
 							}
 						}
-							adResourceManager = null;
+						}
+						finally
+						{
 							reader.Close();
+						}
+							adResourceManager = null;
 							var diff = DateTime.Now.Ticks;
 							diff -= startExtraction.Ticks;
 							parameterTypeDataReading += diff;

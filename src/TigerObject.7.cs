@@ -222,7 +222,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                     // A missing standard folder falls back to IEC under the same language folder.
                     new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + 
-                                       DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso) + ". " + 
+                                       DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetStandard(nso) + ". " + 
                                        resourceManager.GetString("defaulting"),
                                        Category.Warning, "",
                                        nso.Caption);
@@ -268,6 +268,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         new PCMToolMessage(resourceManager.GetString("invalidResourceFile")
                                             + ex.Message,
                                            Category.Error);
+                        reader.Close();
                         return null;
                     }
 
@@ -277,6 +278,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     if (rm == null) return null;
 
                     DateTime parameterReaderLoopStart = DateTime.Now;
+                    try
+                    {
                     // The outer loop visits every node until a Services element, matched by local
                     // name ignoring case, or until the end of the file.
                     while (reader.Read())
@@ -370,13 +373,14 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                     reader.LocalName.Equals("Parameter") &&
                                                     reader.NodeType != XmlNodeType.EndElement)
                                         {
+                                            string cases = reader.GetAttribute("cases");
                                             string x1 = reader.ReadOuterXml();
                                             parameterSeen = true;
                                             String sgFile = "";
                                             // The parameter is built from the captured XML text,
                                             // with rm supplying localized strings and nso the
                                             // owning node.
-                                            PST.ParameterData data = new PST.ParameterData(reader.GetAttribute("cases"), x1, rm, nso);
+                                            PST.ParameterData data = new PST.ParameterData(cases, x1, rm, nso);
                                             PST.ParameterData dataClone = null;
 
                                             // Setting IEC native name on the parameter data since it holds the PCM600/PST NameId.
@@ -416,7 +420,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                     // The clone is built from the changed XML without
                                                     // the node argument, and its construction time is
                                                     // added to parameterReaderReading.
-                                                    dataClone = new PST.ParameterData(reader.GetAttribute("cases"), sgFile, rm);
+                                                    dataClone = new PST.ParameterData(cases, sgFile, rm);
 
                                                     long ticksRead = DateTime.Now.Ticks;
                                                     ticksRead -= parameterReaderStart.Ticks;
@@ -445,12 +449,16 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             }
                         }
                     }
+                    }
+                    finally
+                    {
+                        // Closing the reader releases the description file before the result is
+                        // returned, and also when the loop throws.
+                        reader.Close();
+                    }
 
                     // while next object is selected, this object will be out of focus so this should be freed..
                     rm = null;
-                    // Closing the reader releases the description file before the result is
-                    // returned.
-                    reader.Close();
                     
                     // The time of the whole parse loop is added to parameterTypeDataReading.
                     long ticksTaken = DateTime.Now.Ticks;

@@ -275,6 +275,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         bool menuFound = false;
                         bool applicationFound = false;
                         objectName = "";
+                        // Name of the function whose Node was captured; its group is searched by it,
+                        // as later FUNCTION objects change objectName.
+                        string menuObjectName = "";
                         objectNameXml = "";
                         nodes = "";
 
@@ -422,6 +425,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                             goodItem = true;
                                                             menuFound = true;
                                                             funcError = true;
+                                                            menuObjectName = objectName;
                                                         }
                                                     }
 
@@ -471,8 +475,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                         reader2.Read();
                                         guid = reader2.Value;
 
-                                        if (String.Compare(guid, objectName, StringComparison.InvariantCultureIgnoreCase) == 0 
-                                            || String.Compare(objectName, id, StringComparison.InvariantCultureIgnoreCase) == 0)
+                                        if (String.Compare(guid, menuObjectName, StringComparison.InvariantCultureIgnoreCase) == 0 
+                                            || String.Compare(guid, id, StringComparison.InvariantCultureIgnoreCase) == 0)
                                         {
                                             ref_ied_supported_langs = outerXml;
                                             applicationFound = true;
@@ -559,6 +563,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         new PCMToolMessage(resourceManager.GetString("invalidXMLFile"), Category.Error);
                         return null;
 
+                    }
+                    finally
+                    {
+                        if (adReader != null) adReader.Close();
                     }
 
                     try

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using DRAVEVIO.PCM.Data;
 using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities;
@@ -150,6 +151,10 @@ namespace Tiger.Tests
             Assert.Equal(new[] { "LD0.PHPTOC1.StrVal.setMag_SG_4", "LD0.PHPTOC1.OpDlTmms.setVal_SG_4" }, Child(settings, "Setting Group 4").Menus.Cast<IParameterMenu>().Select(m => m.LinkedParameter));
             Assert.DoesNotContain(PCMToolMessage.Messages, m => m.Message.StartsWith("Could not find parameters"));
             Assert.Equal("LD0.PHPTOC1.StrVal.setMag_SG_1", Program.ObjectType.GetParameters(function)[0].NativeName);
+            // With the groups after all functions, the function gets its own group, not the last function's.
+            File.WriteAllText(ad, Regex.Replace(File.ReadAllText(ad), "(TRPPTRC_1</commonSA:Name>\\s*<commonSA:Node) id=\"Protection\" name=\"Protection\"", "$1 id=\"Trip\" name=\"Trip\""));
+            Sample.GroupsLast(ied);
+            Assert.Equal("Protection", ((IParameterMenu)Program.ObjectType.GetMenu(function).Menus[0]).Caption);
         }
     }
 }

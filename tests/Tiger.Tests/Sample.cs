@@ -21,9 +21,12 @@ namespace Tiger.Tests
             Program.Load(Path.Combine(Path.GetDirectoryName(ProjectFile), file));
         }
 
-        // Gives the node's IED the sample AD file with every FUNCTIONGROUP object moved after all FUNCTION objects.
+        // Gives the node's IED the sample AD file with every FUNCTIONGROUP object moved after all FUNCTION objects,
+        // and no menu kept from an earlier such file.
         public static void GroupsLast(IPCMNavigatorStructureObject node)
         {
+            if (Directory.Exists(Path.Combine(DataLocation, "groups_last_PST")))
+                Directory.Delete(Path.Combine(DataLocation, "groups_last_PST"), true);
             const string group = "<commonSA:Object type=\"FUNCTIONGROUP\">.*?</commonSA:Object>";
             string ad = Path.Combine(DataLocation, "groups_last.xml"), text = File.ReadAllText(ConPackUtilities.GetADFilePath(node));
             string groups = string.Concat(Regex.Matches(text, group, RegexOptions.Singleline).Cast<Match>().Select(m => m.Value));
