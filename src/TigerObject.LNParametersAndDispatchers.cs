@@ -72,10 +72,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 // cache keys.
                 List<string> fbAllID = new List<string>();
                 List<string> fbRev = new List<string>();
-                // zombie is set when no order code version information exists or when
+                // useAppDataVersion is set when no order code version information exists or when
                 // GetADFilePath throws; paths are then built from appdata_version instead of the
                 // order code's ConPack_Version.
-                bool zombie = false;
+                bool useAppDataVersion = false;
                 string ADPath = "";
                 string resDirectory = "";
                 string fullFBName = "";
@@ -129,7 +129,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         fbRev.Add(revision);
                     }
 
-                    zombie = false;
+                    useAppDataVersion = false;
 
                     // These are static members of ConPackUtilities, so the reset affects every
                     // user of them and ensures the lookup below starts from null values.
@@ -153,27 +153,27 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             appDesSelection = null;
                             System.Windows.Forms.Application.DoEvents();
                         }
-                        zombie = true;
+                        useAppDataVersion = true;
                     }
 
                     try
                     {
                         // If GetADFilePath throws, the path falls back to <description
-                        // directory>\<appdata_version>\pc00_complete.xml, and zombie makes the
-                        // resource folder use appdata_version as well.
+                        // directory>\<appdata_version>\pc00_complete.xml, and useAppDataVersion
+                        // makes the resource folder use appdata_version as well.
                         ADPath = ConPackUtilities.ConPackUtilities.GetADFilePath(nso);
                     }
                     catch
                     {
-                        zombie = true;
+                        useAppDataVersion = true;
                         ADPath = Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), appdata_version), "pc00_complete.xml");
                     }
 
                     ocvi = null;
                     // Resource folder layout is <description directory>\<version>\Language
                     // Support\<language>, where version is the order code's ConPack_Version or,
-                    // for zombie, appdata_version.
-                    if (!zombie)
+                    // with useAppDataVersion, appdata_version.
+                    if (!useAppDataVersion)
                     {
                         ocvi = ConPackUtilities.ConPackUtilities.GetOrderCodeVersionInfo(nso);
                         if (ocvi != null)
@@ -188,7 +188,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     if (!Directory.Exists(resDirectory))
                     {
                         new PCMToolMessage(resourceManager.GetString("languageNotSupported") + ": " + ConPackUtilities.ConPackUtilities.GetLanguage(nso) + ". " + resourceManager.GetString("defaulting"), Category.Warning, "", nso.Caption);
-                        if (!zombie)
+                        if (!useAppDataVersion)
                         {
                             if (ocvi != null)
                                 resDirectory = Path.Combine(Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), ocvi.ConPack_Version), "Language Support"), "EN");
@@ -220,20 +220,18 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         if (collectedParameters.ContainsKey(iedNsoGuid))
                         {
                             List<PCMInterfaces.Data.ParameterDataServer.IParameterTypeData> fullParList = new List<PCMInterfaces.Data.ParameterDataServer.IParameterTypeData>();
-                            string fbName2;
                             int index = -1;
                             bool collected = true;
-                            foreach (string fb1 in fbAllID)
+                            foreach (string fbID in fbAllID)
                             {
-                                fbName2 = fb1;
                                 index++;
 
                                 // Keys are rebuilt as name + "_" + revision, e.g. "AB" and "3"
                                 // give "AB_3"; they must match the full names stored from
                                 // commonSA:Name elements during parsing.
-                                if (collectedParameters[iedNsoGuid].ContainsKey(fbName2 + "_" + fbRev[index]))
+                                if (collectedParameters[iedNsoGuid].ContainsKey(fbID + "_" + fbRev[index]))
                                 {
-                                    fullParList.AddRange(collectedParameters[iedNsoGuid][fbName2 + "_" + fbRev[index]]);
+                                    fullParList.AddRange(collectedParameters[iedNsoGuid][fbID + "_" + fbRev[index]]);
                                 }
                                 else
                                 {
@@ -451,9 +449,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         reader.Close();
                     }
 
-                    long Elapsedlength = DateTime.Now.Ticks;
-                    Elapsedlength -= startTime.Ticks;
-                    parameterTypeDataReading += Elapsedlength;
+                    long elapsedTicks = DateTime.Now.Ticks;
+                    elapsedTicks -= startTime.Ticks;
+                    parameterTypeDataReading += elapsedTicks;
 
 
                     // If this data is already collected, return it...
@@ -461,14 +459,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     int index2 = -1;
                     if (collectedParameters.ContainsKey(iedNsoGuid))
                     {
-                        string fbName2;
-                        foreach (string fb1 in fbAllID)
+                        foreach (string fbID in fbAllID)
                         {
-                            fbName2 = fb1;
                             index2++;
-                            if (collectedParameters[iedNsoGuid].ContainsKey(fbName2 + "_" + fbRev[index2]))
+                            if (collectedParameters[iedNsoGuid].ContainsKey(fbID + "_" + fbRev[index2]))
                             {
-                                fullParameters.AddRange(collectedParameters[iedNsoGuid][fbName2 + "_" + fbRev[index2]]);
+                                fullParameters.AddRange(collectedParameters[iedNsoGuid][fbID + "_" + fbRev[index2]]);
                             }
                         }
                     }
@@ -503,8 +499,6 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         public Hashtable GetCommunicationEventDescriptions(CultureInfo culture, string standard)
         {
             Hashtable descriptionTable = new Hashtable();
-            CultureInfo actualCulture = culture;
-            string actualSymbolStandard = standard;
             // Define ConPack revision used for AD documents for IEDM tree (IED, CircuitBreaker, Line, etc.) 
             // using property values
             string actualConPackRevision = "2.0";
@@ -533,20 +527,20 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             string resFilesDir = "";
             // The two-letter prefix is tried first, upper-cased as the folders are named ("fi-FI"
             // gives "FI"), then the full culture name, then EN with a warning.
-            resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), actualCulture.Name.Substring(0, 2).ToUpperInvariant());
+            resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), culture.Name.Substring(0, 2).ToUpperInvariant());
             if (!Directory.Exists(resFilesDir))
-                resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), actualCulture.Name);
+                resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), culture.Name);
 
             if (!Directory.Exists(resFilesDir))
             {
-                new PCMToolMessage(resourceManager.GetString("languageNotSupported") + ": " + actualCulture.Name.Substring(0, 2) + ". " + resourceManager.GetString("defaulting"), Category.Warning, "", Caption);
+                new PCMToolMessage(resourceManager.GetString("languageNotSupported") + ": " + culture.Name.Substring(0, 2) + ". " + resourceManager.GetString("defaulting"), Category.Warning, "", Caption);
                 resFilesDir = Path.Combine(Path.Combine(Path.Combine(GetThisDescriptionFileDirectory(), actualConPackRevision), "Language Support"), "EN");
             }
 
-            resFilesDir = Path.Combine(resFilesDir, actualSymbolStandard);
+            resFilesDir = Path.Combine(resFilesDir, standard);
             if (!Directory.Exists(resFilesDir))
             {
-                new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + actualSymbolStandard + ". " + resourceManager.GetString("defaulting"), Category.Warning, "", Caption);
+                new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + standard + ". " + resourceManager.GetString("defaulting"), Category.Warning, "", Caption);
                 // The missing standard folder's parent is the language folder, so IEC under the
                 // same language is used.
                 resFilesDir = Path.Combine(Directory.GetParent(resFilesDir).FullName, "IEC");
@@ -797,8 +791,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
             // upload AD from correct path if filename does not match with current document URI
             string[] splitResults;
-            string curr_ad_doc_file_name;
-            string curr_ad_doc_file_name_2;
+            string loadedDocumentFileName;
+            string adFileName;
             // Compares the last '/' segment of the loaded document's BaseURI with the last '\' or
             // '/' segment of the AD path, both upper-cased and trimmed. Example: ".../A.xml" and
             // "...\a.xml" both give "A.XML", so the same file name in another folder keeps the
@@ -807,14 +801,14 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             if (this.ad_type_data_documents[nso.GuidValue] != null)
             {
                 splitResults = this.ad_type_data_documents[nso.GuidValue].BaseURI.Split('/');
-                curr_ad_doc_file_name = "t_conf_1";
-                curr_ad_doc_file_name_2 = "t_conf_2";
-                if (splitResults.Length > 0) curr_ad_doc_file_name = splitResults[splitResults.Length - 1].ToUpperInvariant().Trim();
+                loadedDocumentFileName = "t_conf_1";
+                adFileName = "t_conf_2";
+                if (splitResults.Length > 0) loadedDocumentFileName = splitResults[splitResults.Length - 1].ToUpperInvariant().Trim();
 
                 splitResults = pathToADdoc.Split('\\', '/');
-                if (splitResults.Length > 0) curr_ad_doc_file_name_2 = splitResults[splitResults.Length - 1].ToUpperInvariant().Trim();
+                if (splitResults.Length > 0) adFileName = splitResults[splitResults.Length - 1].ToUpperInvariant().Trim();
 
-                if (curr_ad_doc_file_name != curr_ad_doc_file_name_2)
+                if (loadedDocumentFileName != adFileName)
                 {
                     this.ad_type_data_documents[nso.GuidValue] = null;
                 }

@@ -71,11 +71,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             string functionId = "";
             string functionRevision = "";
             string functionName = "";
-            string functionInNso = "";
-            string objectNode = "";
+            string functionGroupName = "";
+            string functionNameXml = "";
             string functionGroupNode = "";
             string nodeName = "";
-            string menuName = "";
             string menuNameContent = "";
             string menuStart = "";
             // Set once, when the first Node element of a matched function is captured; from then
@@ -96,10 +95,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             List<string> functionInstanceIndex = new List<string>();
             string functionInstance = "";
             // When set, the Name and Node capture branches are skipped, and after loading the menu
-            // with id STD_Binary_input_values is removed from the document; stdBOut does the same
-            // for STD_Binary_output_values.
-            bool stdBin = false;
-            bool stdBOut = false;
+            // with id STD_Binary_input_values is removed from the document; removeBinaryOutputs does
+            // the same for STD_Binary_output_values.
+            bool removeBinaryInputs = false;
+            bool removeBinaryOutputs = false;
 
             // The out parameter must be assigned before any return, including the early null
             // return for a non-IED object.
@@ -109,7 +108,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             // any other kind yields null.
             if (nso.Dso.DataStructureObjectType != DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.IED)
             {
-                PCMToolMessage pcmMessage = new PCMToolMessage("Tried to get parameter menu from wrong kind of nso (not IED)", Category.Warning);
+                new PCMToolMessage("Tried to get parameter menu from wrong kind of nso (not IED)", Category.Warning);
                 return null;
             }
             else
@@ -160,18 +159,18 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                     // Any exception while reading the properties is reported as information, and
                     // processing continues with whatever the lists hold so far.
-                    PCMToolMessage pst = new PCMToolMessage(resourceManager.GetString("invalidProperties"), Category.Information);
+                    new PCMToolMessage(resourceManager.GetString("invalidProperties"), Category.Information);
                 }
 
                 // ***Special case for COM600***
                 string adFilePath = "";
-                bool normalFolderEmpty = false;
+                bool useAppDataVersion = false;
                 // Clears the shared order-code values before querying them for this nso.
                 DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.OrderCodeVersions = null;
                 DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.OrderCodeVersion = null;
                 // Without order-code information the application design is taken from
                 // appdata_version. The user is asked for it only while the field is empty, so the
-                // choice is kept for later calls, and normalFolderEmpty switches path building to
+                // choice is kept for later calls, and useAppDataVersion switches path building to
                 // the appdata_version folder layout.
                 if (DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetOrderCodeVersionInfo(nso) == null)
                 {
@@ -188,7 +187,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         Application.DoEvents();
                     }
 
-                    normalFolderEmpty = true;
+                    useAppDataVersion = true;
                 }
                 try
                 {
@@ -199,7 +198,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 }
                 catch
                 {
-                    normalFolderEmpty = true;
+                    useAppDataVersion = true;
                     adFilePath = System.IO.Path.Combine(System.IO.Path.Combine(GetDescriptionFileDirectory(nso), appdata_version), "pc00_complete.xml");
                 }
 
@@ -211,13 +210,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 // The language folder is <description directory>/<ConPack_Version or
                 // appdata_version>/Language Support/<language>. If the order-code lookup returns
                 // null here, resourceFilePath stays empty.
-                if (!normalFolderEmpty)
+                if (!useAppDataVersion)
                 {
-                    OrderCodeVersionInfo tmpOrderInfo = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetOrderCodeVersionInfo(nso);
-                    if (tmpOrderInfo != null)
+                    orderInfo = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetOrderCodeVersionInfo(nso);
+                    if (orderInfo != null)
                     {
-                        orderInfo = tmpOrderInfo;
-                        resourceFilePath = System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.Combine(GetDescriptionFileDirectory(nso), tmpOrderInfo.ConPack_Version), "Language Support"), DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso));
+                        resourceFilePath = System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.Combine(GetDescriptionFileDirectory(nso), orderInfo.ConPack_Version), "Language Support"), DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso));
                     }
                 }
                 else
@@ -228,9 +226,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                     // The warning names the unsupported language; the code then retries with the
                     // EN folder in the same layout.
-                    PCMToolMessage pcmMessage = new PCMToolMessage(resourceManager.GetString("languageNotSupported") + ": " + DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso) + ". " + resourceManager.GetString("defaulting"), Category.Warning, "", nso.Caption);
+                    new PCMToolMessage(resourceManager.GetString("languageNotSupported") + ": " + DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso) + ". " + resourceManager.GetString("defaulting"), Category.Warning, "", nso.Caption);
 
-                    if (!normalFolderEmpty)
+                    if (!useAppDataVersion)
                     {
                         if (orderInfo != null)
                             resourceFilePath = System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.Combine(GetDescriptionFileDirectory(nso), orderInfo.ConPack_Version), "Language Support"), "EN");
@@ -247,7 +245,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 // missing.
                 if (!File.Exists(System.IO.Path.Combine(resourceFilePath, "ad.resources")))
                 {
-                    PCMToolMessage pcmMessage = new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetStandard(nso) + ". " + resourceManager.GetString("defaulting"), Category.Warning, "", nso.Caption);
+                    new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetStandard(nso) + ". " + resourceManager.GetString("defaulting"), Category.Warning, "", nso.Caption);
                     resourceFilePath = System.IO.Path.Combine(Directory.GetParent(resourceFilePath).FullName, "IEC");
                 }
 
@@ -350,17 +348,17 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                             if (xtrSecond.Prefix.Equals("commonSA") && xtrSecond.LocalName.Equals("Name") && xtrSecond.NodeType != XmlNodeType.EndElement)
                                             {
                                                 // if first menu is not yet found, xtr needed
-                                                if (!infoNodeFound && !stdBOut && !stdBin)
+                                                if (!infoNodeFound && !removeBinaryOutputs && !removeBinaryInputs)
                                                 {
                                                     // The full Name element is kept for the fragment,
                                                     // and the display name is the text between the first
                                                     // '>' and the last '<'. Example:
                                                     // "<commonSA:Name>ABC_DEF_1</commonSA:Name>" gives
-                                                    // "ABC_DEF_1". objectNode is overwritten for every
+                                                    // "ABC_DEF_1". functionNameXml is overwritten for every
                                                     // FUNCTION object read until the info Node is found.
-                                                    objectNode = xtrSecond.ReadOuterXml();
+                                                    functionNameXml = xtrSecond.ReadOuterXml();
                                                     innerLooping = true;
-                                                    displayNameOfFunction = objectNode.Substring(objectNode.IndexOf(">") + 1, objectNode.LastIndexOf("<") - objectNode.IndexOf(">") - 1);
+                                                    displayNameOfFunction = functionNameXml.Substring(functionNameXml.IndexOf(">") + 1, functionNameXml.LastIndexOf("<") - functionNameXml.IndexOf(">") - 1);
                                                 }
                                                 else
                                                 {
@@ -376,7 +374,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                 //2146@ADE-002-0-88:"FunctionName/IEC1:FunctionName/IEC2:FunctionName/IEC3/FunctionName" menu cannot load.
                                                 if (xtrSecond.Prefix.Equals("commonSA") && xtrSecond.LocalName.Equals("Node") && xtrSecond.NodeType != XmlNodeType.EndElement)
                                                 {
-                                                    if (!foundMenu && !stdBOut && !stdBin)
+                                                    if (!foundMenu && !removeBinaryOutputs && !removeBinaryInputs)
                                                     {
                                                         nodeName = xtrSecond.GetAttribute("name");
                                                     }
@@ -418,7 +416,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                                 // Node is what gets captured as the menu's info
                                                                 // node. Because infoNodeFound is then set, it is
                                                                 // captured only for the first match.
-                                                                if (!infoNodeFound && !stdBOut && !stdBin && xtrSecond.Prefix.Equals("commonSA") && xtrSecond.LocalName.Equals("Node") && xtrSecond.NodeType != XmlNodeType.EndElement)
+                                                                if (!infoNodeFound && !removeBinaryOutputs && !removeBinaryInputs && xtrSecond.Prefix.Equals("commonSA") && xtrSecond.LocalName.Equals("Node") && xtrSecond.NodeType != XmlNodeType.EndElement)
                                                                 {
                                                                     menuNameContent = xtrSecond.ReadOuterXml();
                                                                     looping2 = true;
@@ -428,11 +426,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                                 }
 
                                                                 // Every Menu element in the matched object is
-                                                                // appended to menuOutStr; menuName receives the
-                                                                // accumulated text from before this append.
+                                                                // appended to menuOutStr.
                                                                 if (xtrSecond.Prefix.Equals("commonSA") && xtrSecond.LocalName.Equals("Menu") && xtrSecond.NodeType != XmlNodeType.EndElement)
                                                                 {
-                                                                    menuName = menuOutStr;
                                                                     menuOutStr += xtrSecond.ReadOuterXml();
                                                                     looping2 = true;
                                                                     menuCounter++;
@@ -485,15 +481,15 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                             if (xtrSecond.Prefix.Equals("commonSA") && xtrSecond.LocalName.Equals("Name") && xtrSecond.NodeType != XmlNodeType.EndElement)
                                             {
                                                 xtrSecond.Read();
-                                                functionInNso = xtrSecond.Value;
+                                                functionGroupName = xtrSecond.Value;
 
                                                 // A group matches when its first Name equals the
                                                 // captured function's display name, or is exactly
                                                 // name + "_" + instance. Only the first
                                                 // Name of each group is examined, because of the
                                                 // break below.
-                                                if (String.Compare(functionInNso, displayNameOfMenuFunction, StringComparison.InvariantCultureIgnoreCase) == 0
-                                                    || String.Compare(functionInNso, functionNameToSearch + "_" + functionInstanceIndex[functionNamesIndex], StringComparison.InvariantCultureIgnoreCase) == 0)
+                                                if (String.Compare(functionGroupName, displayNameOfMenuFunction, StringComparison.InvariantCultureIgnoreCase) == 0
+                                                    || String.Compare(functionGroupName, functionNameToSearch + "_" + functionInstanceIndex[functionNamesIndex], StringComparison.InvariantCultureIgnoreCase) == 0)
                                                 {
                                                     // Found functiongroup
                                                     functionGroupNode = XMLObjectContent;
@@ -529,7 +525,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             {
                                 // Any exception while scanning is reported as an invalid XML file
                                 // and yields null.
-                                PCMToolMessage pst = new PCMToolMessage(resourceManager.GetString("invalidXMLFile"), Category.Information);
+                                new PCMToolMessage(resourceManager.GetString("invalidXMLFile"), Category.Information);
                                 return null;
                             }
                             finally
@@ -551,13 +547,13 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         {
                             // All four pieces are required. If any is missing the fragment stays
                             // empty and the check below returns null.
-                            if (!String.IsNullOrEmpty(functionGroupNode) && !String.IsNullOrEmpty(menuOutStr) && !String.IsNullOrEmpty(objectNode) && !String.IsNullOrEmpty(menuNameContent))
+                            if (!String.IsNullOrEmpty(functionGroupNode) && !String.IsNullOrEmpty(menuOutStr) && !String.IsNullOrEmpty(functionNameXml) && !String.IsNullOrEmpty(menuNameContent))
                             {
                                 // Example with menuCounter 2: <commonSA:Object type="Function">
                                 // Name, Node, <commonSA:Menu id=.. name=..> Menu1 Menu2
                                 // </commonSA:Menu></commonSA:Object>, followed by the group
                                 // object.
-                                menuXMLFragment = objectNode + "\n";
+                                menuXMLFragment = functionNameXml + "\n";
                                 menuXMLFragment = menuXMLFragment + menuNameContent + "\n";
                                 if (menuCounter > 1)
                                     menuXMLFragment = menuXMLFragment + menuStart + "\n";
@@ -582,23 +578,23 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                                 FixMultipleMenus(ref doc);
 
-                                if (stdBin)
+                                if (removeBinaryInputs)
                                 {
                                     // Only the first matching STD menu is removed; the same holds
                                     // for the output menu below.
-                                    XmlNodeList remoteMenu = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.XMLHandler.GetXPathNodes(doc, "//commonSA:Menu[@id = 'STD_Binary_input_values']");
-                                    if (remoteMenu.Count > 0)
+                                    XmlNodeList binaryInputMenus = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.XMLHandler.GetXPathNodes(doc, "//commonSA:Menu[@id = 'STD_Binary_input_values']");
+                                    if (binaryInputMenus.Count > 0)
                                     {
-                                        remoteMenu[0].ParentNode.RemoveChild(remoteMenu[0]);
+                                        binaryInputMenus[0].ParentNode.RemoveChild(binaryInputMenus[0]);
                                     }
                                 }
 
-                                if (stdBOut)
+                                if (removeBinaryOutputs)
                                 {
-                                    XmlNodeList localMenu = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.XMLHandler.GetXPathNodes(doc, "//commonSA:Menu[@id = 'STD_Binary_output_values']");
-                                    if (localMenu.Count > 0)
+                                    XmlNodeList binaryOutputMenus = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.XMLHandler.GetXPathNodes(doc, "//commonSA:Menu[@id = 'STD_Binary_output_values']");
+                                    if (binaryOutputMenus.Count > 0)
                                     {
-                                        localMenu[0].ParentNode.RemoveChild(localMenu[0]);
+                                        binaryOutputMenus[0].ParentNode.RemoveChild(binaryOutputMenus[0]);
                                     }
                                 }
                             }
@@ -615,7 +611,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         }
                         catch
                         {
-                            PCMToolMessage pst = new PCMToolMessage(resourceManager.GetString("invalidXMLFile"), Category.Information);
+                            new PCMToolMessage(resourceManager.GetString("invalidXMLFile"), Category.Information);
                             return null;
                         }
 
@@ -629,7 +625,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         }
                         catch
                         {
-                            PCMToolMessage pst = new PCMToolMessage(resourceManager.GetString("invalidResourceFile"), Category.Information);
+                            new PCMToolMessage(resourceManager.GetString("invalidResourceFile"), Category.Information);
                             return null;
                         }
                     }
@@ -637,7 +633,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     {
                         // Reached when the type-data file or ad.resources in the resolved folder
                         // does not exist.
-                        PCMToolMessage pst = new PCMToolMessage(resourceManager.GetString("invalidPath"), Category.Information);
+                        new PCMToolMessage(resourceManager.GetString("invalidPath"), Category.Information);
                         return null;
                     }
 
@@ -645,9 +641,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     DateTime menuBuilderTime = DateTime.Now;
                     // Time spent in MenuBuilder.GetMenu is added to the menubuilder counter.
                     DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer.IParameterMenu menu = mb.GetMenu(doc, resourceMgr);
-                    long menuBuilder = DateTime.Now.Ticks;
-                    menuBuilder -= menuBuilderTime.Ticks;
-                    this.menubuilder += menuBuilder;
+                    long menuBuildingTicks = DateTime.Now.Ticks;
+                    menuBuildingTicks -= menuBuilderTime.Ticks;
+                    this.menubuilder += menuBuildingTicks;
                     // An empty caption is replaced by the navigator object's caption; a null
                     // caption is left as it is.
                     if (((ParameterMenu)menu).Caption != null && ((ParameterMenu)menu).Caption == "")

@@ -106,8 +106,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             string xmlString = "";
             int menuCount = 0;
             bool functionNodeFound = false;
-            string COMSequence = "";
-            bool isOneLog = false;
+            bool functionGroupFound = false;
             bool removeBinaryInputs = false;
             bool removeBinaryOutputs = false;
 
@@ -116,7 +115,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 return GetMenuUsingGuid(nso);
             }
 
-            if((int)nso.PCMObjectType.Type == 406 || (int)nso.PCMObjectType.Type == 1040)
+            if(nso.PCMObjectType.Type == DataStructureObjectType.IEC61850 || nso.PCMObjectType.Type == DataStructureObjectType.VisualLogic)
             {
                 try
                 {
@@ -243,7 +242,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         reader = new XmlTextReader(ADPath);
                         reader.XmlResolver = null;
                         xmlString = "";
-                        bool SG_LDID_found = false;
+                        bool infoNodeFound = false;
                         string functionNodeName = "";
                         // Name of the function whose Node was captured; its group is searched by it,
                         // as later FUNCTION objects change functionNodeName.
@@ -286,7 +285,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                     if (functionNodeReader.Prefix.Equals("commonSA") && functionNodeReader.LocalName.Equals("Name") &&
                                         functionNodeReader.NodeType != XmlNodeType.EndElement)
                                     {
-                                        if (!SG_LDID_found)
+                                        if (!infoNodeFound)
                                         {
                                             functionNameString = functionNodeReader.ReadOuterXml();
                                             functionReaderAdvanced = true;
@@ -328,14 +327,14 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                         }
                                                         else if (functionNodeReader.NodeType != XmlNodeType.EndElement && functionNodeReader.NodeType != XmlNodeType.Comment)
                                                         {   
-                                                            if (!SG_LDID_found)
+                                                            if (!infoNodeFound)
                                                             {
                                                                 if (functionNodeReader.Prefix.Equals("commonSA") && functionNodeReader.LocalName.Equals("Node") &&
                                                                functionNodeReader.NodeType != XmlNodeType.EndElement)
                                                                 {
                                                                     functionMenuName = functionNodeReader.ReadOuterXml();
                                                                     menuOutput = true;
-                                                                    SG_LDID_found = true;
+                                                                    infoNodeFound = true;
                                                                     functionNodeFound = true;
                                                                     menuFunctionNodeName = functionNodeName;
                                                                 }
@@ -343,7 +342,6 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                             if (functionNodeReader.Prefix.Equals("commonSA") && functionNodeReader.LocalName.Equals("Menu") &&
                                                                     functionNodeReader.NodeType != XmlNodeType.EndElement)
                                                             {
-                                                                COMSequence = functionMenuString;
                                                                 functionMenuString += functionNodeReader.ReadOuterXml();
                                                                 menuOutput = true;
                                                                 menuCount++;
@@ -371,7 +369,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                     }
                                 }
                             }
-                            else if (functionNodeFound && !isOneLog &&
+                            else if (functionNodeFound && !functionGroupFound &&
                                 reader.Prefix.Equals("commonSA") && reader.LocalName.Equals("Object") &&
                                 reader.NodeType != XmlNodeType.EndElement &&
                                 string.Compare(reader.GetAttribute("type"), "FUNCTIONGROUP", StringComparison.InvariantCultureIgnoreCase) == 0)
@@ -392,7 +390,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                             string.Compare(functionName, functionID + "_" + functionIDInAD, StringComparison.InvariantCultureIgnoreCase) == 0)
                                         {
                                             functionGroupString = functionNodeString;
-                                            isOneLog = true;
+                                            functionGroupFound = true;
                                             functionNodeFound = false;
 
                                             do
@@ -429,7 +427,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             xmlString += functionGroupString;
                         }
 
-                        if (xmlString != "" && SG_LDID_found && isOneLog)
+                        if (xmlString != "" && infoNodeFound && functionGroupFound)
                         {
                             xmlString = xmlString.Insert(0, "<XMLFrag xmlns:commonSA=\"commonSA.dravevio.com\">");
                             xmlString += "</XMLFrag>";
@@ -767,7 +765,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         private ArrayList GetFunctionChilds(IPCMNavigatorStructureObject nso)
         {
             ArrayList funNsos = new ArrayList();
-            if ((int)nso.Dso.DataStructureObjectType == 406 || (int)nso.PCMObjectType.Type == 1040)
+            if (nso.Dso.DataStructureObjectType == DataStructureObjectType.IEC61850 || nso.PCMObjectType.Type == DataStructureObjectType.VisualLogic)
             {
                 funNsos.Add(nso);
             }

@@ -82,12 +82,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         {
             if (phase == HookPhase.Post)
             {
-                IPCMNavigatorStructureObject ipf105_root = null;
+                IPCMNavigatorStructureObject logicalRoot = null;
                 List<IPCMNavigatorStructureObject> bays = new List<IPCMNavigatorStructureObject>();
                 DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.IPCMConfigurationDataServer cds = (DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.IPCMConfigurationDataServer)kernel.GetServiceTool("ConfigurationDataServer");
                 cds.CDSResyncControlsEvent += new DRAVEVIO.PCM.PCMInterfaces.CDSInterfaces.CDSResyncControlsEventHandler(cds_CDSResyncControlsEvent);
-                ipf105_root = kernel.Navigator.GetStructure(DataStructureType.Logical).GetRoot();
-                bays = Tiger.ConPackUtilities.ConPackUtilities.GetChildNsos(ipf105_root, DataStructureObjectType.Bay);
+                logicalRoot = kernel.Navigator.GetStructure(DataStructureType.Logical).GetRoot();
+                bays = Tiger.ConPackUtilities.ConPackUtilities.GetChildNsos(logicalRoot, DataStructureObjectType.Bay);
                 foreach (IPCMNavigatorStructureObject bay in bays)
                 {
                     if (bay.PCMObjectType.Name == this.Name)
@@ -110,8 +110,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             string targetFolder = "Documents";
             string arhelperExePath = "";
             string labelprintExePath = "";
-            string cRPath = "";
-            string rPath = "";
+            string technicalManualPath = "";
+            string modbusPointListPath = "";
             string iec61850Path = "";
             string dnpPointListPath = "";
             string arguments = "154";
@@ -205,13 +205,13 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                 if (System.IO.File.Exists(Path.Combine(documentationFolder, "620 series ANSI Technical Manual.pdf")))
                 {
-                    cRPath = Path.Combine(documentationFolder, "620 series ANSI Technical Manual.pdf");
-                    verbs.Add(new PCMDocumentVerb(resourceManager.GetString("technicalManual"), cRPath));
+                    technicalManualPath = Path.Combine(documentationFolder, "620 series ANSI Technical Manual.pdf");
+                    verbs.Add(new PCMDocumentVerb(resourceManager.GetString("technicalManual"), technicalManualPath));
                 }
                 else if (System.IO.File.Exists(Path.Combine(targetFolder, "620 series ANSI Technical Manual.pdf")))
                 {
-                    cRPath = Path.Combine(targetFolder, "620 series ANSI Technical Manual.pdf");
-                    verbs.Add(new PCMDocumentVerb(resourceManager.GetString("technicalManual"), cRPath));
+                    technicalManualPath = Path.Combine(targetFolder, "620 series ANSI Technical Manual.pdf");
+                    verbs.Add(new PCMDocumentVerb(resourceManager.GetString("technicalManual"), technicalManualPath));
                 }
                 if (System.IO.File.Exists(Path.Combine(documentationFolder, "RET620 ANSI DNP3 Point List Manual.pdf")))
                 {
@@ -226,13 +226,13 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                 if (System.IO.File.Exists(Path.Combine(documentationFolder, "RET620 ANSI Modbus Point List Manual.pdf")))
                 {
-                    rPath = Path.Combine(documentationFolder, "RET620 ANSI Modbus Point List Manual.pdf");
-                    verbs.Add(new PCMDocumentVerb(resourceManager.GetString("modbusPointList"), rPath));
+                    modbusPointListPath = Path.Combine(documentationFolder, "RET620 ANSI Modbus Point List Manual.pdf");
+                    verbs.Add(new PCMDocumentVerb(resourceManager.GetString("modbusPointList"), modbusPointListPath));
                 }
                 else if (System.IO.File.Exists(Path.Combine(targetFolder, "RET620 ANSI Modbus Point List Manual.pdf")))
                 {
-                    rPath = Path.Combine(targetFolder, "RET620 ANSI Modbus Point List Manual.pdf");
-                    verbs.Add(new PCMDocumentVerb(resourceManager.GetString("modbusPointList"), rPath));
+                    modbusPointListPath = Path.Combine(targetFolder, "RET620 ANSI Modbus Point List Manual.pdf");
+                    verbs.Add(new PCMDocumentVerb(resourceManager.GetString("modbusPointList"), modbusPointListPath));
                 }
 
                 if (System.IO.File.Exists(Path.Combine(documentationFolder, "620 series ANSI IEC 61850 Engineering Guide.pdf")))
@@ -250,8 +250,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             if (System.IO.File.Exists(arhelperExePath))
             {
                 PCMDocumentVerb d = new PCMDocumentVerb(resourceManager.GetString("arHelper"), arhelperExePath);
-                if (!string.IsNullOrEmpty(cRPath))
-                    d = new PCMDocumentVerb(resourceManager.GetString("arHelper"), arhelperExePath + "?\"" + cRPath + "\" " + arguments);
+                if (!string.IsNullOrEmpty(technicalManualPath))
+                    d = new PCMDocumentVerb(resourceManager.GetString("arHelper"), arhelperExePath + "?\"" + technicalManualPath + "\" " + arguments);
                 verbs.Add(d);
 
             }
