@@ -72,9 +72,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         // instead of propagating.
         private void getProps_Click(object sender, PCMVerbEventArgs e)
         {
-            // The timing fields hold ticks and are printed divided by 10000 so the printed values
-            // match the ms label, e.g. a field holding 25,000,000 prints 2500; the fields themselves
-            // keep accumulating ticks.
+            // The timing fields hold ticks and are printed divided by the ticks per millisecond so
+            // the printed values match the ms label, e.g. a field holding 25,000,000 prints 2500;
+            // the fields themselves keep accumulating ticks.
             // The server is looked up by service name and cast directly, so a service of another
             // type throws InvalidCastException here, before the try block starts.
             IPCMConfigurationDataServer cds = (IPCMConfigurationDataServer)e.Nso.Kernel.GetServiceTool("ConfigurationDataServer");
@@ -83,12 +83,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             // Only this header message carries the object name and node caption; the following
             // messages pass just text and category.
             new PCMToolMessage("Times used on this PCM session for this object for collecting parameter typedata:", Category.Information, Name, e.Nso.Caption);
-            new PCMToolMessage("File access took: " + (fileReadTime / 10000) + "ms.", Category.Information);
-            new PCMToolMessage("Extra menu bulding took: " + (extraMenuBuilding / 10000) + "ms.", Category.Information);
-            new PCMToolMessage("Parameter type data reading took: " + (parameterTypeDataReading / 10000) + "ms.", Category.Information);
-            new PCMToolMessage("Menu type data reading took: " + (menuTypeDataReading / 10000) + "ms.", Category.Information);
-            new PCMToolMessage("Parameter reader reading took: " + (parameterReaderReading / 10000) + "ms.", Category.Information);
-            new PCMToolMessage("Menu builder took: " + (menubuilder / 10000) + "ms.", Category.Information);
+            new PCMToolMessage("File access took: " + (fileReadTime / TimeSpan.TicksPerMillisecond) + "ms.", Category.Information);
+            new PCMToolMessage("Extra menu bulding took: " + (extraMenuBuilding / TimeSpan.TicksPerMillisecond) + "ms.", Category.Information);
+            new PCMToolMessage("Parameter type data reading took: " + (parameterTypeDataReading / TimeSpan.TicksPerMillisecond) + "ms.", Category.Information);
+            new PCMToolMessage("Menu type data reading took: " + (menuTypeDataReading / TimeSpan.TicksPerMillisecond) + "ms.", Category.Information);
+            new PCMToolMessage("Parameter reader reading took: " + (parameterReaderReading / TimeSpan.TicksPerMillisecond) + "ms.", Category.Information);
+            new PCMToolMessage("Menu builder took: " + (menubuilder / TimeSpan.TicksPerMillisecond) + "ms.", Category.Information);
             // Loop counters are printed unscaled, unlike the timing fields above.
             new PCMToolMessage("Parameter outer loop: " + parameterLooperCount + " Parameter inner loop: " + parameterInnerLooperCount, Category.Information);
             new PCMToolMessage("Menu outer loop: " + menuLooperCount + " Menu inner loop: " + menuInnerLooperCount, Category.Information);
@@ -108,8 +108,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 Dictionary<string, string> dict = new Dictionary<string, string>();
                 // Overwritten by every module that has both bitmaps, so after the loop they hold
                 // the last such pair, or stay null if no module had both.
-                Bitmap bitmap1 = null;
-                Bitmap bitmap2 = null;
+                Bitmap binaryInputsBitmap = null;
+                Bitmap binaryOutputsBitmap = null;
                 if (dr == DialogResult.Yes)
                 {
                     // Each section is built by string concatenation and all are joined into one
@@ -127,9 +127,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     {
                         housings += "Name: " + ht.Name + ", Desc: " + ht.Description + ", NumberOfSLots: " + ht.NumberOfSlots + "\n";
                         housings += "\tModuleTypes:\n";
-                        foreach (IHardwareModuleType hmt in ht.ModuleTypes)
+                        foreach (IHardwareModuleType mt in ht.ModuleTypes)
                         {
-                            IHardwareModuleType mt = (IHardwareModuleType)hmt;
                             // A null FunctionType is printed as "null"; any other exception
                             // while describing a module is swallowed, and that module contributes
                             // no line.
@@ -143,8 +142,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                 if (mt.HwModuleBitmapBinaryInputs != null && mt.HwModuleBitmapBinaryOutputs != null)
                                 {
                                     housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + fbName + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: found something\n";
-                                    bitmap1 = mt.HwModuleBitmapBinaryInputs;
-                                    bitmap2 = mt.HwModuleBitmapBinaryOutputs;
+                                    binaryInputsBitmap = mt.HwModuleBitmapBinaryInputs;
+                                    binaryOutputsBitmap = mt.HwModuleBitmapBinaryOutputs;
                                 }
                                 else
                                     housings += "\tName: " + mt.Name + ", Desc: " + mt.Description + ", FunctionType: " + fbName + ", VariantName: " + mt.VariantName + ", Type: " + mt.Type + ", BIPath: null\n";
@@ -176,9 +175,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             dict.Add(data.TypeObjectId.ToString(), "HWModule " + data.InternalTypeName);
                         // Binary input channels are listed and checked for identifier collisions
                         // the same way as the output channels below.
-                        foreach (IChannelType chTypeData in data.BinaryInputChannelTypeDescriptors)
+                        foreach (IChannelType chType in data.BinaryInputChannelTypeDescriptors)
                         {
-                            IChannelType chType = (IChannelType)chTypeData;
                             hwmodules += "\tChannel name: " + chType.Name + ", Desc: " + chType.Description + ", InternalTypeName: " + chType.InternalTypeName + ", Direction: " + chType.Direction.ToString() + "\n";
                             if (dict.ContainsKey(chType.TypeObjectId.ToString()))
                                 dataCheck += "\nSame guids in HWChannel " + chType.InternalTypeName + " and " + dict[chType.TypeObjectId.ToString()];
@@ -188,9 +186,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         hwmodules += "\tBinaryOutput Channels:\n";
                         // Binary output channels share the same dictionary as inputs, so an input
                         // and an output with one identifier collide.
-                        foreach (IChannelType chTypeData in data.BinaryOutputChannelTypeDescriptors)
+                        foreach (IChannelType chType in data.BinaryOutputChannelTypeDescriptors)
                         {
-                            IChannelType chType = (IChannelType)chTypeData;
                             hwmodules += "\tChannel name: " + chType.Name + ", Desc: " + chType.Description + ", InternalTypeName: " + chType.InternalTypeName + ", Direction: " + chType.Direction.ToString() + "\n";
                             if (dict.ContainsKey(chType.TypeObjectId.ToString()))
                                 dataCheck += "\nSame guids in HWChannel " + chType.InternalTypeName + " and " + dict[chType.TypeObjectId.ToString()];
@@ -212,9 +209,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             sysfbs += "Name: " + fb.Name + ", Desc: " + fb.Description + ", InternalTypeName: " + fb.InternalTypeName + ", Visibility: " + fb.Visibility + ", StructurePath: " + fb.StructurePath + ", Category: " + fb.CategoryName + ", Rev: " + fb.Version + ", Id: " + fb.TypeObjectId + "\n";
                             // Each signal of a system function is printed with its direction,
                             // visibility and quantity, then checked for collisions.
-                            foreach (ISignalType signal in fb.SignalTypeDescriptors)
+                            foreach (ISignalType signalType in fb.SignalTypeDescriptors)
                             {
-                                ISignalType signalType = (ISignalType)signal;
                                 sysfbs += "\tSignal name: " + signalType.Name + ", Desc: " + signalType.Description + ", InternalTypeName: " + signalType.InternalTypeName + ", Direction: " + signalType.Direction.ToString() + ", Visibility: " + signalType.Visibility + ", Quantity: " + signalType.Quantity + ", Id: " + signalType.TypeObjectId + "\n";
                                 if (dict.ContainsKey(signalType.TypeObjectId.ToString()))
                                     dataCheck += "\nSame guids in Signal " + signalType.InternalTypeName + " and " + dict[signalType.TypeObjectId.ToString()];
@@ -227,9 +223,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             fbs += "Name: " + fb.Name + ", Desc: " + fb.Description + ", InternalTypeName: " + fb.InternalTypeName + ", Visibility: " + fb.Visibility + ", StructurePath: " + fb.StructurePath + ", Category: " + fb.CategoryName + ", Rev: " + fb.Version + ", Id: " + fb.TypeObjectId + "\n";
                             // Signals of application functions get the same listing and collision
                             // check as those of system functions.
-                            foreach (ISignalType signal in fb.SignalTypeDescriptors)
+                            foreach (ISignalType signalType in fb.SignalTypeDescriptors)
                             {
-                                ISignalType signalType = (ISignalType)signal;
                                 fbs += "\tSignal name: " + signalType.Name + ", Desc: " + signalType.Description + ", InternalTypeName: " + signalType.InternalTypeName + ", Direction: " + signalType.Direction.ToString() + ", Visibility: " + signalType.Visibility + ", Quantity: " + signalType.Quantity + ", Id: " + signalType.TypeObjectId + "\n";
                                 if (dict.ContainsKey(signalType.TypeObjectId.ToString()))
                                     dataCheck += "\nSame guids in Signal " + signalType.InternalTypeName + " and " + dict[signalType.TypeObjectId.ToString()];
@@ -268,8 +263,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     // The first image box shows the device bitmap; the other two show the module
                     // bitmaps picked up in the housing loop and stay empty if none was found.
                     pb1.Image = iedTypeDescriptor.IEDTypeDescriptor.IedBitmap;
-                    pb2.Image = bitmap1;
-                    pb3.Image = bitmap2;
+                    pb2.Image = binaryInputsBitmap;
+                    pb3.Image = binaryOutputsBitmap;
                     list.ScrollBars = RichTextBoxScrollBars.Both;
                     // Sections appear in a fixed order: housings, modules, application functions,
                     // system functions, collisions and missing descriptions.
@@ -346,12 +341,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             {
                 if (fileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    bool read = false;
+                    bool written = false;
                     // The target path joins C:\htdocs with the chosen file's name: picking
                     // D:\tmp\a.txt writes it to C:\htdocs\a.txt. The write uses the write password
                     // string.
-                    read = helper.WriteFileToIED(e.Nso, Path.Combine(@"C:\htdocs",Path.GetFileName(fileDialog.FileName)), fileDialog.FileName, "<ftp-user>", "<ftp-write-password>", true);
-                    if (read)
+                    written = helper.WriteFileToIED(e.Nso, Path.Combine(@"C:\htdocs",Path.GetFileName(fileDialog.FileName)), fileDialog.FileName, "<ftp-user>", "<ftp-write-password>", true);
+                    if (written)
                         MessageBox.Show("File was Written succesfully :)", "Write succeeded");
                     else
                         MessageBox.Show("Write failed :(", "Read Failed");

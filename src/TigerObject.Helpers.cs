@@ -305,7 +305,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     // Returns the default "IEC61850" without walking the tree in two cases. One is
                     // when the data object is not part of the IEC61850SA structure. The other is
                     // when any step throws, including a null structure left by the search above.
-                    if (((System.Collections.ArrayList)((PCM.Data.DataStructureObject)nso.Dso).DataStructureTypeCollection).Contains(PCM.Data.EnumTypes.DataStructureType.IEC61850SA))
+                    if (((PCM.Data.DataStructureObject)nso.Dso).DataStructureTypeCollection.Contains(PCM.Data.EnumTypes.DataStructureType.IEC61850SA))
                     { iedNso = structure.GetObject(nso.Dso); }
                     else return "IEC61850";
                 }
@@ -490,8 +490,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             // setting-group entry gets.
             int numberOfSettingsGroups = GetNumberOfSettingGroups(nso);
             // The caller gets the rebuilt tree in place of the given menu.
-            IParameterMenu newMenu = AddChildSGMenus(menu, SettingGroupParameterNames, numberOfSettingsGroups);
-            return newMenu;
+            return AddChildSGMenus(menu, SettingGroupParameterNames, numberOfSettingsGroups);
         }
 
         /// <summary>
@@ -509,7 +508,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             PST.ParameterMenu newMenu = new PST.ParameterMenu(menu.Name);
             newMenu.Caption = menu.Caption;
             newMenu.LinkedParameter = menu.LinkedParameter;
-            newMenu.Parent = (IParameterMenu)menu.Parent;
+            newMenu.Parent = menu.Parent;
             // SGMenu has the same header but only collects the per-group menus, which are added to
             // newMenu at the end.
             PST.ParameterMenu SGMenu = new PST.ParameterMenu(menu.Name);
@@ -528,10 +527,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     {
                         // For a child named N linked to X, with two groups, this yields N_1 linked
                         // to X_SG_1 and N_2 linked to X_SG_2.
-                        PST.ParameterMenu temp = new PST.ParameterMenu(childMenu.Name + "_" + i);
-                        temp.Caption = childMenu.Caption;
-                        temp.LinkedParameter = childMenu.LinkedParameter + "_SG_" + i;
-                        temp.Parent = (IParameterMenu)childMenu.Parent;
+                        PST.ParameterMenu groupEntryMenu = new PST.ParameterMenu(childMenu.Name + "_" + i);
+                        groupEntryMenu.Caption = childMenu.Caption;
+                        groupEntryMenu.LinkedParameter = childMenu.LinkedParameter + "_SG_" + i;
+                        groupEntryMenu.Parent = childMenu.Parent;
                         bool sg_Set = false;
                         // Looks for an existing group menu whose caption is the localized group
                         // label plus the number, compared ignoring case. All entries of the same
@@ -540,7 +539,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         {
                             if (String.Compare(sg.Caption, resourceManager.GetString("settingGroup") + " " + i, StringComparison.InvariantCultureIgnoreCase) == 0)
                             {
-                                ((PST.ParameterMenu)sg).addMenu((IParameterMenu)temp);
+                                ((PST.ParameterMenu)sg).addMenu(groupEntryMenu);
                                 sg_Set = true;
                                 break;
                             }
@@ -549,12 +548,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         // with that caption and no linked parameter, then added to the collector.
                         if (!sg_Set)
                         {
-                            PST.ParameterMenu sgtemp = new PST.ParameterMenu(resourceManager.GetString("settingGroup") + " " + i);
-                            sgtemp.Caption = resourceManager.GetString("settingGroup") + " " + i;
-                            sgtemp.LinkedParameter = null;
-                            sgtemp.Parent = SGMenu.Parent;
-                            sgtemp.addMenu((IParameterMenu)temp);
-                            SGMenu.addMenu((IParameterMenu)sgtemp);
+                            PST.ParameterMenu groupMenu = new PST.ParameterMenu(resourceManager.GetString("settingGroup") + " " + i);
+                            groupMenu.Caption = resourceManager.GetString("settingGroup") + " " + i;
+                            groupMenu.LinkedParameter = null;
+                            groupMenu.Parent = SGMenu.Parent;
+                            groupMenu.addMenu(groupEntryMenu);
+                            SGMenu.addMenu(groupMenu);
                         }
                     }
                 }
@@ -571,14 +570,14 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     // A child with no linked parameter is a submenu and is rebuilt recursively.
                     // Setting-group entries are split at any depth, and each depth gets its own
                     // group menus.
-                    newMenu.addMenu((IParameterMenu)AddChildSGMenus(childMenu, sgNames, numberOfSettingsGroups));
+                    newMenu.addMenu(AddChildSGMenus(childMenu, sgNames, numberOfSettingsGroups));
                 }
             }
             // Group menus are appended after all other children, in the order their group numbers
             // were first created.
             foreach (IParameterMenu sgmenu in SGMenu.Menus)
             {
-                newMenu.addMenu((IParameterMenu)sgmenu);
+                newMenu.addMenu(sgmenu);
             }
             return newMenu;
         }
@@ -662,24 +661,20 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             // Duplicates are detached before any children are appended.
             foreach (XmlNode parNode in menusToBeRemoved.Keys)
             {
-                XmlNode subParNode = parNode;
-                foreach (XmlNode chiNode in menusToBeRemoved[subParNode])
+                foreach (XmlNode chiNode in menusToBeRemoved[parNode])
                 {
-                    XmlNode subChiNode = chiNode;
-                    subParNode.RemoveChild(subChiNode);
+                    parNode.RemoveChild(chiNode);
                 }
             }
 
             foreach (XmlNode parNode in menusToBeMovedUp.Keys)
             {
-                XmlNode subParNode = parNode;
-                foreach (XmlNode chiNode in menusToBeMovedUp[subParNode])
+                foreach (XmlNode chiNode in menusToBeMovedUp[parNode])
                 {
-                    XmlNode subChiNode = chiNode;
                     // AppendChild on a node that is already in the document moves it. Each queued
                     // child leaves its old parent and ends up under the kept menu, after that
                     // menu's existing children.
-                    subParNode.AppendChild(subChiNode);
+                    parNode.AppendChild(chiNode);
                 }
             }
 
@@ -731,9 +726,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                             // References are copied into lists before any removal,
                                             // because the ChildNodes list changes as nodes are
                                             // detached.
-                                            XmlNode subMenuChildNode = menuChildNode;
-                                            nodesToBeMoved.Add(subMenuChildNode);
-                                            movedNodes.Add(subMenuChildNode);
+                                            nodesToBeMoved.Add(menuChildNode);
+                                            movedNodes.Add(menuChildNode);
                                         }
                                         break;
                                     }
@@ -765,10 +759,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     // Copy child nodes under new extra node
                     foreach (XmlNode nodeToBeMoved in nodesToBeMoved)
                     {
-                        XmlNode subNodeToBeMoved = (XmlNode)nodeToBeMoved;
                         // Children keep their order: a menu holding A and B becomes Menu >
                         // Menu(id, name) > A, B.
-                        extraMenuNode.AppendChild(subNodeToBeMoved);
+                        extraMenuNode.AppendChild(nodeToBeMoved);
                     }
 
                     defMenuNode.AppendChild(extraMenuNode);
@@ -844,27 +837,23 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             }
             foreach (XmlNode parNode in menusToBeRemoved.Keys)
             {
-                XmlNode subParNode = parNode;
-                foreach (XmlNode chiNode in menusToBeRemoved[subParNode])
+                foreach (XmlNode chiNode in menusToBeRemoved[parNode])
                 {
-                    XmlNode subChiNode = chiNode;
                     // Detaches the queued duplicates from this parent before their children are
                     // moved.
-                    subParNode.RemoveChild(subChiNode);
+                    parNode.RemoveChild(chiNode);
                 }
             }
 
             foreach (XmlNode parNode in menusToBeMovedUp.Keys)
             {
-                XmlNode subParNode = parNode;
                 // A kept menu that was itself queued for removal gets no children, so nothing is
                 // appended to a detached node.
-                if (!movedNodes.Contains(subParNode))
+                if (!movedNodes.Contains(parNode))
                 {
-                    foreach (XmlNode chiNode in menusToBeMovedUp[subParNode])
+                    foreach (XmlNode chiNode in menusToBeMovedUp[parNode])
                     {
-                        XmlNode subChiNode = chiNode;
-                        subParNode.AppendChild(subChiNode);
+                        parNode.AppendChild(chiNode);
                     }
                 }
             }
@@ -887,10 +876,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
             // The keys are the subfolder names to clean, in lowercase; each maps to an array of
             // file-name patterns.
-            System.Collections.Hashtable h = new System.Collections.Hashtable();
-            h.Add("1.1", new string[] { "" });
-            h.Add("1.2", new string[] { "" });
-            h.Add("2.0", new string[] { "" });
+            System.Collections.Hashtable subTypeFilePatterns = new System.Collections.Hashtable();
+            subTypeFilePatterns.Add("1.1", new string[] { "" });
+            subTypeFilePatterns.Add("1.2", new string[] { "" });
+            subTypeFilePatterns.Add("2.0", new string[] { "" });
             string[] textPatternStringArray;
 
             // Only the direct subfolders are examined. The marker check above already returns when
@@ -904,10 +893,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 // so folder casing does not matter.
                 string subTypeDirectoryName = tmpSplits[tmpSplits.Length - 1].ToLowerInvariant();
 
-                if (h.ContainsKey(subTypeDirectoryName)) //only 1.1, 1.2 or 2.0
+                if (subTypeFilePatterns.ContainsKey(subTypeDirectoryName)) //only 1.1, 1.2 or 2.0
                 {
                     List<Regex> rex = new List<Regex>();
-                    textPatternStringArray = (string[])h[subTypeDirectoryName];
+                    textPatternStringArray = (string[])subTypeFilePatterns[subTypeDirectoryName];
                     foreach (string subTextPattern in textPatternStringArray)
                     {
                         // Each pattern becomes an anchored regular expression. Regex.Escape keeps
@@ -958,7 +947,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                 }
             }
-            h = null;
+            subTypeFilePatterns = null;
         }
 
         /// <summary>

@@ -30,8 +30,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             currentProgress = progress;
             currentProgressLabelText = message;
             pBar.Value = Math.Max(pBar.Minimum, Math.Min(pBar.Maximum, progress));
-            lab.Text = message;
-            formis.Refresh();
+            progressLabel.Text = message;
+            progressForm.Refresh();
             new PCMToolMessage(progress + "% " + message, Category.Information);
         }
 
@@ -90,33 +90,33 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 return;
             ldToolDefaultFileLocation = Path.GetDirectoryName(dlg.FileName);
 
-            if (!formis.Controls.Contains(pBar))
+            if (!progressForm.Controls.Contains(pBar))
             {
-                lab.Dock = DockStyle.Top;
+                progressLabel.Dock = DockStyle.Top;
                 pBar.Dock = DockStyle.Bottom;
-                formis.Controls.Add(lab);
-                formis.Controls.Add(pBar);
-                formis.ControlBox = false;
-                formis.Size = new System.Drawing.Size(400, 100);
+                progressForm.Controls.Add(progressLabel);
+                progressForm.Controls.Add(pBar);
+                progressForm.ControlBox = false;
+                progressForm.Size = new System.Drawing.Size(400, 100);
             }
-            formis.Text = resourceManager.GetString("ReadParameters_caption");
-            lab.Text = resourceManager.GetString("ReadParameters_message");
+            progressForm.Text = resourceManager.GetString("ReadParameters_caption");
+            progressLabel.Text = resourceManager.GetString("ReadParameters_message");
             pBar.Value = 0;
             ldStartReady = false;
             saveLocation = null;
             if (pBarVisibility)
-                formis.Show();
+                progressForm.Show();
             try
             {
                 saveLocation = CreateLDToolFile(dlg.FileName, e.Nso);
             }
             catch (Exception ex)
             {
-                formis.Hide();
+                progressForm.Hide();
                 MessageBox.Show(ex.Message, resourceManager.GetString("FileCreationFailed_caption"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-            formis.Hide();
+            progressForm.Hide();
 
             if (saveLocation == null)
             {

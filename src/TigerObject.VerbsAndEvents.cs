@@ -70,15 +70,15 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         private void setSCLTechnicalKey_Click(object sender, PCMVerbEventArgs e)
         {
             bool initialized = false;
-            DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.IEDNameSetter ied = new DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.IEDNameSetter();
-            initialized = ied.Initialize(e.Nso, false);
+            DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.IEDNameSetter iedNameSetter = new DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.IEDNameSetter();
+            initialized = iedNameSetter.Initialize(e.Nso, false);
             if (initialized)
             {
-                ied.StartPosition = FormStartPosition.CenterParent;
+                iedNameSetter.StartPosition = FormStartPosition.CenterParent;
                 DialogResult result = DialogResult.OK;
                 do
                 {
-                    result = ied.ShowDialog();
+                    result = iedNameSetter.ShowDialog();
                     if (result == DialogResult.Abort)
                         System.Windows.Forms.MessageBox.Show(resourceManager.GetString("setTechnicalKeyFailed"));
                     if (result == DialogResult.OK)
@@ -147,7 +147,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             configWizard.StartPosition = FormStartPosition.Manual;
             configWizard.FormBorderStyle = FormBorderStyle.FixedToolWindow;
             IntPtr wizardHandle = configWizard.Handle;
-            PCMToolMessage msg = new PCMToolMessage("Got wizard window handle: " + wizardHandle.ToString(), Category.Debug);
+            new PCMToolMessage("Got wizard window handle: " + wizardHandle.ToString(), Category.Debug);
             this.activeWizNso = e.Nso;
             configWizard.FinishClick += new EventHandler(configWizard_FinishClick);
             configWizard.FormClosed += new FormClosedEventHandler(configWizard_FormClosed);
@@ -229,7 +229,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         #region UPDATE TOOL
         private void updateVerb_Click(object sender, PCMVerbEventArgs e)
         {
-            DRAVEVIO.FI.Tiger.UpdateTool.UpdateTool ut = new DRAVEVIO.FI.Tiger.UpdateTool.UpdateTool(e.Nso);
+            new DRAVEVIO.FI.Tiger.UpdateTool.UpdateTool(e.Nso);
             
         } 
         #endregion
@@ -515,7 +515,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         }
         #endregion
 
-        private void gde_debugger_Click(object sender, PCMVerbEventArgs e)
+        private void gde_read_debugger_Click(object sender, PCMVerbEventArgs e)
         {
             List<string> satellites = new List<string>();
             DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.CommunicationHelper comHelper = new DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.CommunicationHelper();
@@ -554,7 +554,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 if (isDeviceOnline == true)
                     satellites = cpu.ReadSatelliteSldFiles(e.Nso, ref comHelper, userName, pass);
 
-                bool success = cpu.ReadDisplayConfigurationFromFile(e.Nso, iedObject.LHMIDisplay, iedObject, fullFileName, true, satellites);
+                cpu.ReadDisplayConfigurationFromFile(e.Nso, iedObject.LHMIDisplay, iedObject, fullFileName, true, satellites);
                 cpu = null;
             }
             catch (Exception ex)
@@ -563,14 +563,14 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             }
         }
 
-        private void gde_debugger2_Click(object sender, PCMVerbEventArgs e)
+        private void gde_write_debugger_Click(object sender, PCMVerbEventArgs e)
         {
             try
             {
                 ConPackUtilities cpu = new ConPackUtilities();
                 IPCMConfigurationDataServer cdsTool = (IPCMConfigurationDataServer)e.Nso.Kernel.GetServiceTool("ConfigurationDataServer");
                 IIED iedObject = cdsTool.GetRootIEDObject(e.Nso);
-                bool success = cpu.DoWriteDisplayConfigurationToIED(e.Nso, iedObject.LHMIDisplay, iedObject, true);
+                cpu.DoWriteDisplayConfigurationToIED(e.Nso, iedObject.LHMIDisplay, iedObject, true);
                 cpu = null;
             }
             catch (Exception ex)

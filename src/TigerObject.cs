@@ -119,9 +119,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
         volatile int currentProgress = 0;
         volatile string currentProgressLabelText = "";
         ProgressBar pBar = new ProgressBar();
-        Label lab = new Label();
+        Label progressLabel = new Label();
         
-        Form formis = new Form();
+        Form progressForm = new Form();
 
         volatile bool pstReady = false;
         private volatile string ldToolDefaultFileLocation = "";
@@ -386,11 +386,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             if (nso.Kernel.DebugModeEnabled)
             {
                 PCMVerb vGDEReadDebugger = new PCMVerb("GDE Read Test");
-                vGDEReadDebugger.Click += delegate(System.Object o, PCMVerbEventArgs e) { gde_debugger_Click(o, e); };
+                vGDEReadDebugger.Click += delegate(System.Object o, PCMVerbEventArgs e) { gde_read_debugger_Click(o, e); };
                 verbs.Add(vGDEReadDebugger);
 
                 PCMVerb vGDEWriteDebugger = new PCMVerb("GDE Write Test");
-                vGDEWriteDebugger.Click += delegate(System.Object o, PCMVerbEventArgs e) { gde_debugger2_Click(o, e); };
+                vGDEWriteDebugger.Click += delegate(System.Object o, PCMVerbEventArgs e) { gde_write_debugger_Click(o, e); };
                 verbs.Add(vGDEWriteDebugger);
             }
 
@@ -664,7 +664,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 if (oldPropertyValue.Equals(newPropertyValue))
                     return;
 
-                object iiedtype = null;
+                object matchedIedType = null;
                 bool foundit = false;
 
                 // Valid IED types are the names of the descriptor's type enum.
@@ -676,8 +676,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     // "RET620A", and that spelling is stored.
                     if (s.ToUpperInvariant().Equals(newPropertyValue.ToString().ToUpperInvariant()))
                     {
-                        //assign found value for iiedtype
-                        iiedtype = s;
+                        //assign found value for matchedIedType
+                        matchedIedType = s;
                         foundit = true;
                         break;
                     }
@@ -687,7 +687,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 if (foundit)
                 {
                     //"SET IEDTYPE"
-                    selectedNso.Dso.SetPropertyValue((String)propertyName, tableName, iiedtype);
+                    selectedNso.Dso.SetPropertyValue(propertyName, tableName, matchedIedType);
                 }
                 else
                 {
@@ -728,19 +728,19 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         throw new Exception(resourceManager.GetString("EmptyTechnicalKey"));
                     }
 
-                    string checkst = newPropertyValue.ToString();
+                    string technicalKey = newPropertyValue.ToString();
                     // The first pattern finds any character that is not an ASCII letter, digit or
                     // underscore, and the second finds a leading digit. For example, "Bay_1"
                     // passes, "Bay-1" fails on the hyphen and "1Bay" fails on the leading digit.
-                    Regex cvalidch = new Regex(@"[^a-zA-Z_0-9]", RegexOptions.CultureInvariant);
-                    Regex callsnum = new Regex(@"^[0-9]", RegexOptions.CultureInvariant);
-                    if (cvalidch.IsMatch(checkst) || callsnum.IsMatch(checkst))
+                    Regex invalidCharRegex = new Regex(@"[^a-zA-Z_0-9]", RegexOptions.CultureInvariant);
+                    Regex leadingDigitRegex = new Regex(@"^[0-9]", RegexOptions.CultureInvariant);
+                    if (invalidCharRegex.IsMatch(technicalKey) || leadingDigitRegex.IsMatch(technicalKey))
                     {
                         throw new Exception(resourceManager.GetString("illegalChars"));
                     }
                     // Length is checked after the character checks, so a 21-character key made
                     // only of valid characters fails here.
-                    if (checkst.Length > 20)
+                    if (technicalKey.Length > 20)
                     {
                         throw new Exception(resourceManager.GetString("tooManyChars"));
                     }
