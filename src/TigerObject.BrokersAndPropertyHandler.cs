@@ -115,19 +115,16 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
       string ConpackCurrentVersion = CONNPACK_CURRENT_VERSION;
       try
       {
-        object ConnpackVersion = null;
         if (GetParentIEDNso(iedNso).Dso.HasProperty("ConPackRevision"))
         {
-          ConnpackVersion = GetParentIEDNso(iedNso).Dso.GetPropertyValue("ConPackRevision");
-
-          ConpackCurrentVersion = ConnpackVersion.ToString();
+          ConpackCurrentVersion = GetParentIEDNso(iedNso).Dso.GetPropertyValue("ConPackRevision").ToString();
         }
         else
           new PCMToolMessage("Could not find ConnPack version for " + iedNso.Caption, Category.Error);
       }
       catch (Exception e)
       {
-        PCMToolMessage message = new PCMToolMessage("Getting ConnPack version for " + iedNso.Caption + " failed. " + e.Message, Category.Error);
+        new PCMToolMessage("Getting ConnPack version for " + iedNso.Caption + " failed. " + e.Message, Category.Error);
       }
       if (string.Compare(ConpackCurrentVersion, "1.3", StringComparison.InvariantCultureIgnoreCase) == 0
         || string.Compare(ConpackCurrentVersion, "1.4", StringComparison.InvariantCultureIgnoreCase) == 0)
@@ -219,8 +216,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 		/// <returns>The <c>PCMCapability</c> class.</returns>
 		public IPCMSMTCapability PCMCapability()
 		{
-			Version ConpackBuild = kernel.PCMFrameVersion;
-			if (ConpackBuild != null && (ConpackBuild.Major > 2 || (ConpackBuild.Major >= 2 && ConpackBuild.Minor >= 4)))
+			Version frameVersion = kernel.PCMFrameVersion;
+			if (frameVersion != null && (frameVersion.Major > 2 || (frameVersion.Major >= 2 && frameVersion.Minor >= 4)))
 				return new SMTCapability();
 			else
 				return null;
@@ -263,7 +260,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 			if (ht_ad_type_data.Count > 1)
 			{
 				IDictionaryEnumerator id_enum = ht_ad_type_data.GetEnumerator();
-				string sMaxKey = "";
+				string leastUsedKey = "";
 				int iMinValue = -1;
 
 				while (id_enum.MoveNext())
@@ -273,20 +270,20 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 						if (id_enum.Key.ToString() != nsoIED.GuidValue.ToString())
 						{
 							iMinValue = int.Parse(id_enum.Value.ToString());
-							sMaxKey = id_enum.Key.ToString();
+							leastUsedKey = id_enum.Key.ToString();
 						}
 					}
 				}
 
-				Guid kMax = new Guid(sMaxKey);
-				IPCMNavigatorStructureObject nsoIED_least = nsoIED.Kernel.Navigator.ActiveStructure.GetObject(kMax);
+				Guid leastUsedGuid = new Guid(leastUsedKey);
+				IPCMNavigatorStructureObject nsoIED_least = nsoIED.Kernel.Navigator.ActiveStructure.GetObject(leastUsedGuid);
 				if (nsoIED_least != null)
 				{
 					Unload_ad_documents(nsoIED_least);
 					ht_ad_type_data.Remove(nsoIED_least.GuidValue);
 				}
 				else
-					ht_ad_type_data.Remove(kMax);
+					ht_ad_type_data.Remove(leastUsedGuid);
 			}
 			else
 			{

@@ -86,19 +86,19 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             string sFunctionRevision = "";
             string strFunctionGroup = "";
             string xmlfuncGroup = "";
-            string xmlBan = "";
-            string xmlbanOut = "";
+            string objectXml = "";
+            string nodeXml = "";
             string menuID = "";
-            string menuBanOut = "";
+            string functionGroupXml = "";
             string retFragment = "";
             string strMenu = "";
             int menuIndex = 0;
-            string[] functionIDs = new string[] { "|PSTFilterFBRevSeparatorCOM600|" };
-            string[] functionsArray;
-            List<string> FGHArray = new List<string>();
-            List<string> RevisionArray = new List<string>();
-            string FGHtmp;
-            string Rev1array;
+            string[] separator = new string[] { "|PSTFilterFBRevSeparatorCOM600|" };
+            string[] functionIds;
+            List<string> functionNames = new List<string>();
+            List<string> revisions = new List<string>();
+            string name;
+            string revision;
 
             resourceFileDirectory = "";
 
@@ -112,30 +112,30 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         sFunctionRevision = (string)nso.Dso.GetPropertyValue("FunctionRevision", "DRAVEVIOParameterDataPropertyTable");
 
 
-                    if (sFunctionID.Contains(functionIDs[0]))
+                    if (sFunctionID.Contains(separator[0]))
                     {
-                        functionsArray = sFunctionID.Split(functionIDs, StringSplitOptions.RemoveEmptyEntries);
+                        functionIds = sFunctionID.Split(separator, StringSplitOptions.RemoveEmptyEntries);
                     }
                     else
                     {
-                        functionsArray = new string[] {sFunctionID};
+                        functionIds = new string[] {sFunctionID};
                     }
 
 
-                    FGHtmp ="";
-                    foreach (string s in functionsArray)
+                    name ="";
+                    foreach (string s in functionIds)
                     {
-                        FGHtmp = s;
-                        Rev1array = "";
+                        name = s;
+                        revision = "";
 
                         // Some devices are not using the postfix "_XX" at the end of the tagname
                         if (s.Contains("_"))
                         {
-                            Rev1array = s.Substring(s.LastIndexOf("_") + 1);// Exclude "_"
-                            FGHtmp = s.Substring(0, s.LastIndexOf("_"));
+                            revision = s.Substring(s.LastIndexOf("_") + 1);// Exclude "_"
+                            name = s.Substring(0, s.LastIndexOf("_"));
                         }
-                        FGHArray.Add(FGHtmp);
-                        RevisionArray.Add(Rev1array);
+                        functionNames.Add(name);
+                        revisions.Add(revision);
 
                     }
                 }
@@ -143,8 +143,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                     new PCMToolMessage(resourceManager.GetString("invalidProperties"), Category.error);                    
                 }
-                string nth = "";
-                bool ad = false;
+                string adFilePath = "";
+                bool useAppDataVersion = false;
                 Tiger.ConPackUtilities.ConPackUtilities.OrderCodeVersions = null;
                 Tiger.ConPackUtilities.ConPackUtilities.OrderCodeVersion = null;
                 if (Tiger.ConPackUtilities.ConPackUtilities.GetOrderCodeVersionInfo(nso) == null)
@@ -162,28 +162,28 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         Application.DoEvents();
 
                     }
-                    ad = true;
+                    useAppDataVersion = true;
                 }
 
                 try
                 {
-                    nth = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetADFilePath(nso);
+                    adFilePath = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetADFilePath(nso);
                 }
                 catch
                 {
-                    ad = true;
-                    nth = Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), appdata_version), "pc00_complete.xml");
+                    useAppDataVersion = true;
+                    adFilePath = Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), appdata_version), "pc00_complete.xml");
                 }
 
                 string resFileDir = "";
-                OrderCodeVersionInfo oc = null;
-                if (ad == false)
+                OrderCodeVersionInfo versionInfo = null;
+                if (useAppDataVersion == false)
                 {
 
-                    oc = Tiger.ConPackUtilities.ConPackUtilities.GetOrderCodeVersionInfo(nso);
+                    versionInfo = Tiger.ConPackUtilities.ConPackUtilities.GetOrderCodeVersionInfo(nso);
 
-                    if (oc != null)
-                    resFileDir = Path.Combine(Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), oc.ConPack_Version), "Language Support"), Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso));
+                    if (versionInfo != null)
+                    resFileDir = Path.Combine(Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), versionInfo.ConPack_Version), "Language Support"), Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso));
 
                 }
                 else
@@ -194,10 +194,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 {
                     new PCMToolMessage(resourceManager.GetString("languageNotSupported") + ": " + Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso) + ". " + resourceManager.GetString("defaulting"), Category.info, "", nso.Caption);
 
-                    if (ad == false)
+                    if (useAppDataVersion == false)
                     {
-                        if (oc != null)
-                            resFileDir = Path.Combine(Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), oc.ConPack_Version), "Language Support"), "EN");
+                        if (versionInfo != null)
+                            resFileDir = Path.Combine(Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), versionInfo.ConPack_Version), "Language Support"), "EN");
                     }
                     else
                     {
@@ -216,24 +216,24 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                 if (string.IsNullOrEmpty(sFunctionID)) return null; // Not a multifunction IED
 
-                if (File.Exists(nth) && File.Exists(Path.Combine(resFileDir, AD_RES_PATH + ".resources")))
+                if (File.Exists(adFilePath) && File.Exists(Path.Combine(resFileDir, AD_RES_PATH + ".resources")))
                 {
                                       
 
                     try
                     {
-                        string temp = "";
+                        string menusXml = "";
                         bool addLoopOnce = false;
                         bool menuFound = false;
                         bool menuFG = false;
 
                         XmlTextReader xtCurrentFocus = null;
 
-                        DateTime dt2 = DateTime.Now;
+                        DateTime menuReadingStart = DateTime.Now;
 
                         int arrayIndex = -1;
 
-                        foreach (string FG in FGHArray)
+                        foreach (string FG in functionNames)
                         {
                             try
                             {
@@ -241,7 +241,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                 XmlParserContext xpc = new XmlParserContext(null, null, null, XmlSpace.None);
                                 xtCurrentFocus = null;
 
-                                xtrAppData = new XmlTextReader(nth);
+                                xtrAppData = new XmlTextReader(adFilePath);
 
                                 strFunctionGroup = "";
 
@@ -257,12 +257,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                                     if (xtrAppData.Prefix.Equals("commonSA") && xtrAppData.LocalName.Equals("Object") && xtrAppData.NodeType != XmlNodeType.EndElement && string.Compare(xtrAppData.GetAttribute("type"), "FUNCTION", StringComparison.InvariantCultureIgnoreCase) == 0)
                                     {
-                                        xmlBan = "";
+                                        objectXml = "";
 
-                                        xmlBan = xtrAppData.ReadOuterXml();
+                                        objectXml = xtrAppData.ReadOuterXml();
                                         doubleread = true;
 
-                                        xtCurrentFocus = new XmlTextReader(xmlBan, XmlNodeType.Element, xpc);
+                                        xtCurrentFocus = new XmlTextReader(objectXml, XmlNodeType.Element, xpc);
 
                                         bool doubleread2 = false;                                        
                                         while ((doubleread2 == true ? true : xtCurrentFocus.Read()))
@@ -284,7 +284,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                 }
 
                                             }
-                                            if(strFunctionGroup.EndsWith(RevisionArray[arrayIndex]))
+                                            if(strFunctionGroup.EndsWith(revisions[arrayIndex]))
                                             {
                                                 if (xtCurrentFocus.Prefix.Equals("commonSA") && xtCurrentFocus.LocalName.Equals("Node") && xtCurrentFocus.NodeType != XmlNodeType.EndElement)
                                                 {
@@ -319,7 +319,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                         strMenu = strMenu.Replace("/", "");
                                                     }
 
-                                                    if (string.Compare(strMenu, FG, StringComparison.InvariantCultureIgnoreCase) == 0 || string.Compare(strFunctionGroup,FG + "_" + RevisionArray[arrayIndex],StringComparison.InvariantCultureIgnoreCase) == 0)
+                                                    if (string.Compare(strMenu, FG, StringComparison.InvariantCultureIgnoreCase) == 0 || string.Compare(strFunctionGroup,FG + "_" + revisions[arrayIndex],StringComparison.InvariantCultureIgnoreCase) == 0)
                                                     {
 
                                                         bool doubleread3 = false;                                                        
@@ -336,7 +336,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                                 {
                                                                     if (xtCurrentFocus.Prefix.Equals("commonSA") && xtCurrentFocus.LocalName.Equals("Node") && xtCurrentFocus.NodeType != XmlNodeType.EndElement)
                                                                     {
-                                                                        xmlbanOut = xtCurrentFocus.ReadOuterXml();
+                                                                        nodeXml = xtCurrentFocus.ReadOuterXml();
 
                                                                         doubleread3 = true;
                                                                         addLoopOnce = true;
@@ -346,7 +346,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                                                                 if (xtCurrentFocus.Prefix.Equals("commonSA") && xtCurrentFocus.LocalName.Equals("Menu") && xtCurrentFocus.NodeType != XmlNodeType.EndElement)
                                                                 {
-                                                                    temp += xtCurrentFocus.ReadOuterXml();
+                                                                    menusXml += xtCurrentFocus.ReadOuterXml();
 
                                                                     doubleread3 = true;
                                                                     menuIndex++;
@@ -366,9 +366,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                     }
                                     else if (menuFound == true && menuFG == false && xtrAppData.Prefix.Equals("commonSA") && xtrAppData.LocalName.Equals("Object") && xtrAppData.NodeType != XmlNodeType.EndElement && string.Compare(xtrAppData.GetAttribute("type"), "FUNCTIONGROUP", StringComparison.InvariantCultureIgnoreCase) == 0)
                                     {
-                                        xmlBan = xtrAppData.ReadOuterXml();
+                                        objectXml = xtrAppData.ReadOuterXml();
                                         doubleread = true;
-                                        xtCurrentFocus = new XmlTextReader(xmlBan, XmlNodeType.Element, xpc);
+                                        xtCurrentFocus = new XmlTextReader(objectXml, XmlNodeType.Element, xpc);
                                         while (xtCurrentFocus.Read())
                                         {
                                             if (xtCurrentFocus.Prefix.Equals("commonSA") && xtCurrentFocus.LocalName.Equals("Name") && xtCurrentFocus.NodeType != XmlNodeType.EndElement)
@@ -377,9 +377,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                 xtCurrentFocus.Read();
                                                 strMenu = xtCurrentFocus.Value;
 
-                                                if (String.Compare(strMenu, FG, StringComparison.InvariantCultureIgnoreCase) == 0 || string.Compare(strMenu, FG + "_" + RevisionArray[arrayIndex], StringComparison.InvariantCultureIgnoreCase) == 0)
+                                                if (String.Compare(strMenu, FG, StringComparison.InvariantCultureIgnoreCase) == 0 || string.Compare(strMenu, FG + "_" + revisions[arrayIndex], StringComparison.InvariantCultureIgnoreCase) == 0)
                                                 {
-                                                    menuBanOut = xmlBan;
+                                                    functionGroupXml = objectXml;
                                                     menuFG = true;
                                                     menuFound = false;
                                                     do
@@ -418,22 +418,22 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                         try
                         {
-                            long starttime = DateTime.Now.Ticks;
-                            starttime -= dt2.Ticks;
-                            menuTypeDataReading += starttime;
+                            long menuReadingTicks = DateTime.Now.Ticks;
+                            menuReadingTicks -= menuReadingStart.Ticks;
+                            menuTypeDataReading += menuReadingTicks;
 
-                            if (!String.IsNullOrEmpty(menuBanOut) && !String.IsNullOrEmpty(temp) && !String.IsNullOrEmpty(xmlfuncGroup) && !String.IsNullOrEmpty(xmlbanOut))
+                            if (!String.IsNullOrEmpty(functionGroupXml) && !String.IsNullOrEmpty(menusXml) && !String.IsNullOrEmpty(xmlfuncGroup) && !String.IsNullOrEmpty(nodeXml))
                             {
                                 retFragment = xmlfuncGroup + "\n";
-                                retFragment = retFragment + xmlbanOut + "\n";
+                                retFragment = retFragment + nodeXml + "\n";
                                 if (menuIndex > 1)
                                     retFragment = retFragment + menuID + "\n";
-                                retFragment += temp;
+                                retFragment += menusXml;
                                 if (menuIndex > 1)
                                     retFragment += "</commonSA:Menu>";
                                 retFragment = retFragment.Insert(0, "<commonSA:Object type=\"Function\">");
                                 retFragment += "</commonSA:Object>\n";
-                                retFragment += menuBanOut;
+                                retFragment += functionGroupXml;
                               
                             }
 
@@ -477,9 +477,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                 DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer.IParameterMenu ret = pstMenuBuilder.GetMenu(tmpFragment, null);
 
-                long cstime = DateTime.Now.Ticks;
-                cstime -= menu_builder_start_time.Ticks;
-                menubuilder += cstime;
+                long menuBuilderTicks = DateTime.Now.Ticks;
+                menuBuilderTicks -= menu_builder_start_time.Ticks;
+                menubuilder += menuBuilderTicks;
 
                 if (((PST.ParameterMenu)ret).Caption != null && ((PST.ParameterMenu)ret).Caption == "")
                     ((PST.ParameterMenu)ret).Caption = nso.Caption;

@@ -308,7 +308,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                     trimmedXml = parameterXml;
                                 }
 
-                                PST.ParameterData parameterData = new PST.ParameterData((string)null, trimmedXml, adResourceManager, nso);
+                                PST.ParameterData parameterData = new PST.ParameterData(null, trimmedXml, adResourceManager, nso);
                                 parameterData.IEC61850Name = parameterData.NativeName;
                                 if (IsIPAddress(parameterData.NativeName))
                                 {
