@@ -1,4 +1,4 @@
-// Commands of jobs 13, 14, 15 and 24: the configuration data server (CDS), project open and close, edited
+// Commands of the configuration data server (CDS), project open and close, edited
 // parameters. `cds <node> <verb>... [<file>]` clicks the CDS verbs without a user: their dialogs are answered
 // by code (message boxes with Yes or OK, the file dialog with <file>, the type data window printed and closed).
 using System;

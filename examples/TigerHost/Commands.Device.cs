@@ -1,4 +1,4 @@
-// Commands of the device jobs (10, 11, 12, 16): the device stand-in's values and files, and verbs whose
+// Commands of the device: the device stand-in's values and files, and verbs whose
 // dialogs are answered here, as a user at the screen would answer them.
 using System;
 using System.Collections.Generic;

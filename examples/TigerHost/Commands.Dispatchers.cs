@@ -1,4 +1,4 @@
-// Example commands for jobs 22, 23 and 26: the dispatchers the object type hands out, the SCL type
+// Example commands for the dispatchers the object type hands out, the SCL type
 // data of a node, and the property-grid editors.
 using System;
 using System.ComponentModel;

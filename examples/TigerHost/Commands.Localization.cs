@@ -1,4 +1,4 @@
-// Example commands of jobs 20 and 21: localized strings, supported cultures, communication event
+// Example commands of localized strings, supported cultures, communication event
 // descriptions and document verbs.
 using System;
 using System.Collections;

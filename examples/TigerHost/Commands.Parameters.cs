@@ -1,4 +1,4 @@
-// Commands of jobs 17 to 19: parameter type data and parameter menus of function nodes, logical nodes and IEDs.
+// Commands of parameter type data and parameter menus of function nodes, logical nodes and IEDs.
 using System;
 using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
 using DRAVEVIO.PCM.PST;

@@ -1,4 +1,4 @@
-// Jobs 7 to 9: the configuration wizard, the pre-configuration import, the IED name dialog and the
+// Commands of the configuration wizard, the pre-configuration import, the IED name dialog and the
 // update tool. The windows open through "click <node> <verb>", "create <parent> <type>" and
 // "wizard-create <parent> <type>"; the program runs the message loop until they are closed.
 // For a run that ends by itself, set the environment variable TIGERHOST_AUTO to "finish"

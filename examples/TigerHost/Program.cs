@@ -168,7 +168,7 @@ namespace TigerHost
             Console.WriteLine(name + ": " + (value is System.Collections.IEnumerable e && !(value is string) ? string.Join(", ", e.Cast<object>()) : value));
         }
 
-        // ---- jobs 2 to 6 and 25 ----
+        // ---- describe, properties, verbs, tools and the create/delete hooks ----
 
         static void Cmd_describe(string[] args)
         {
@@ -197,7 +197,7 @@ namespace TigerHost
             foreach (PropertyDescriptor p in ((IPCMObjectType)ObjectType).GetProperties(node))
                 Print(p.DisplayName + " [" + p.Category + "]", p.GetValue(ObjectType));
             Console.WriteLine("-- property handler");
-            object handler = ObjectType.GetProperties((IPCMNavigatorStructureObject)node);
+            object handler = ObjectType.GetProperties(node);
             foreach (PropertyDescriptor p in TypeDescriptor.GetProperties(handler))
                 Print(p.DisplayName + " [" + p.Category + "]", p.GetValue(handler));
             Console.WriteLine("-- node properties (browsable after InitializePropertyAttributes)");

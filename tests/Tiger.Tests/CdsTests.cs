@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Jobs 13, 14, 15 and 24: CDS type data and instances, Add Type Data, project hooks and events.</summary>
+    /// <summary>CDS type data and instances, Add Type Data, project hooks and events.</summary>
     public class CdsTests
     {
         [Fact]

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Jobs 10, 11 and 12: fault record tool, load profile tool and the LD tool with the device stand-in.</summary>
+    /// <summary>Fault record tool, load profile tool and the LD tool with the device stand-in.</summary>
     public class DeviceTests
     {
         public static string SampleFile(string name) => Path.Combine(Path.GetDirectoryName(Sample.ProjectFile), name);

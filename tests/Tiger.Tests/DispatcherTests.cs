@@ -23,7 +23,7 @@ using SMT = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.SMTCapability.SMTCapability;
 
 namespace Tiger.Tests
 {
-    /// <summary>Jobs 22 and 23: the dispatchers handed out and the SCL type data with its AD document cache.</summary>
+    /// <summary>The dispatchers handed out and the SCL type data with its AD document cache.</summary>
     public class DispatcherTests
     {
         // A small AD file under the test data folder; its root names it so a reload can be told apart.

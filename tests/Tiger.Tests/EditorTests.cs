@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Job 26: the property-grid editors, the converter and the joined inner errors.</summary>
+    /// <summary>The property-grid editors, the converter and the joined inner errors.</summary>
     public class EditorTests
     {
         static readonly EnumeratedValue[] Terminologies = { new EnumeratedValue("IEC", "IEC symbols"), new EnumeratedValue("ANSI", "ANSI symbols") };

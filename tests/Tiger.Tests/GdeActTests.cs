@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Job 16: GDE read and write tests and the ACT layout, with the device stand-in.</summary>
+    /// <summary>GDE read and write tests and the ACT layout, with the device stand-in.</summary>
     public class GdeActTests
     {
         static readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tiger-gde")).FullName;

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Jobs 20 and 21: localized strings, cultures, event descriptions and document verbs.</summary>
+    /// <summary>Localized strings, cultures, event descriptions and document verbs.</summary>
     public class LocalizationTests
     {
         static readonly CultureInfo English = CultureInfo.GetCultureInfo("en-US");

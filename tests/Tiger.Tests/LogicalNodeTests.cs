@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Job 19: parameters and menus of logical nodes and IEDs for the communication tools.</summary>
+    /// <summary>Parameters and menus of logical nodes and IEDs for the communication tools.</summary>
     public class LogicalNodeTests
     {
         static readonly string EnIec = Path.Combine("Application Designs", "4.0", "Language Support", "EN", "IEC");

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Jobs 1 to 4: initialise, describe, properties and property changes.</summary>
+    /// <summary>Initialise, describe, properties and property changes.</summary>
     public class ObjectTypeTests
     {
         [Fact]
@@ -58,7 +58,7 @@ namespace Tiger.Tests
 
             PropertyDescriptorCollection properties = ((IPCMObjectType)tiger).GetProperties(ied);
             Assert.Contains("Last Write Data", properties.Cast<PropertyDescriptor>().Select(p => p.DisplayName));
-            Assert.NotNull(tiger.GetProperties((IPCMNavigatorStructureObject)ied));
+            Assert.NotNull(tiger.GetProperties(ied));
 
             tiger.InitializePropertyAttributes(ied.Dso, tiger);
             Assert.Contains(BrowsableAttribute.Yes, ied.Dso.GetPropertySpec("RevisionRET620A").Attributes);

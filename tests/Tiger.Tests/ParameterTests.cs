@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Jobs 17 and 18: parameter type data and parameter menus of function nodes.</summary>
+    /// <summary>Parameter type data and parameter menus of function nodes.</summary>
     public class ParameterTests
     {
         static ParameterData[] Parameters(string node) => Program.ObjectType.GetParameters(Program.Node(node)).Cast<ParameterData>().ToArray();

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Jobs 5, 6 and 25: context-menu verbs, tools and the create hook (the delete hook: DeviceTests).</summary>
+    /// <summary>Context-menu verbs, tools and the create hook (the delete hook: DeviceTests).</summary>
     public class VerbAndToolTests
     {
         static readonly string[] DebugVerbsOfVersionB =

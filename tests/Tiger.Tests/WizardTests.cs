@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tiger.Tests
 {
-    /// <summary>Jobs 7 and 8: the configuration wizard, the pre-configuration import and the IED name dialog.</summary>
+    /// <summary>The configuration wizard, the pre-configuration import and the IED name dialog.</summary>
     public class WizardTests
     {
         /// <summary>A data object that refuses new values, as when access is denied.</summary>
