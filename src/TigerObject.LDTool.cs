@@ -56,12 +56,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
            
 			XmlNodeList xmlNodeListSettingsGroup = xmlRED615ToolDoc.SelectNodes("/RED615Tool/SettingGroups/SettingGroup");
             RE_615Object_OnProgressMessage(this, resourceManager.GetString("GettingSettingGroups_message"), 2);
-            foreach (XmlNode xmlTmpNode in xmlNodeListSettingsGroup)
+            foreach (XmlNode settingGroupNode in xmlNodeListSettingsGroup)
             {
-                if (xmlTmpNode.Attributes != null && string.Compare(xmlTmpNode.Attributes["Name"].Value, "Setting group 1", true) == 0)
+                if (settingGroupNode.Attributes != null && string.Compare(settingGroupNode.Attributes["Name"].Value, "Setting group 1", true) == 0)
                 {
                     RE_615Object_OnProgressMessage(this, resourceManager.GetString("GettingSettingGroup_1_message"), 10);
-                    foreach (XmlNode xmlNode in xmlTmpNode.ChildNodes)
+                    foreach (XmlNode xmlNode in settingGroupNode.ChildNodes)
                     {
                         switch (xmlNode.Name)
                         {
@@ -89,10 +89,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         }
                     }
                 }
-                else if (xmlTmpNode.Attributes != null && string.Compare(xmlTmpNode.Attributes["Name"].Value, "Setting group 2", true) == 0)
+                else if (settingGroupNode.Attributes != null && string.Compare(settingGroupNode.Attributes["Name"].Value, "Setting group 2", true) == 0)
                 {
                     RE_615Object_OnProgressMessage(this, resourceManager.GetString("GettingSettingGroup_2_message"), 20);
-                    foreach (XmlNode xmlNode in xmlTmpNode.ChildNodes)
+                    foreach (XmlNode xmlNode in settingGroupNode.ChildNodes)
                     {
                         switch (xmlNode.Name)
                         {
@@ -120,10 +120,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         }
                     }
                 }
-                else if (xmlTmpNode.Attributes != null && string.Compare(xmlTmpNode.Attributes["Name"].Value, "Setting group 3", true) == 0)
+                else if (settingGroupNode.Attributes != null && string.Compare(settingGroupNode.Attributes["Name"].Value, "Setting group 3", true) == 0)
                 {
                     RE_615Object_OnProgressMessage(this, resourceManager.GetString("GettingSettingGroup_3_message"), 30);
-                    foreach (XmlNode xmlNode in xmlTmpNode.ChildNodes)
+                    foreach (XmlNode xmlNode in settingGroupNode.ChildNodes)
                     {
                         switch (xmlNode.Name)
                         {
@@ -151,10 +151,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         }
                     }
                 }
-                else if (xmlTmpNode.Attributes != null && string.Compare(xmlTmpNode.Attributes["Name"].Value, "Setting group 4", true) == 0)
+                else if (settingGroupNode.Attributes != null && string.Compare(settingGroupNode.Attributes["Name"].Value, "Setting group 4", true) == 0)
                 {
                     RE_615Object_OnProgressMessage(this, resourceManager.GetString("GettingSettingGroup_4_message"), 40);
-                    foreach (XmlNode xmlNode in xmlTmpNode.ChildNodes)
+                    foreach (XmlNode xmlNode in settingGroupNode.ChildNodes)
                     {
                         switch (xmlNode.Name)
                         {
@@ -182,10 +182,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         }
                     }
                 }
-                else if (xmlTmpNode.Attributes != null && string.Compare(xmlTmpNode.Attributes["Name"].Value, "Setting group 5", true) == 0)
+                else if (settingGroupNode.Attributes != null && string.Compare(settingGroupNode.Attributes["Name"].Value, "Setting group 5", true) == 0)
                 {
                     RE_615Object_OnProgressMessage(this, resourceManager.GetString("GettingSettingGroup_5_message"), 50);
-                    foreach (XmlNode xmlNode in xmlTmpNode.ChildNodes)
+                    foreach (XmlNode xmlNode in settingGroupNode.ChildNodes)
                     {
                         switch (xmlNode.Name)
                         {
@@ -213,10 +213,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         }
                     }
                 }
-                else if (xmlTmpNode.Attributes != null && string.Compare(xmlTmpNode.Attributes["Name"].Value, "Setting group 6", true) == 0)
+                else if (settingGroupNode.Attributes != null && string.Compare(settingGroupNode.Attributes["Name"].Value, "Setting group 6", true) == 0)
                 {
                     RE_615Object_OnProgressMessage(this, resourceManager.GetString("GettingSettingGroup_6_message"), 60);
-                    foreach (XmlNode xmlNode in xmlTmpNode.ChildNodes)
+                    foreach (XmlNode xmlNode in settingGroupNode.ChildNodes)
                     {
                         switch (xmlNode.Name)
                         {
@@ -267,11 +267,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
 				if (ProductType.Equals("T")==false || (PhaseDifCH.Equals("C")==false && PhaseDifCH.Equals("B")==false))
 				{
-                List<string> tmpReadParam = new List<string>();
-                tmpReadParam.Add("LD0.FLTMSTA1.OpCnt.stVal");
+                List<string> readParameterNames = new List<string>();
+                readParameterNames.Add("LD0.FLTMSTA1.OpCnt.stVal");
                 PCMParameterDescription[] readData = null;
-                tmpReadParam.Add("LD0.FLTMSTA1.SelRow.maxVal");
-                readData = comH.ReadParameter(iednso, tmpReadParam, OperatorLevels.ConfigurationDesigner);
+                readParameterNames.Add("LD0.FLTMSTA1.SelRow.maxVal");
+                readData = comH.ReadParameter(iednso, readParameterNames, OperatorLevels.ConfigurationDesigner);
                 numberOfFaultRecords = Convert.ToInt32(readData[0].Value);
                 MAX_NUMBER_OF_FAULT_RECORD = Convert.ToInt32(readData[1].Value);
                 if (numberOfFaultRecords > MAX_NUMBER_OF_FAULT_RECORD)
@@ -433,12 +433,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 }
 
 
-                int x = 40;
+                int progress = 40;
 
-                x = 50 / MAX_NUMBER_OF_FAULT_RECORD;
-                x = x * i + 40;
+                progress = 50 / MAX_NUMBER_OF_FAULT_RECORD;
+                progress = progress * i + 40;
 
-                RE_615Object_OnProgressMessage(this, resourceManager.GetString("GettingFaultRecord_message") + " " + i, x);
+                RE_615Object_OnProgressMessage(this, resourceManager.GetString("GettingFaultRecord_message") + " " + i, progress);
 
                 XmlNode faultRecordNode = null;
 

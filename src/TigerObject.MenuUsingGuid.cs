@@ -57,22 +57,22 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             XmlTextReader adReader = null;
 
             string id = "";
-            string saveAD = "";
+            string functionRevision = "";
             string guid = "";
             string outerXml = "";
             string objectNameXml = "";
             string nodes = "";
             string menus = "";
-            string ref_ied_supported_langs = "";
+            string functionGroupXml = "";
             string applicationMenu = "";
             string objectName = "";
             string tempString = "";
             string settingGroupMenu = "";
-            int counter = 0;
-            bool funcError = false;
+            int menuCount = 0;
+            bool functionNodeFound = false;
 
-            bool checkBinaryOutputs = false;
-            bool regenFioNeeded = false;
+            bool removeBinaryInputs = false;
+            bool removeBinaryOutputs = false;
 
             int interfaceVersion = 3;
 
@@ -91,7 +91,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         id = (string)nso.Dso.GetPropertyValue("FunctionID");
 
                     if (nso.Dso.HasProperty("FunctionRevision"))
-                        saveAD = (string)nso.Dso.GetPropertyValue("FunctionRevision");
+                        functionRevision = (string)nso.Dso.GetPropertyValue("FunctionRevision");
 
                     IPCMNavigatorStructureObject iedNso = GetParentIEDNso(nso);
 
@@ -117,47 +117,47 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                 if (string.Compare(id, "fcd50ad1-0a9a-45da-b1fb-d5cb8e45c77b", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
                                     id = "fcd50ad1-0a9a-45da-b1fb-d5cb8e45c77a";
-                                    checkBinaryOutputs = true;
+                                    removeBinaryInputs = true;
                                 }
                                 else if (string.Compare(id, "fcd50ad1-0a9a-45da-b1fb-d5cb8e45c77a", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
-                                    regenFioNeeded = true;
+                                    removeBinaryOutputs = true;
                                 }
                                 else if (string.Compare(id, "c7ee2203-c65b-48e1-af21-051aa98faa5b", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
                                     id = "c7ee2203-c65b-48e1-af21-051aa98faa5c";
-                                    checkBinaryOutputs = true;
+                                    removeBinaryInputs = true;
                                 }
                                 else if (string.Compare(id, "c7ee2203-c65b-48e1-af21-051aa98faa5c", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
-                                    regenFioNeeded = true;
+                                    removeBinaryOutputs = true;
                                 }
                                 else if (string.Compare(id, "d5463fda-20ce-41b2-8709-d64ef1dcff2b", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
                                     id = "d5463fda-20ce-41b2-8709-d64ef1dcff26";
-                                    checkBinaryOutputs = true;
+                                    removeBinaryInputs = true;
                                 }
                                 else if (string.Compare(id, "d5463fda-20ce-41b2-8709-d64ef1dcff26", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
-                                    regenFioNeeded = true;
+                                    removeBinaryOutputs = true;
                                 }
                                 else if (string.Compare(id, "42d19513-26e3-4874-dravevio6-50cfb1cd503b", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
                                     id = "42d19513-26e3-4874-dravevio6-50cfb1cd5032";
-                                    checkBinaryOutputs = true;
+                                    removeBinaryInputs = true;
                                 }
                                 else if (string.Compare(id, "42d19513-26e3-4874-dravevio6-50cfb1cd5032", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
-                                    regenFioNeeded = true;
+                                    removeBinaryOutputs = true;
                                 }
                                 else if (string.Compare(id, "d248601f-264d-467b-871e-72520732691b", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
                                     id = "d248601f-264d-467b-871e-725207326919";
-                                    checkBinaryOutputs = true;
+                                    removeBinaryInputs = true;
                                 }
                                 else if (string.Compare(id, "d248601f-264d-467b-871e-725207326919", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
-                                    regenFioNeeded = true;
+                                    removeBinaryOutputs = true;
                                 }
                                 else if (interfaceVersion < 3)
                                 {
@@ -220,8 +220,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 }
 
                 bool adExistsFlag = false;
-                string adPresent = Path.Combine(PST_Directory, id + "_" + saveAD);
-                if (File.Exists(adPresent))
+                string cachedAdPath = Path.Combine(PST_Directory, id + "_" + functionRevision);
+                if (File.Exists(cachedAdPath))
                 {
                     adExistsFlag = true;
                 }
@@ -229,9 +229,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 if (adExistsFlag)
                 {
                     //ad file already present..just extract it from that file
-                    adXML.Load(adPresent);
+                    adXML.Load(cachedAdPath);
 
-                    if (checkBinaryOutputs)
+                    if (removeBinaryInputs)
                     {
                         nl = XMLHandler.GetXPathNodes(adXML, "//commonSA:Menu[@id = 'STD_Binary_input_values']");
                         if (nl.Count > 0)
@@ -240,7 +240,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         }
                     }
 
-                    if (regenFioNeeded)
+                    if (removeBinaryOutputs)
                     {
                         nl = XMLHandler.GetXPathNodes(adXML, "//commonSA:Menu[@id = 'STD_Binary_output_values']");
                         if (nl.Count > 0)
@@ -283,16 +283,16 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                         timeInterval = DateTime.Now;
 
-                        bool goodTrackItem = false;
+                        bool readerAdvanced = false;
 
                         while (true)
                         {
-                            if (!goodTrackItem && !adReader.Read())
+                            if (!readerAdvanced && !adReader.Read())
                             {
                                 break;
                             }
 
-                            goodTrackItem = false;
+                            readerAdvanced = false;
 
                             menuLooperCount++;
 
@@ -309,18 +309,18 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                 outerXml = "";
                                 outerXml = adReader.ReadOuterXml();
 
-                                goodTrackItem = true;
+                                readerAdvanced = true;
                                 reader2 = new XmlTextReader(outerXml, XmlNodeType.Element, context);
-                                bool foundNode = false;
+                                bool functionReaderAdvanced = false;
 
                                 while (true)
                                 {
-                                    if (!foundNode && !reader2.Read())
+                                    if (!functionReaderAdvanced && !reader2.Read())
                                     {
                                         break;
                                     }
 
-                                    foundNode = false;
+                                    functionReaderAdvanced = false;
 
                                     menuInnerLooperCount++;
 
@@ -329,7 +329,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                         if (!menuFound)
                                         {
                                             objectNameXml = reader2.ReadOuterXml();
-                                            foundNode = true;
+                                            functionReaderAdvanced = true;
                                             objectName = objectNameXml.Substring(objectNameXml.IndexOf(">") + 1, objectNameXml.LastIndexOf("<") - objectNameXml.IndexOf(">") - 1);
                                         }
                                         else
@@ -402,11 +402,11 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                             //We have a match for this function!
                                             //Track 2: Add up menu structure
 
-                                            bool goodItem = false;
+                                            bool menuOutput = false;
 
                                             while (true)
                                             {
-                                                goodItem = false;
+                                                menuOutput = false;
 
                                                 if (reader2.NodeType == XmlNodeType.EndElement && reader2.LocalName.Equals("Object"))
                                                 {
@@ -422,9 +422,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                         {
                                                             //Track1: Found Node
                                                             nodes = reader2.ReadOuterXml();
-                                                            goodItem = true;
+                                                            menuOutput = true;
                                                             menuFound = true;
-                                                            funcError = true;
+                                                            functionNodeFound = true;
                                                             menuObjectName = objectName;
                                                         }
                                                     }
@@ -433,13 +433,13 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                     {
                                                         //Track2: Found Menu
                                                         menus += reader2.ReadOuterXml();
-                                                        goodItem = true;
-                                                        counter++;
+                                                        menuOutput = true;
+                                                        menuCount++;
                                                     }
 
                                                 }
 
-                                                if (!goodItem)
+                                                if (!menuOutput)
                                                 {
                                                     if (!reader2.Read())
                                                     {
@@ -458,14 +458,14 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                 }
 
                             }
-                            else if (funcError && !applicationFound &&
+                            else if (functionNodeFound && !applicationFound &&
                                      adReader.Prefix.Equals("commonSA") && adReader.LocalName.Equals("Object") && adReader.NodeType != XmlNodeType.EndElement && 
                                      String.Compare(adReader.GetAttribute("type"), "FUNCTIONGROUP", StringComparison.InvariantCultureIgnoreCase) == 0
                                      )
                             {
                                 //Track1: Found Object >> second nesting level, a function group which denotes one application
                                 outerXml = adReader.ReadOuterXml();
-                                goodTrackItem = true;
+                                readerAdvanced = true;
 
                                 reader2 = new XmlTextReader(outerXml, XmlNodeType.Element, context);
                                 while (reader2.Read())
@@ -478,9 +478,9 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                         if (String.Compare(guid, menuObjectName, StringComparison.InvariantCultureIgnoreCase) == 0 
                                             || String.Compare(guid, id, StringComparison.InvariantCultureIgnoreCase) == 0)
                                         {
-                                            ref_ied_supported_langs = outerXml;
+                                            functionGroupXml = outerXml;
                                             applicationFound = true;
-                                            funcError = false;
+                                            functionNodeFound = false;
                                             do
                                             {
                                                 if (reader2.Prefix.Equals("commonSA") && reader2.LocalName.Equals("Node") && reader2.NodeType != XmlNodeType.EndElement)
@@ -507,16 +507,16 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                         elapsed -= timeInterval.Ticks;
                         menuTypeDataReading += elapsed;
 
-                        if (!String.IsNullOrEmpty(ref_ied_supported_langs) && !String.IsNullOrEmpty(menus) && !String.IsNullOrEmpty(objectNameXml) && !String.IsNullOrEmpty(nodes))
+                        if (!String.IsNullOrEmpty(functionGroupXml) && !String.IsNullOrEmpty(menus) && !String.IsNullOrEmpty(objectNameXml) && !String.IsNullOrEmpty(nodes))
                         {
                             tempString = objectNameXml + "\n";
                             tempString = tempString + nodes + "\n";
-                            if (counter > 1) tempString = tempString + applicationMenu + "\n";
+                            if (menuCount > 1) tempString = tempString + applicationMenu + "\n";
                             tempString += menus;
-                            if (counter > 1) tempString += "</commonSA:Menu>";
+                            if (menuCount > 1) tempString += "</commonSA:Menu>";
                             tempString = tempString.Insert(0, "<commonSA:Object type=\"Function\">");
                             tempString += "</commonSA:Object>\n";
-                            tempString += ref_ied_supported_langs;
+                            tempString += functionGroupXml;
                         }
                         if (tempString != "" && menuFound != false && applicationFound)
                         {
@@ -529,10 +529,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                             if (!adExistsFlag)
                             {
-                                adXML.Save(adPresent);
+                                adXML.Save(cachedAdPath);
                             }
 
-                            if (checkBinaryOutputs)
+                            if (removeBinaryInputs)
                             {
                                 nl = XMLHandler.GetXPathNodes(adXML, "//commonSA:Menu[@id = 'STD_Binary_input_values']");
                                 if (nl.Count > 0)
@@ -541,7 +541,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                 }
                             }
 
-                            if (regenFioNeeded)
+                            if (removeBinaryOutputs)
                             {
                                 nl = XMLHandler.GetXPathNodes(adXML, "//commonSA:Menu[@id = 'STD_Binary_output_values']");
                                 if (nl.Count > 0)
@@ -604,19 +604,19 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 adRes = null;
                 adXML = null;
 
-                bool makeFio = true;
+                bool settingGroupMenusAdded = true;
                 IParameterMenu retMenu = null;
 
                 try
                 {
-                    retMenu = AddSettingGroupParameterMenus(parameterMenu, nso, id, saveAD, GetParentIEDNso(nso).GuidValue); 
+                    retMenu = AddSettingGroupParameterMenus(parameterMenu, nso, id, functionRevision, GetParentIEDNso(nso).GuidValue); 
                 }
                 catch
                 {
-                    makeFio = false;
+                    settingGroupMenusAdded = false;
                 }
 
-                if (makeFio) 
+                if (settingGroupMenusAdded) 
                 {
                     return retMenu;
                 }

@@ -105,11 +105,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
             // down, and an empty encoding lets EndsWith pass for every group name.
             string functionID = "";
             string functionRevision = "";
-            string deviceType = "";
+            string nodeName = "";
             string parameterName = "";
             string userDefinedDesc = "";
             string exportingFunctionGroupName = "";
-            string exportingFunctionGroupNameForDO = "";
             string encoding = "";
 
             // Only function group and SVG formula nodes yield parameters; every other node type
@@ -146,8 +145,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             // The GUID is resolved against the parent IED, and the type name it
                             // yields replaces functionID for all later matching.
                             IPCMNavigatorStructureObject ied = GetParentIEDNso(nso);
-                            exportingFunctionGroupNameForDO = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetTypeNameWithGuid(functionGuid, ied, true, functionRevision);
-                            functionID = exportingFunctionGroupNameForDO;
+                            functionID = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetTypeNameWithGuid(functionGuid, ied, true, functionRevision);
                         }
 
                         long ticksTaken = DateTime.Now.Ticks;
@@ -191,19 +189,19 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                 // split left nothing before the "+".
                 if (String.IsNullOrEmpty(functionID)) return null;
 
-                String filePath = "";
-                // filePath names the description XML; its existence is checked only later,
+                String adFilePath = "";
+                // adFilePath names the description XML; its existence is checked only later,
                 // together with the resource file.
-                filePath = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetADFilePath(nso);
+                adFilePath = DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetADFilePath(nso);
 
-                String ad_file_path = "";
+                String resourceFileDirectory = "";
 
                 // The resource folder is built as description directory, then "Language Support",
                 // then the language, and below it the standard.
-                ad_file_path = Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), "Language Support"),
+                resourceFileDirectory = Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), "Language Support"),
                                         DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso));
 
-                if (!Directory.Exists(ad_file_path))
+                if (!Directory.Exists(resourceFileDirectory))
                 {
                     new PCMToolMessage(resourceManager.GetString("languageNotSupported") + ": " + 
                                        DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetLanguage(nso) + ". " + 
@@ -213,12 +211,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 
                     // A missing language folder falls back to EN, and the warning names the
                     // language that was asked for.
-                    ad_file_path = Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), "Language Support"), "EN");
+                    resourceFileDirectory = Path.Combine(Path.Combine(GetDescriptionFileDirectory(nso), "Language Support"), "EN");
                 }
 
-                ad_file_path = Path.Combine(ad_file_path, DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetStandard(nso));
+                resourceFileDirectory = Path.Combine(resourceFileDirectory, DRAVEVIO.PCM.ObjectTypes.FI.Tiger.ConPackUtilities.ConPackUtilities.GetStandard(nso));
 
-                if (!Directory.Exists(ad_file_path))
+                if (!Directory.Exists(resourceFileDirectory))
                 {
                     // A missing standard folder falls back to IEC under the same language folder.
                     new PCMToolMessage(resourceManager.GetString("standardNotSupported") + ": " + 
@@ -231,21 +229,21 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     // for example EN\ANSI becomes EN\IEC. This fallback folder is not checked
                     // here; if it is missing, the resource file test below fails and invalidPath
                     // is reported.
-                    ad_file_path = Path.Combine(Directory.GetParent(ad_file_path).FullName, "IEC");
+                    resourceFileDirectory = Path.Combine(Directory.GetParent(resourceFileDirectory).FullName, "IEC");
 
                 }
 
 
                 // Both the XML file and the AD_RES_PATH ".resources" file in the resolved folder
                 // must exist; otherwise the final else branch returns null.
-                if (File.Exists(filePath) && 
-                    File.Exists(Path.Combine(ad_file_path, AD_RES_PATH+".resources")))
+                if (File.Exists(adFilePath) && 
+                    File.Exists(Path.Combine(resourceFileDirectory, AD_RES_PATH+".resources")))
                 {
                     try
                     {
                         // If creating the reader fails, the error message carries the exception
                         // text and the method returns null with no parameters.
-                        reader = new XmlTextReader(filePath);
+                        reader = new XmlTextReader(adFilePath);
                         // With a null XmlResolver the reader does not fetch external resources
                         // such as DTDs or entities that the document refers to.
                         reader.XmlResolver = null;
@@ -261,7 +259,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                     {
                         // The manager reads AD_RES_PATH ".resources" from the resolved folder, and
                         // the null third argument selects the default resource set type.
-                        rm = ResourceManager.CreateFileBasedResourceManager(AD_RES_PATH, ad_file_path, null);
+                        rm = ResourceManager.CreateFileBasedResourceManager(AD_RES_PATH, resourceFileDirectory, null);
                     }
                     catch (Exception ex)
                     {
@@ -313,36 +311,36 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                             {
                                 // The name is stripped of spaces, parentheses, commas and slashes
                                 // before comparing. Example: "ABC (1/2)" becomes "ABC12".
-                                deviceType = reader.GetAttribute("name");
+                                nodeName = reader.GetAttribute("name");
 
                                 // due to UCATool 2.1.0.30 'folder name in Function elements are changed
                                 //to Set the space with spaces
-                                if (deviceType.Contains(" "))
+                                if (nodeName.Contains(" "))
                                 {
-                                    deviceType = deviceType.Replace(" ", "");
+                                    nodeName = nodeName.Replace(" ", "");
                                 }
-                                if (deviceType.Contains("("))
+                                if (nodeName.Contains("("))
                                 {
-                                    deviceType = deviceType.Replace("(", "");
+                                    nodeName = nodeName.Replace("(", "");
                                 }
-                                if (deviceType.Contains(")"))
+                                if (nodeName.Contains(")"))
                                 {
-                                    deviceType = deviceType.Replace(")", "");
+                                    nodeName = nodeName.Replace(")", "");
                                 }
-                                if (deviceType.Contains(","))
+                                if (nodeName.Contains(","))
                                 {
-                                    deviceType = deviceType.Replace(",", "");
+                                    nodeName = nodeName.Replace(",", "");
                                 }
-                                if (deviceType.Contains("/"))
+                                if (nodeName.Contains("/"))
                                 {
-                                    deviceType = deviceType.Replace("/", "");
+                                    nodeName = nodeName.Replace("/", "");
                                 }
 
                                 // Either test selects the Node, both ignoring case. Example: with
                                 // functionID "FG_1" and encoding "ANSI", a node named "fg 1"
                                 // fails, but the group "fg_1_ansi" matches. With an empty encoding
                                 // the second test compares against "FG_1_".
-                                if (String.Compare(deviceType, functionID, StringComparison.InvariantCultureIgnoreCase) == 0 || String.Compare(exportingFunctionGroupName, functionID + "_" + encoding, StringComparison.InvariantCultureIgnoreCase) == 0)
+                                if (String.Compare(nodeName, functionID, StringComparison.InvariantCultureIgnoreCase) == 0 || String.Compare(exportingFunctionGroupName, functionID + "_" + encoding, StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
                                     bool parameterSeen = false;
                                     // Scans forward from the matched Node until the end of
@@ -374,13 +372,13 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                     reader.NodeType != XmlNodeType.EndElement)
                                         {
                                             string cases = reader.GetAttribute("cases");
-                                            string x1 = reader.ReadOuterXml();
+                                            string parameterXml = reader.ReadOuterXml();
                                             parameterSeen = true;
-                                            String sgFile = "";
+                                            String sgParameterXml = "";
                                             // The parameter is built from the captured XML text,
                                             // with rm supplying localized strings and nso the
                                             // owning node.
-                                            PST.ParameterData data = new PST.ParameterData(cases, x1, rm, nso);
+                                            PST.ParameterData data = new PST.ParameterData(cases, parameterXml, rm, nso);
                                             PST.ParameterData dataClone = null;
 
                                             // Setting IEC native name on the parameter data since it holds the PCM600/PST NameId.
@@ -409,18 +407,18 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
                                                     // The next Insert needs "dataCategory=" to be
                                                     // present, because IndexOf returns -1 otherwise and
                                                     // Insert throws.
-                                                    sgFile = x1.Replace(data.NativeName, data.NativeName + "_SG_" + j);
+                                                    sgParameterXml = parameterXml.Replace(data.NativeName, data.NativeName + "_SG_" + j);
 
                                                     // Insert the group number as this is a extra request from storage Subteam. Since UCT for the instance is not aware of the hidden functions
                                                     // it cannot send the number as part of the PST request.
-                                                    sgFile = sgFile.Insert(sgFile.IndexOf("dataCategory="), "groupNumber=\"" + j + "\" ");
+                                                    sgParameterXml = sgParameterXml.Insert(sgParameterXml.IndexOf("dataCategory="), "groupNumber=\"" + j + "\" ");
                                                     
                                                     // Since this call is too slow, adds to overall performance time.
                                                     DateTime parameterReaderStart = DateTime.Now;                                     
                                                     // The clone is built from the changed XML without
                                                     // the node argument, and its construction time is
                                                     // added to parameterReaderReading.
-                                                    dataClone = new PST.ParameterData(cases, sgFile, rm);
+                                                    dataClone = new PST.ParameterData(cases, sgParameterXml, rm);
 
                                                     long ticksRead = DateTime.Now.Ticks;
                                                     ticksRead -= parameterReaderStart.Ticks;

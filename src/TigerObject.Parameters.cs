@@ -342,35 +342,35 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 											parameterString = doc.OuterXml;
 										}
 
-										PST.ParameterData p = null;
-										p = new PST.ParameterData(cases, parameterString, adResourceManager, nso);
-										PST.ParameterData p2 = null;
-										if(string.Compare(p.NativeName,"LD0.LLN0.SGCB.ActSG",StringComparison.InvariantCultureIgnoreCase)==0)
+										PST.ParameterData parameter = null;
+										parameter = new PST.ParameterData(cases, parameterString, adResourceManager, nso);
+										PST.ParameterData sgParameter = null;
+										if(string.Compare(parameter.NativeName,"LD0.LLN0.SGCB.ActSG",StringComparison.InvariantCultureIgnoreCase)==0)
 										{
-											var actSgValue = p.MaximumValue.ToString();
+											var actSgValue = parameter.MaximumValue.ToString();
 											var numOfSgGuid = Guid.NewGuid();
 											var numOfSGStr =
 												"<commonSA:Parameter name=\"LD0.LLN0.SGCB.NumOfSG\" guid=\""
 												+ numOfSgGuid.ToString() +
 												"\" xmlns:commonSA=\"commonSA.vendor.example\"><commonSA:Value>" + actSgValue +
 												"</commonSA:Value></commonSA:Parameter>";
-											var p3 = new PST.ParameterData("0", numOfSGStr, adResourceManager, nso);
-											parameters.Add(p3);
+											var numOfSgParameter = new PST.ParameterData("0", numOfSGStr, adResourceManager, nso);
+											parameters.Add(numOfSgParameter);
 										}
-										p.IEC61850Name = p.NativeName;
-										if(IsIPAddress(p.NativeName))
+										parameter.IEC61850Name = parameter.NativeName;
+										if(IsIPAddress(parameter.NativeName))
 										{
-											p.Format = "##0.##0.##0.##0";
+											parameter.Format = "##0.##0.##0.##0";
 										}
 
-										if (p.Category == ParameterFunction.NoGroups)
+										if (parameter.Category == ParameterFunction.NoGroups)
 										{	
 											var numberOfSettingGroups = GetNumberOfSettingGroups(nso);
 											//Indexing of setting groups start from 1.
 											for (var i = 1; i < numberOfSettingGroups + 1; i++ )
 											{
-												p2 = null;
-												deviceSpecificString = parameterString.Replace(p.NativeName, p.NativeName + "_SG_" + i);
+												sgParameter = null;
+												deviceSpecificString = parameterString.Replace(parameter.NativeName, parameter.NativeName + "_SG_" + i);
 												int spot = 0;
 												while ((spot = deviceSpecificString.IndexOf("dataCategory=", spot)) != -1)
 												{
@@ -378,12 +378,12 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 													spot = spot + "dataCategory=".Length + 1 + "groupNumber=".Length + 1;
 												}
 												var readStart = DateTime.Now;
-												p2 = new PST.ParameterData(cases, deviceSpecificString, adResourceManager, nso);
+												sgParameter = new PST.ParameterData(cases, deviceSpecificString, adResourceManager, nso);
 												var readDiff = DateTime.Now.Ticks;
 												readDiff -= readStart.Ticks;
 												parameterReaderReading += readDiff;
-												p2.IEC61850Name = p2.NativeName;
-												parameters.Add(p2);
+												sgParameter.IEC61850Name = sgParameter.NativeName;
+												parameters.Add(sgParameter);
 
 											}
 										}
@@ -391,16 +391,16 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 										{
 											if (isOriginalVersion)
 											{
-												if (p.IEC61850Name.Contains("Ind"))
-													parameters.Add(p);
+												if (parameter.IEC61850Name.Contains("Ind"))
+													parameters.Add(parameter);
 											}
 											else if (isChangedTo45)
 											{
-												if (p.IEC61850Name.Contains("SPCSO"))
-													parameters.Add(p);
+												if (parameter.IEC61850Name.Contains("SPCSO"))
+													parameters.Add(parameter);
 											}
 											else
-											parameters.Add(p);
+											parameters.Add(parameter);
 										}
 									}
 									if (!readDone)
